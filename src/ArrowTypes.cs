@@ -1,0 +1,17 @@
+namespace TowerFall
+{
+	public enum ArrowTypes
+	{
+		Normal,
+		Bomb,
+		SuperBomb,
+		Laser,
+		Bramble,
+		Drill,
+		Bolt,
+		Toy,
+		Feather,
+		Trigger,
+		Prism
+	}
+}

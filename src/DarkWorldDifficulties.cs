@@ -1,0 +1,11 @@
+using Monocle;
+
+namespace TowerFall
+{
+	public enum DarkWorldDifficulties
+	{
+		Normal,
+		Hardcore,
+		Legendary
+	}
+}

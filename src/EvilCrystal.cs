@@ -1,0 +1,341 @@
+using Microsoft.Xna.Framework;
+using Monocle;
+using System.Collections;
+
+namespace TowerFall
+{
+    public class EvilCrystal : Enemy
+    {
+        private int nextNode;
+        private Player target;
+        private Counter canShootCounter;
+        private Vector2 targetScale;
+        private float killAngle;
+        private Vector2 spottedAt;
+        private EvilCrystal.CrystalColors crystalColor;
+        private Sprite<string> sprite;
+        private Vector2[] nodes;
+        private Vector2 targetSpeed;
+        private const int ST_IDLE = 0;
+        private const int ST_SHOOT = 1;
+        private const int ST_DEAD = 2;
+
+        public EvilCrystal(
+          Vector2 position,
+          Facing facing,
+          EvilCrystal.CrystalColors color,
+          Vector2[] nodes)
+          : base(position, facing, 3, 1, EvilCrystal.GetBounty(color), new ArrowTypes[0])
+        {
+            this.crystalColor = color;
+            this.nodes = nodes;
+            this.Collider = new WrapHitbox(12f, 16f, -6f, -8f);
+            this.Tag(GameTags.LightSource);
+            switch (color)
+            {
+                case EvilCrystal.CrystalColors.Red:
+                    this.sprite = TFGame.SpriteData.GetSpriteString("Crystal");
+                    this.LightColor = Calc.Invert(Color.Red);
+                    break;
+                case EvilCrystal.CrystalColors.Blue:
+                    this.sprite = TFGame.SpriteData.GetSpriteString("BlueCrystal");
+                    this.LightColor = Calc.Invert(Calc.HexToColor("00C4C7"));
+                    break;
+                case EvilCrystal.CrystalColors.Green:
+                    this.sprite = TFGame.SpriteData.GetSpriteString("GreenCrystal");
+                    this.LightColor = Calc.Invert(Calc.HexToColor("7AFF99"));
+                    break;
+                case EvilCrystal.CrystalColors.Pink:
+                    this.sprite = TFGame.SpriteData.GetSpriteString("PrismCrystal");
+                    this.LightColor = Calc.Invert(Calc.HexToColor("FFBDF0"));
+                    break;
+            }
+            this.sprite.Play("idle");
+            this.Add((Component)this.sprite);
+            this.BouncesOnPlayer = false;
+            this.canShootCounter = new Counter(30);
+            this.LaserBounceStart = 7;
+            this.targetScale = Vector2.One;
+            this.DefineState(0, "Idle");
+            this.DefineState(1, "Shoot");
+            this.DefineState(2, "Dead");
+        }
+
+        private static int GetBounty(EvilCrystal.CrystalColors color)
+        {
+            switch (color)
+            {
+                case EvilCrystal.CrystalColors.Blue:
+                    return 600;
+                case EvilCrystal.CrystalColors.Green:
+                    return 600;
+                case EvilCrystal.CrystalColors.Pink:
+                    return 600;
+                default:
+                    return 500;
+            }
+        }
+
+        public override bool OnArrowHit(Arrow arrow)
+        {
+            base.OnArrowHit(arrow);
+            arrow.EnterFallMode(true, false, true);
+            return true;
+        }
+
+        public override void Die(
+          int killerIndex,
+          Arrow arrow = null,
+          Explosion explosion = null,
+          ShockCircle shock = null)
+        {
+            base.Die(killerIndex, arrow, explosion, shock);
+            this.UntagAll();
+            this.State = 2;
+        }
+
+        public override void Update()
+        {
+            this.sprite.Scale.X = Calc.Approach(this.sprite.Scale.X, this.targetScale.X, 0.05f * Engine.TimeMult);
+            this.sprite.Scale.Y = Calc.Approach(this.sprite.Scale.Y, this.targetScale.Y, 0.05f * Engine.TimeMult);
+            base.Update();
+        }
+
+        public override void DoWrapRender()
+        {
+            if (this.Alive)
+                this.sprite.DrawOutline();
+            base.DoWrapRender();
+        }
+
+        private int IdleUpdate()
+        {
+            this.sprite.Play("idle");
+            this.Speed = Calc.Approach(this.Speed, this.targetSpeed, 0.04f * Engine.TimeMult);
+            if ((bool)this.canShootCounter)
+                this.canShootCounter.Update();
+            return 0;
+        }
+
+        private IEnumerator IdleCoroutine()
+        {
+            int num = this.nextNode;
+            while (true)
+            {
+                while (Vector2.DistanceSquared(this.Position, this.nodes[this.nextNode]) >= 100f)
+                {
+                    this.targetSpeed = this.nodes[this.nextNode] - this.Position;
+                    this.targetSpeed = Calc.SafeNormalize(this.targetSpeed, 0.5f);
+                    if (!(bool)this.canShootCounter)
+                    {
+                        this.target = this.GetClosestPlayerWithSight(10000f);
+                        if (this.target != null)
+                        {
+                            this.spottedAt = this.target.Position;
+                            this.State = 1;
+                            yield break;
+                        }
+                    }
+                    num = this.nextNode;
+                    yield return (object)10;
+                }
+                ++this.nextNode;
+                this.nextNode %= this.nodes.Length;
+                if (this.nextNode == num)
+                    yield return (object)null;
+            }
+        }
+
+        private void ShootEnter() => this.canShootCounter.Set(60);
+
+        private void ShootLeave() => this.targetScale = Vector2.One;
+
+        private int ShootUpdate()
+        {
+            this.Speed = Calc.Approach(this.Speed, Vector2.Zero, 0.05f * Engine.TimeMult);
+            return 1;
+        }
+
+        private IEnumerator ShootCoroutine()
+        {
+            this.targetScale = Vector2.One * 0.8f;
+            this.sprite.Play("shoot", true);
+            int dir = Calc.Choose<int>(Calc.Random, 1, -1);
+            Tween tween = Tween.Create(Tween.TweenMode.Oneshot, Ease.CubeInOut, 30, true);
+            tween.OnUpdate = (System.Action<Tween>)(t => this.sprite.Rotation = 6.2831855f * t.Eased * (float)dir);
+            this.Add((Component)tween);
+            if (this.crystalColor == EvilCrystal.CrystalColors.Pink)
+                Sounds.en_diamondCrystalCharge.Play(this.X);
+            else if (this.crystalColor >= EvilCrystal.CrystalColors.Green)
+                Sounds.en_greenCrystalCharge.Play(this.X);
+            else
+                Sounds.en_crystalCharge.Play(this.X);
+            yield return (object)30;
+            this.Shoot(this.target, false);
+            if (this.crystalColor == EvilCrystal.CrystalColors.Blue && this.CanSeePlayer(this.target))
+            {
+                yield return (object)2;
+                this.sprite.Scale = Vector2.One * 1.5f;
+                this.sprite.Play("shoot", true);
+                yield return (object)Calc.Choose<int>(Calc.Random, 5, 5, 10);
+                this.Shoot(this.target, true);
+            }
+            this.targetScale = Vector2.One;
+            yield return (object)30;
+            this.State = 0;
+        }
+
+        private void Shoot(Player target, bool second)
+        {
+            float num;
+            if (WrapMath.ShortestOpen(this.Level, this.Position, target.Position, out this.Speed))
+                this.spottedAt = target.Position;
+            else
+                this.Speed = WrapMath.Shortest(this.Position, this.spottedAt);
+            float angle = Calc.Angle(this.Speed);
+            this.Speed = Calc.SafeNormalize(this.Speed, -1f);
+            switch (this.crystalColor)
+            {
+                case EvilCrystal.CrystalColors.Red:
+                    Sounds.en_crystalFire.Play(this.X, 1f);
+                    this.Level.Add<Arrow>(Arrow.Create(ArrowTypes.Laser, (Entity)this, this.Position, angle, new int?(), new int?()));
+                    break;
+                case EvilCrystal.CrystalColors.Blue:
+                    Sounds.en_crystalFire.Play(this.X, 1f);
+                    if (!second)
+                    {
+                        this.Level.Add<Arrow>(Arrow.Create(ArrowTypes.Laser, (Entity)this, this.Position, angle, new int?(), new int?()));
+                        break;
+                    }
+                    Level level1 = this.Level;
+                    Vector2 position1 = this.Position;
+                    num = angle + 0.17453294f;
+                    Arrow create1 = Arrow.Create(ArrowTypes.Laser, (Entity)this, position1, num, new int?(), new int?());
+                    level1.Add<Arrow>(create1);
+                    Level level2 = this.Level;
+                    Vector2 position2 = this.Position;
+                    num = angle - 0.17453294f;
+                    Arrow create2 = Arrow.Create(ArrowTypes.Laser, (Entity)this, position2, num, new int?(), new int?());
+                    level2.Add<Arrow>(create2);
+                    break;
+                case EvilCrystal.CrystalColors.Green:
+                    Sounds.en_greenCrystalFire.Play(this.X, 1f);
+                    this.Level.Add<Arrow>(Arrow.Create(ArrowTypes.Bolt, (Entity)this, this.Position, angle, new int?(), new int?()));
+                    break;
+                case EvilCrystal.CrystalColors.Pink:
+                    Sounds.en_diamondCrystalFire.Play(this.X, 1f);
+                    this.Level.Add<Arrow>(Arrow.Create(ArrowTypes.Prism, (Entity)this, this.Position, angle, new int?(), new int?()));
+                    break;
+            }
+        }
+
+        private void DeadEnter()
+        {
+            this.killAngle = Calc.Angle(-this.Speed);
+            this.Collider.Width = this.Collider.Height = 10f;
+            this.Collider.Position = Vector2.One * -5f;
+            Wiggler component = Wiggler.Create(40, 4f, null, (System.Action<float>)(v => this.sprite.Rotation = 0.87266463f * v), true, true);
+            this.Add((Component)component);
+            if (this.crystalColor == EvilCrystal.CrystalColors.Pink)
+                Sounds.en_diamondCrystalDeath.Play(this.X);
+            else if (this.crystalColor == EvilCrystal.CrystalColors.Green)
+                Sounds.en_greenCrystalDeath.Play(this.X);
+            else
+                Sounds.en_crystalDeath.Play(this.X);
+        }
+
+        private int DeadUpdate()
+        {
+            this.Speed = Calc.Approach(this.Speed, Vector2.Zero, 0.2f * Engine.TimeMult);
+            return 2;
+        }
+
+        private IEnumerator DeadCoroutine()
+        {
+            this.sprite.Play("die");
+            switch (this.crystalColor)
+            {
+                case EvilCrystal.CrystalColors.Red:
+                case EvilCrystal.CrystalColors.Blue:
+                    yield return (object)20;
+                    int num = 0;
+                    while (num < 4)
+                    {
+                        float angle = -0.7853982f + -1.5707964f * (float)num;
+                        if (!this.CollideCheck(GameTags.Solid, this.Position + Calc.AngleToVector(angle, 10f)))
+                        {
+                            Sounds.en_crystalFire.Play(this.X);
+                            Arrow create = Arrow.Create(ArrowTypes.Laser, (Entity)this, this.Position, angle, new int?(-1), new int?(this.KillerIndex));
+                            this.Level.Add<Arrow>(create);
+                        }
+                        yield return (object)3;
+                        ++num;
+                    }
+                    yield return (object)20;
+                    break;
+                case EvilCrystal.CrystalColors.Green:
+                    yield return (object)10;
+                    for (int index = 0; index < 2; ++index)
+                    {
+                        float angle = this.killAngle + 3.1415927f * (float)index;
+                        if (!this.CollideCheck(GameTags.Solid, this.Position + Calc.AngleToVector(angle, 10f)))
+                        {
+                            Sounds.en_greenCrystalFire.Play(this.X);
+                            Arrow create = Arrow.Create(ArrowTypes.Bolt, (Entity)this, this.Position, angle, new int?(-1), new int?(this.KillerIndex));
+                            this.Level.Add<Arrow>(create);
+                            break;
+                        }
+                    }
+                    yield return (object)30;
+                    break;
+                case EvilCrystal.CrystalColors.Pink:
+                    yield return (object)10;
+                    int num1 = Calc.Choose<int>(Calc.Random, 1, -1);
+                    int num2 = -1;
+                    while (num2 <= 1)
+                    {
+                        float angle = this.killAngle + 0.20943952f * (float)num1 * (float)num2;
+                        if (!this.CollideCheck(GameTags.Solid, this.Position + Calc.AngleToVector(angle, 10f)))
+                        {
+                            Sounds.en_diamondCrystalFire.Play(this.X);
+                            Arrow create = Arrow.Create(ArrowTypes.Prism, (Entity)this, this.Position, angle, new int?(-1), new int?(this.KillerIndex));
+                            this.Level.Add<Arrow>(create);
+                        }
+                        yield return (object)2;
+                        ++num2;
+                    }
+                    yield return (object)30;
+                    break;
+            }
+            this.CreatePhysicsObject();
+            this.RemoveSelf();
+        }
+
+        private void CreatePhysicsObject()
+        {
+            HeavyPhysicsObject physicsObject;
+            switch (this.crystalColor)
+            {
+                case EvilCrystal.CrystalColors.Green:
+                    physicsObject = new HeavyPhysicsObject(this.Position, TFGame.Atlas["enemies/crystal/greenCrystal"], new Rectangle(100, 0, 20, 20), Sounds.en_crystalFall);
+                    break;
+                case EvilCrystal.CrystalColors.Pink:
+                    physicsObject = new HeavyPhysicsObject(this.Position, TFGame.Atlas["enemies/crystal/prismCrystal"], new Rectangle(100, 0, 20, 20), Sounds.en_crystalFall);
+                    break;
+                default:
+                    physicsObject = new HeavyPhysicsObject(this.Position, TFGame.Atlas["enemies/crystal/crystal"], new Rectangle(100, 0, 20, 20), Sounds.en_crystalFall);
+                    break;
+            }
+            physicsObject.Speed = Vector2.Zero;
+            this.Level.Add<HeavyPhysicsObject>(physicsObject);
+        }
+
+        public enum CrystalColors
+        {
+            Red,
+            Blue,
+            Green,
+            Pink,
+        }
+    }
+}

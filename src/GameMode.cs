@@ -1,0 +1,11 @@
+using Microsoft.Xna.Framework;
+using Monocle;
+
+namespace TowerFall
+{
+	public enum GameMode
+	{
+		Quest,
+		Versus
+	}
+}

@@ -1,0 +1,82 @@
+using Microsoft.Xna.Framework;
+using Monocle;
+using System;
+using System.Collections.Generic;
+using System.Collections;
+
+namespace TowerFall
+{
+    public class TowerForgeRevealSequence : Entity
+    {
+        private float fadeAlpha;
+        public bool Finished { get; private set; }
+
+        public TowerForgeRevealSequence()
+            : base(3)
+        {
+            this.Depth = -10000;
+            this.Add((Component) new Monocle.Coroutine(this.Sequence()));
+        }
+
+        private IEnumerator Sequence()
+        {
+            Level level = this.Scene as Level;
+            Music.Stop();
+            yield return (object) 120;
+            Monocle.Tween t = Monocle.Tween.Create(Tween.TweenMode.Oneshot, (Ease.Easer) null, 20, true);
+            t.OnUpdate = (Action<Tween>) (tween => this.fadeAlpha = tween.Eased);
+            this.Add((Component) t);
+            yield return (object) 20;
+            level.Frozen = true;
+            MapRenderer map = new MapRenderer(false);
+            map.Offset = new Vector2(160f, 120f);
+            map.Origin = MapScene.ClampCamera(GameData.VersusTowers[7].Theme.MapPosition);
+            this.Add((Component) map);
+            Sounds.sfx_unlockTowerForge.Play(160f, 1f);
+            t = Monocle.Tween.Create(Tween.TweenMode.Oneshot, (Ease.Easer) null, 20, true);
+            t.OnUpdate = (Action<Tween>) (tween => this.fadeAlpha = 1f - tween.Eased);
+            this.Add((Component) t);
+            yield return (object) 20;
+            t = Monocle.Tween.Create(Tween.TweenMode.Oneshot, Ease.SineInOut, 120, true);
+            t.OnUpdate = (Action<Tween>) (tween => map.Origin = Vector2.Lerp(MapScene.ClampCamera(GameData.VersusTowers[7].Theme.MapPosition), MapScene.ClampCamera(GameData.VersusTowers[10].Theme.MapPosition), tween.Eased));
+            this.Add((Component) t);
+            yield return (object) 180;
+            map.Shake(60);
+            MenuInput.RumbleAll(0.5f, 60);
+            yield return (object) 120;
+            map.Shake(20);
+            MenuInput.RumbleAll(1f, 20);
+            map.RevealTowerForge();
+            yield return (object) 100;
+            map.Shake(60);
+            MenuInput.RumbleAll(1f, 60);
+            yield return (object) 110;
+            UnlockTowerIcon tower = new UnlockTowerIcon(10, map, 3);
+            tower.Position = new Vector2(160f, 100f);
+            this.Scene.Add<UnlockTowerIcon>(tower);
+            while (!tower.Finished)
+                yield return (object) 0;
+            yield return (object) 180;
+            t = Monocle.Tween.Create(Tween.TweenMode.Oneshot, (Ease.Easer) null, 20, true);
+            t.OnUpdate = (Action<Tween>) (tween => this.fadeAlpha = tween.Eased);
+            this.Add((Component) t);
+            yield return (object) 20;
+            level.Frozen = false;
+            this.Remove((Component) map);
+            t = Monocle.Tween.Create(Tween.TweenMode.Oneshot, (Ease.Easer) null, 20, true);
+            t.OnUpdate = (Action<Tween>) (tween => this.fadeAlpha = 1f - tween.Eased);
+            this.Add((Component) t);
+            yield return (object) 30;
+            this.Finished = true;
+            this.RemoveSelf();
+        }
+
+        public override void Render()
+        {
+            base.Render();
+            if ((double) this.fadeAlpha <= 0.0)
+                return;
+            Draw.Rect(0.0f, 0.0f, 320f, 240f, Color.Black * this.fadeAlpha);
+        }
+    }
+}
