@@ -26,7 +26,7 @@ namespace TowerFall
 		public AppearPlatform(Vector2 position, int width, int height, bool startOn)
 			: base(position, width, height, false)
 		{
-			Add(tiles = Solid.TileRect(Game.Atlas["appearingTiles"], width, height));
+			Add(tiles = Solid.TileRect(TFGame.Atlas["appearingTiles"], width, height));
 			startAt = Position;
 			sine = new SineWave(90);
 			sine.Randomize();

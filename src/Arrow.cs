@@ -90,7 +90,11 @@ namespace TowerFall
 			Falling,
 			Stuck,
 			LayingOnGround,
-			Buried
+			Buried,
+
+			// Order marks for range checks: every state from Stuck on is out of flight.
+			OnGround = Stuck,
+			Gone = Stuck
 		}
 
 		public static void EnforceLimit(Level level)

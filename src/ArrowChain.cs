@@ -22,7 +22,7 @@ namespace TowerFall
         {
             this.targetHeight = height;
             this.canvas = new Canvas(10, (int)this.Height);
-            this.chainTex = Game.Atlas["arrowChain"];
+            this.chainTex = TFGame.Atlas["arrowChain"];
             this.image = new Image(this.canvas);
             this.image.Origin.X = 5f;
             base.Add(this.image);

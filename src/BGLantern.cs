@@ -18,9 +18,8 @@ namespace TowerFall
 		{
 			LayerIndex = -3;
 			Collider = new Hitbox(10, 10, -5, -5);
-			Tag(GameTags.Crushable);
 
-			Image lantern = new Image(Game.Atlas["bg/lantern"]);
+			Image lantern = new Image(TFGame.Atlas["bg/lantern"]);
 			lantern.Origin.X = lantern.Width / 2;
 			Add(lantern);
 

@@ -34,7 +34,7 @@ namespace TowerFall
 		{
 			base.Added();
 			int w = Level.Session.MatchSettings.LevelSystem.Theme.Wind;
-			partDir = defaultPartDir = -MathHelper.PiOver2 + (w * 60) * Calc.ToRad;
+			partDir = defaultPartDir = -MathHelper.PiOver2 + (w * 60) * Calc.DEG_TO_RAD;
 			if (Level.Session.MatchSettings.LevelSystem.Theme.Lanterns == TowerTheme.LanternTypes.MoonstoneCrystal)
 			{
 				Scene.Add(new BGCrystal(Position + new Vector2(0, 5)));
@@ -55,7 +55,7 @@ namespace TowerFall
 			if (LightVisible)
 			{
 				if (partDir != -MathHelper.PiOver2)
-					partDir += MathHelper.Clamp(Calc.AngleDiff(partDir, defaultPartDir), -Calc.ToRad * 2f, Calc.ToRad * 2f) * Engine.TimeMult;
+					partDir += MathHelper.Clamp(Calc.AngleDiff(partDir, defaultPartDir), -Calc.DEG_TO_RAD * 2f, Calc.DEG_TO_RAD * 2f) * Engine.TimeMult;
 
 				Entity e;
 				e = CollideFirst(GameTags.Player);

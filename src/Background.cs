@@ -10,7 +10,7 @@ using Microsoft.Xna.Framework.Graphics;
 
 namespace TowerFall
 {
-	public class Background : Layer
+	public class Background : Monocle.Layer
 	{
 		private Level level;
 		private List<BGElement> elements;

@@ -101,7 +101,7 @@ namespace TowerFall
 			{
 				Flash();
 				broken = true;
-				Add(new Coroutine(Brambles.CreateBrambles(base.Level, Position + Vector2.UnitX * 3f * (float)Math.Sign(speed.X), -1, new Action(RemoveSelf), 2, true)));
+				Add(new Coroutine(Brambles.CreateBrambles(base.Level, Position + Vector2.UnitX * 3f * (float)Math.Sign(speed.X), -1, new Action(RemoveSelf), 2)));
 			}
 		}
 
@@ -111,7 +111,7 @@ namespace TowerFall
 			{
 				Flash();
 				broken = true;
-				Add(new Coroutine(Brambles.CreateBrambles(base.Level, Position + Vector2.UnitY * 3f, -1, new Action(RemoveSelf), 2, true)));
+				Add(new Coroutine(Brambles.CreateBrambles(base.Level, Position + Vector2.UnitY * 3f, -1, new Action(RemoveSelf), 2)));
 			}
 		}
 

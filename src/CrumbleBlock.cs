@@ -216,7 +216,7 @@ namespace TowerFall
                 {
                     var pos = Position + new Vector2(x, y) + Vector2.One * Calc.Range(Calc.Random, -3, 6);
                     var dir = explodeNormal;
-                    dir = dir.Rotate(Calc.Range(Calc.Random, -(float)Math.PI / 9, (float)Math.PI * 2 / 9));
+                    dir = Calc.Rotate(dir, Calc.Range(Calc.Random, -(float)Math.PI / 9, (float)Math.PI * 2 / 9));
                     Level.Add(new BombParticle(pos, dir, BombParticle.Type.CrumbleBlock));
                 }
             }

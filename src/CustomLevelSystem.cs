@@ -105,7 +105,7 @@ namespace TowerFall
 			// All custom data objects are parsed before any texture or sound is built, because the
 			// steps below read their Data strings.
 			icon = TowerMapData.BuildIcon(Calc.ChildText(xml["icon"], "data"), Theme.TowerType);
-			Texture texture = new Texture(icon);
+			Monocle.Texture texture = new Monocle.Texture(icon);
 			Theme.Icon = new Subtexture(texture);
 			if (Theme.Tileset == "Custom")
 				customTileset = CustomData.StringToTexture(customTilesetData.Data);

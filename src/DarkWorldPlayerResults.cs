@@ -25,7 +25,7 @@ namespace TowerFall
 		bool wonRevives;
 
 		public DarkWorldPlayerResults(DarkWorldSessionState stats, int playerIndex, Vector2 from, Vector2 to)
-			: base(RenderModes.HUD)
+			: base(3)
 		{
 			this.stats = stats;
 			this.playerIndex = playerIndex;

@@ -65,30 +65,45 @@ namespace TowerFall
 
         public int PlayerIndex;
         public uint Kills;
+        // What set the blast off, for the kill stats: a trigger arrow, or a bomb trap.
+        public bool TriggerBomb;
+        public bool BombTrap;
 
         /// <summary>
         /// Returns false, with no blast, for a null level or a point inside any solid other than
         /// moon glass. A moon glass block is told to explode from inside and gets a moon glass
         /// blast, which ignores plusOneKill.
         /// </summary>
-        public static bool Spawn(Level level, Vector2 at, int playerIndex = -1, bool plusOneKill = false)
+        public static bool Spawn(Level level, Vector2 at, int playerIndex = -1, bool plusOneKill = false, bool triggerBomb = false, bool bombTrap = false)
+        {
+            return SpawnGet(level, at, playerIndex, plusOneKill, triggerBomb, bombTrap) != null;
+        }
+
+        /// <summary>
+        /// Spawn that hands back the blast it made, or null where Spawn returns false.
+        /// </summary>
+        public static Explosion SpawnGet(Level level, Vector2 at, int playerIndex = -1, bool plusOneKill = false, bool triggerBomb = false, bool bombTrap = false)
         {
             if (level == null)
-                return false;
+                return null;
 
             var entity = level.CollideFirst(at, GameTags.Solid);
             if (entity)
             {
                 if (!(entity is MoonGlassBlock))
-                    return false;
+                    return null;
                 (entity as MoonGlassBlock).InsideExplode();
             }
 
+            Explosion explosion;
             if (entity)
-                level.Add(Cache.Create<Explosion>().InitInMoonglass(playerIndex, at, entity as MoonGlassBlock));
+                explosion = Cache.Create<Explosion>().InitInMoonglass(playerIndex, at, entity as MoonGlassBlock);
             else
-                level.Add(Cache.Create<Explosion>().Init(playerIndex, at, false, plusOneKill));
-            return true;
+                explosion = Cache.Create<Explosion>().Init(playerIndex, at, false, plusOneKill);
+            explosion.TriggerBomb = triggerBomb;
+            explosion.BombTrap = bombTrap;
+            level.Add(explosion);
+            return explosion;
         }
 
         /// <summary>
@@ -130,6 +145,7 @@ namespace TowerFall
         private Explosion Init(int playerIndex, Vector2 position, bool super, bool plusOneKill)
         {
             Position = position;
+            TriggerBomb = BombTrap = false;
             inMoonglass = null;
             this.super = super;
             // Both hitboxes are square and centred on Position, 150 or 90 units wide.
@@ -151,6 +167,7 @@ namespace TowerFall
         private Explosion InitInMoonglass(int playerIndex, Vector2 position, MoonGlassBlock inBlock)
         {
             Position = position;
+            TriggerBomb = BombTrap = false;
             inMoonglass = inBlock;
             super = false;
             Depth = -40;

@@ -39,7 +39,7 @@ namespace TowerFall
 
 			if (Left == 0f || Right == 320f || Top == 0f || Bottom == 240f)
 			{
-				var list = Level.Layers[(int)Layer.FakeWalls].GetList<FakeWall>();
+				var list = Level.Layers[0].GetList<FakeWall>();
 				var found = new List<FakeWall>();
 				FakeWall fakeWall;
 				if (Left == 0f)

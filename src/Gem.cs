@@ -35,23 +35,22 @@ namespace TowerFall
 		public Gem(Vector2 position)
 			: base(position)
 		{
-			Tag(GameTags.Crushable);
 			EnableTarget(false, 0, Allegiance.Neutral);
 
 			Collider = new Hitbox(18, 24, -9, -12);
 
-			Add(sprite = new SineSprite<int>(Game.Atlas["gems/normal"], 18, 24, 0));
+			Add(sprite = new SineSprite<int>(TFGame.Atlas["gems/normal"], 18, 24, 0));
 			sprite.CurrentFrame = 0;
 			sprite.Add(0, 0.4f, false, 2, 2, 2, 2, 3, 4, 5, 5);
 			sprite.CenterOrigin();
 			sprite.OnAnimationComplete = AnimationComplete;
 			sprite.Amplitude = 0;
 
-			Add(leftImage = new Image(Game.Atlas["gems/normalLeft"]));
+			Add(leftImage = new Image(TFGame.Atlas["gems/normalLeft"]));
 			leftImage.Origin = new Vector2(leftImage.Width, leftImage.Height / 2);
 			leftImage.Visible = false;
 
-			Add(rightImage = new Image(Game.Atlas["gems/normalRight"]));
+			Add(rightImage = new Image(TFGame.Atlas["gems/normalRight"]));
 			rightImage.Origin = new Vector2(0, rightImage.Height / 2);
 			rightImage.Visible = false;
 
@@ -134,7 +133,7 @@ namespace TowerFall
 			}
 		}
 
-		public override void OnArrowHit(Arrow arrow)
+		public override bool OnArrowHit(Arrow arrow)
 		{
 			base.OnArrowHit(arrow);
 
@@ -161,6 +160,10 @@ namespace TowerFall
 			addSpeed = arrow.Speed;
 			hitSine.StartUp();
 			hitMult = 1;
+
+			// The arrow bounces off, so one shot is one hit.
+			arrow.EnterFallMode();
+			return true;
 		}
 
 		private void AnimationComplete(Sprite<int> sprite)

@@ -21,7 +21,7 @@ namespace TowerFall
 		private int delayCounter;
 		private bool removeOnFinish;
 
-		public HUD() : base(Collider.Layers.HUD) { }
+		public HUD() : base(3) { }
 
 		public override void Added()
 		{

@@ -176,7 +176,7 @@ namespace TowerFall
 					case DeathCause.FallingObject: return OrbKills;
 					case DeathCause.Squish: return SquishKills;
 					case DeathCause.Curse: return CursedBowKills;
-					case DeathCause.Countdown: return CountdownKills;
+					case DeathCause.Miasma: return CountdownKills;
 					case DeathCause.Enemy: return EnemyKills;
 					default: throw new Exception("Death Cause not recognized!");
 				}
@@ -195,7 +195,7 @@ namespace TowerFall
 					case DeathCause.FallingObject: OrbKills = value; break;
 					case DeathCause.Squish: SquishKills = value; break;
 					case DeathCause.Curse: CursedBowKills = value; break;
-					case DeathCause.Countdown: CountdownKills = value; break;
+					case DeathCause.Miasma: CountdownKills = value; break;
 					case DeathCause.Enemy: EnemyKills = value; break;
 					default: throw new Exception("Death Cause not recognized!");
 				}

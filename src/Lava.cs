@@ -30,6 +30,8 @@ namespace TowerFall
 
 		public static Rectangle BodyRect;
 		public static string Suffix;
+		public static Subtexture BubbleSubtexture;
+		public static string LavaType;
 		public static Color BodyColor;
 
 		public float Percent

@@ -10,13 +10,13 @@ namespace TowerFall
 	public class LevelLoader : Scene
 	{
 		public Session Session { get; private set; }
-		public XmlDocument XML { get; private set; }
+		public XmlElement XML { get; private set; }
 		public Level Level { get; private set; }
 
 		public LevelLoader(Session session)
 		{
 			Session = session;
-			levelFile = session.MatchSettings.LevelSystem.GetNextRoundLevel(session.MatchSettings, session.RoundIndex);
+			levelFile = session.MatchSettings.LevelSystem.GetNextRoundLevel(session.MatchSettings, session.RoundIndex, out randomSeed);
 			Session.MatchSettings.LevelSystem.Theme.OnLoad();
 			loader = new Coroutine(Coroutine.DoNoFrameSkip(Load()));
 		}
@@ -46,15 +46,13 @@ namespace TowerFall
 
 			yield return 0;
 
-			XML = Calc.LoadXML(levelFile);
+			XML = levelFile;
 			yield return 0;
 
-			Level = new Level(Session, System.IO.Path.GetFileNameWithoutExtension(levelFile), XML);
+			Level = new Level(Session, XML);
 			yield return 0;
 
-			Level.LoadSeed = 0;
-			foreach (char c in levelFile)
-				Level.LoadSeed += c;
+			Level.LoadSeed = randomSeed;
 
 			Calc.Random = new Random(Level.LoadSeed);
 			yield return 0;
@@ -71,36 +69,37 @@ namespace TowerFall
 			yield return 0;
 
 			LevelTiles tiles;
-			Level.Add(tiles = new LevelTiles(XML));
+			bool[,] solids = Calc.GetBitData(XML["Solids"].InnerText, 32, 24);
+			Level.Add(tiles = new LevelTiles(XML, solids));
 			Level.Tiles = tiles;
 			yield return 0;
 
 			LevelBGTiles bg;
-			Level.Add(bg = new LevelBGTiles(XML));
+			Level.Add(bg = new LevelBGTiles(XML, Calc.GetBitData(XML["BG"].InnerText, 32, 24), solids, XML["BGTiles"] != null ? Calc.ReadCSVIntGrid(XML["BGTiles"].InnerText, 32, 24) : new int[0, 0]));
 			Level.BGTiles = bg;
 			yield return 0;
 
 			
-			foreach (XmlElement elem in XML["level"]["Entities"])
+			foreach (XmlElement elem in XML["Entities"])
 			{
 				Level.LoadEntity(elem);
 				yield return 0;
 			}
 
 			// Switch Block control entity?
-			if (XML["level"]["Entities"].GetElementsByTagName("BlueSwitchBlock").Count > 0 ||
-				XML["level"]["Entities"].GetElementsByTagName("RedSwitchBlock").Count > 0)
+			if (XML["Entities"].GetElementsByTagName("BlueSwitchBlock").Count > 0 ||
+				XML["Entities"].GetElementsByTagName("RedSwitchBlock").Count > 0)
 				Level.Add(new SwitchBlockControl(Session));
 			yield return 0;
 
 			// Moon break
-			if (Calc.AttrBool(XML["level"], "CanUnlockMoonstone", false) && SaveData.Instance.Unlocks.ShouldShowMoonBreakSequence)
+			if (Calc.AttrBool(XML, "CanUnlockMoonstone", false) && SaveData.Instance.Unlocks.ShouldShowMoonBreakSequence)
 				Level.Add(new MoonBreakSequence());
 			yield return 0;
 
 
 			// Purple unlock
-			if (Calc.AttrBool(XML["level"], "CanUnlockPurple", false) && SaveData.Instance.Unlocks.ShouldOpenPurpleArcherPortal)
+			if (Calc.AttrBool(XML, "CanUnlockPurple", false) && SaveData.Instance.Unlocks.ShouldOpenPurpleArcherPortal)
 				Level.Add(new PurpleArcherUnlockSequence());
 			else if (Session.MatchSettings.Variants.DarkPortals)
 				Level.Add(new DarkPortalsVariantSequence());
@@ -116,7 +115,8 @@ namespace TowerFall
 			Engine.Instance.Scene = Level;
 		}
 
-		private string levelFile;
+		private XmlElement levelFile;
+		private int randomSeed;
 		private Coroutine loader;
 	}
 }

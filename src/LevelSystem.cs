@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Xml;
 using Monocle;
 using Microsoft.Xna.Framework;
 
@@ -11,8 +12,82 @@ namespace TowerFall
 		public Point ID { get; protected set; }
 		public TowerTheme Theme { get; protected set; }
 		public bool ShowControls { get; protected set; }
+		public bool ShowTriggerControls { get; protected set; }
 
-		public abstract string GetNextRoundLevel(MatchSettings matchSettings, int roundIndex);
+		public abstract XmlElement GetNextRoundLevel(MatchSettings matchSettings, int roundIndex, out int randomSeed);
+
+		public virtual bool Procedural
+		{
+			get { return false; }
+		}
+
+		public virtual bool CustomTower
+		{
+			get { return false; }
+		}
+
+		public VersusTowerData GetVerusTowerData()
+		{
+			VersusLevelSystem versus = this as VersusLevelSystem;
+			return versus != null ? versus.VersusTowerData : null;
+		}
+
+		/// <summary>
+		/// Towers without their own treasure set draw from every pickup.
+		/// </summary>
+		public virtual TreasureSpawner GetTreasureSpawner(Session session)
+		{
+			return new TreasureSpawner(session, TreasureSpawner.FullTreasureMask, TreasureSpawner.DEFAULT_ARROW_CHANCE, false);
+		}
+
+		public virtual Background GetBackground(Level level)
+		{
+			return Theme.BackgroundData != null ? new Background(level, Theme.BackgroundData) : null;
+		}
+
+		public virtual Background GetForeground(Level level)
+		{
+			return Theme.ForegroundData != null ? new Background(level, Theme.ForegroundData) : null;
+		}
+
+		public virtual TilesetData GetTileset()
+		{
+			return GameData.Tilesets[Theme.Tileset];
+		}
+
+		public virtual TilesetData GetBGTileset()
+		{
+			return GameData.Tilesets[Theme.BGTileset];
+		}
+
+		public virtual void PlayVersusMusic(bool overtime)
+		{
+			if (!overtime)
+				Music.Play(Theme.Music);
+			else if (Theme.World == TowerTheme.Worlds.Dark)
+				Music.Play("DarkBoss");
+			else
+				Music.Play("Boss");
+		}
+
+		public virtual void StopVersusMusic()
+		{
+			Music.Stop();
+		}
+
+		/// <summary>
+		/// Music follows the master volume by itself; only towers with their own track override this.
+		/// </summary>
+		public virtual void OnMusicVolumeChange()
+		{
+		}
+
+		/// <summary>
+		/// Built-in towers load nothing of their own; custom towers free their textures and sounds.
+		/// </summary>
+		public virtual void Dispose()
+		{
+		}
 
         public static readonly float[][] ChestChances = new float[][]
         {
@@ -56,7 +131,7 @@ namespace TowerFall
             List<TreasureChest> list = new List<TreasureChest>();
             if (matchSettings.Variants.NoTreasure)
                 return list;
-            List<Pickups> exclusions = matchSettings.Variants.GetItemExclusions();
+            List<Pickups> exclusions = matchSettings.Variants.GetItemExclusions(CustomTower);
             Calc.PushRandom();
             if (matchSettings.Variants.BombChests)
             {

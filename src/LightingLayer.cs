@@ -100,7 +100,7 @@ namespace TowerFall
 			// With radius 20 and sine 0 the scale is 1. With sine 1 it is (20 + 8) / 20 = 1.4.
 			float scale = (radius + (radius * LIGHT_SINE * sine)) / 20f;
 
-			Draw.SpriteBatch.Draw(Light.Texture2D, position.Floor(), Light.Rect, color, 0, lightOrigin, scale, SpriteEffects.None, 0);
+			Draw.SpriteBatch.Draw(Light.Texture2D, Calc.Floor(position), Light.Rect, color, 0, lightOrigin, scale, SpriteEffects.None, 0);
 		}
 
 		private void RenderLightCanvas()

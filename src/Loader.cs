@@ -32,5 +32,17 @@ namespace TowerFall {
 			};
 			this.Add(tween);
 		}
+
+		public override void TweenIn() {
+		}
+
+		protected override void OnSelect() {
+		}
+
+		protected override void OnDeselect() {
+		}
+
+		protected override void OnConfirm() {
+		}
 	}
 }

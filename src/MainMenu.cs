@@ -440,10 +440,10 @@ namespace TowerFall
 			BackState = MenuState.PressStart;
 			TweenBGCameraToY(0);
 
-            GamePad.SetLightBarEXT(PlayerIndex.One, new Microsoft.Xna.Framework.Color(0, 0, 1));
-            GamePad.SetLightBarEXT(PlayerIndex.Two, new Microsoft.Xna.Framework.Color(1, 0, 0));
-            GamePad.SetLightBarEXT(PlayerIndex.Three, new Microsoft.Xna.Framework.Color(0, 1, 0));
-            GamePad.SetLightBarEXT(PlayerIndex.Four, new Microsoft.Xna.Framework.Color(2, 0, 1));
+            FNAExtensions.SetLightBarEXT(PlayerIndex.One, new Microsoft.Xna.Framework.Color(0, 0, 1));
+            FNAExtensions.SetLightBarEXT(PlayerIndex.Two, new Microsoft.Xna.Framework.Color(1, 0, 0));
+            FNAExtensions.SetLightBarEXT(PlayerIndex.Three, new Microsoft.Xna.Framework.Color(0, 1, 0));
+            FNAExtensions.SetLightBarEXT(PlayerIndex.Four, new Microsoft.Xna.Framework.Color(2, 0, 1));
 		}
 
 		public void DestroyPressStart()

@@ -24,6 +24,7 @@ namespace TowerFall
 		public bool ShowTips = true;
 		public ReplayModes ReplayMode = ReplayModes.UseGPU;
 		public bool CanSkipReplays = true;
+		public bool HeadHuntersCanEndEarly = true;
 		public bool ShowInputDuringReplays = false;
 		public bool RemoveSlowMotionWaveEffect = false;
 		public bool RemoveScrollEffects = false;

@@ -7,7 +7,7 @@ using System.IO;
 
 namespace TowerFall
 {
-	public class Player : Actor
+	public partial class Player : Actor
 	{
 		public enum PlayerStates { Normal, LedgeGrab, Ducking, Dodging, Dying, Frozen };
 		public enum HatStates { NoHat, Normal, Crown };

@@ -13,6 +13,7 @@ namespace TowerFall
 		public bool Shield;
 		public bool Wings;
 		public bool Invisible;
+		public bool SpeedBoots;
 
 		public PlayerInventory(bool shield, bool wings, bool invisible, ArrowList arrows)
 		{
@@ -24,6 +25,7 @@ namespace TowerFall
 		
 		public PlayerInventory(Player player) : this(player.HasShield, player.HasWings, player.Invisible, player.Arrows)
 		{
+			SpeedBoots = player.HasSpeedBoots;
 		}
 
 		public PlayerInventory(ArrowList arrows) : this(false, false, false, arrows)
@@ -32,6 +34,16 @@ namespace TowerFall
 
 		public PlayerInventory(TrialsLevelData trialData) : this(false, false, false, new ArrowList(trialData.Arrows, ArrowTypes.Normal))
 		{
+		}
+
+		/// <summary>
+		/// A copy with its own arrow list, so filling one inventory leaves the other untouched.
+		/// </summary>
+		public PlayerInventory Clone()
+		{
+			PlayerInventory clone = new PlayerInventory(Shield, Wings, Invisible, new ArrowList(Arrows));
+			clone.SpeedBoots = SpeedBoots;
+			return clone;
 		}
 	}
 }

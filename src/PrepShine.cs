@@ -24,7 +24,7 @@ namespace TowerFall
 			: base(false, false)
 		{
 			Position = position;
-			subtexture = Game.Atlas["prepShine"];
+			subtexture = TFGame.Atlas["prepShine"];
 			tween = new Tween(Tween.TweenMode.Persist, Ease.CubeIn, 1);
 		}
 		

@@ -32,9 +32,13 @@ namespace TowerFall
 
 	public class ReplayFrame
 	{
-		public Color[] Data;
+		public Color[] CPUData;
+		public RenderTarget2D GPUData;
 		public float TimeRate;
 		public float FrameIndex;
+		// Real time since the frame recorded before it, for playback at the recorded pace.
+		public long TicksSinceLastFrame;
+		public float TimeSinceLastFrame;
 
 		public List<SFXPlayData> SFXPlayed;
 		public List<SFX> SFXStopped;
@@ -44,11 +48,28 @@ namespace TowerFall
 
 		public InputState[] Input;
 
-		public void Record(float frameIndex)
+		public void Record(float frameIndex, long ticksSinceLastFrame)
 		{
-			if (Data == null)
-				Data = new Color[Level.WIDTH * Level.HEIGHT];
-			Engine.Instance.Screen.RenderTarget.GetData<Color>(Data);
+			if (SaveData.Instance.Options.ReplayMode == Options.ReplayModes.UseGPU)
+			{
+				// Copies the screen into the frame's own target, then draws on to the screen again.
+				GraphicsDevice device = Engine.Instance.GraphicsDevice;
+				if (GPUData == null)
+					GPUData = new RenderTarget2D(device, Level.WIDTH, Level.HEIGHT);
+				device.SetRenderTarget(GPUData);
+				Draw.SpriteBatch.Begin(SpriteSortMode.Deferred, BlendState.Opaque, SamplerState.PointClamp, DepthStencilState.None, RasterizerState.CullNone);
+				Draw.SpriteBatch.Draw(Engine.Instance.Screen.RenderTarget, Vector2.Zero, Color.White);
+				Draw.SpriteBatch.End();
+				device.SetRenderTarget(Engine.Instance.Screen.RenderTarget);
+			}
+			else
+			{
+				if (CPUData == null)
+					CPUData = new Color[Level.WIDTH * Level.HEIGHT];
+				Engine.Instance.Screen.RenderTarget.GetData<Color>(CPUData);
+			}
+			TicksSinceLastFrame = ticksSinceLastFrame;
+			TimeSinceLastFrame = (float)((double)ticksSinceLastFrame / System.TimeSpan.TicksPerSecond);
 			TimeRate = Engine.TimeMult;
 			FrameIndex = frameIndex;
 			ScreenOffset = Engine.Instance.Screen.Offset;
@@ -93,6 +114,7 @@ namespace TowerFall
 		List<ReplayFrame> frames;
 		float frameIndex;
 		float timeCounter;
+		long ticksCounter;
 		bool recordFrame;
 
 		public ReplayRecorder(Level level)
@@ -106,6 +128,8 @@ namespace TowerFall
 		{
 			// A frame becomes due each time the accumulated rate passes 1, so at a rate of 0.5
 			// only every second update records, while frameIndex advances by the time multiplier.
+			// Each update is one fixed step of real time, whatever the game's time rate.
+			ticksCounter += TFGame.FrameTime.Ticks;
 			timeCounter += Engine.TimeRate;
 			if (timeCounter >= 1f)
 			{
@@ -139,7 +163,8 @@ namespace TowerFall
 			else
 				frame = new ReplayFrame();
 
-			frame.Record(frameIndex);
+			frame.Record(frameIndex, ticksCounter);
+			ticksCounter = 0;
 			frames.Add(frame);
 
 			Audio.ClearLists();
@@ -160,6 +185,18 @@ namespace TowerFall
 				replayFrameCache.AddRange(frames);
 				frames = null;
 			}
+		}
+
+		/// <summary>
+		/// Drops the recycled frames (and frees their render targets), so frames made for one
+		/// replay mode are not reused in another.
+		/// </summary>
+		public static void ClearFrameCache()
+		{
+			foreach (ReplayFrame frame in replayFrameCache)
+				if (frame.GPUData != null)
+					frame.GPUData.Dispose();
+			replayFrameCache.Clear();
 		}
 
 		static List<ReplayFrame> replayFrameCache = new List<ReplayFrame>();

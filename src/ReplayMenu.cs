@@ -111,7 +111,7 @@ namespace TowerFall
             base.Render();
 
             // The path is drawn at double size just above and left of the list.
-            Draw.TextJustify(Game.Font, currentDraw, Position + new Vector2(-20f, -15f), Color.White, 2f, new Vector2(0, 0.5f));
+            Draw.TextJustify(TFGame.Font, currentDraw, Position + new Vector2(-20f, -15f), Color.White, 2f, new Vector2(0, 0.5f));
 
             for (int i = scrollIndex; i < entries.Count && i < scrollIndex + SCREEN_MAX; i++)
             {
@@ -155,7 +155,7 @@ namespace TowerFall
             {
                 Color color = selected ? SelectedColor : NotSelectedColor;
                 // Rows are 8 pixels apart, counted from the top of the visible window.
-                Draw.TextJustify(Game.Font, DrawName, position + new Vector2(0f, 8 * yIndex), color, new Vector2(0, 0.5f));
+                Draw.TextJustify(TFGame.Font, DrawName, position + new Vector2(0f, 8 * yIndex), color, new Vector2(0, 0.5f));
             }
         }
     }

@@ -130,7 +130,7 @@ namespace TowerFall
                 this.portrait.StartJoined();
             if (this.archerType == ArcherData.ArcherTypes.Alt)
                 this.altEase = 1f;
-            GamePad.SetLightBarEXT((PlayerIndex)playerIndex, this.portrait.ArcherData.LightbarColor);
+            FNAExtensions.SetLightBarEXT((PlayerIndex)playerIndex, this.portrait.ArcherData.LightbarColor);
             this.rightArrow.Color = this.leftArrow.Color = Color.Lerp(ArcherData.Archers[this.CharacterIndex].ColorB, Color.White, 0.5f);
             this.darkWorldAlphaSine = new SineWave(120, 0f);
             this.Add(this.darkWorldAlphaSine);
@@ -145,7 +145,7 @@ namespace TowerFall
             if (characterIndex != this.CharacterIndex)
             {
                 this.portrait.SetCharacter(this.CharacterIndex, this.archerType, -1);
-                GamePad.SetLightBarEXT((PlayerIndex)this.playerIndex, this.portrait.ArcherData.LightbarColor);
+                FNAExtensions.SetLightBarEXT((PlayerIndex)this.playerIndex, this.portrait.ArcherData.LightbarColor);
                 this.rightArrow.Color = this.leftArrow.Color = Color.Lerp(ArcherData.Archers[this.CharacterIndex].ColorB, Color.White, 0.5f);
             }
         }
@@ -159,7 +159,7 @@ namespace TowerFall
             if (characterIndex != this.CharacterIndex)
             {
                 this.portrait.SetCharacter(this.CharacterIndex, this.archerType, 1);
-                GamePad.SetLightBarEXT((PlayerIndex)this.playerIndex, this.portrait.ArcherData.LightbarColor);
+                FNAExtensions.SetLightBarEXT((PlayerIndex)this.playerIndex, this.portrait.ArcherData.LightbarColor);
                 this.rightArrow.Color = this.leftArrow.Color = Color.Lerp(ArcherData.Archers[this.CharacterIndex].ColorB, Color.White, 0.5f);
             }
         }
@@ -344,7 +344,7 @@ namespace TowerFall
                 else
                     this.archerType = ArcherData.ArcherTypes.Normal;
                 this.portrait.SetCharacter(this.CharacterIndex, this.archerType, 1);
-                GamePad.SetLightBarEXT((PlayerIndex)this.playerIndex, this.portrait.ArcherData.LightbarColor);
+                FNAExtensions.SetLightBarEXT((PlayerIndex)this.playerIndex, this.portrait.ArcherData.LightbarColor);
             }
             else if (this.input.MenuConfirmOrStart && !TFGame.CharacterTaken(this.CharacterIndex) && TFGame.PlayerAmount < this.MaxPlayers)
             {
@@ -365,7 +365,7 @@ namespace TowerFall
                 {
                     this.archerType = ArcherData.ArcherTypes.Secret;
                     this.portrait.SetCharacter(this.CharacterIndex, this.archerType, 1);
-                    GamePad.SetLightBarEXT((PlayerIndex)this.playerIndex, this.portrait.ArcherData.LightbarColor);
+                    FNAExtensions.SetLightBarEXT((PlayerIndex)this.playerIndex, this.portrait.ArcherData.LightbarColor);
                 }
                 this.portrait.Join(false);
                 TFGame.Players[this.playerIndex] = true;
@@ -404,7 +404,7 @@ namespace TowerFall
                 {
                     TFGame.AltSelect[this.playerIndex] = (this.archerType = ArcherData.ArcherTypes.Normal);
                     this.portrait.SetCharacter(TFGame.Characters[this.playerIndex], this.archerType, 1);
-                    GamePad.SetLightBarEXT((PlayerIndex)this.playerIndex, this.portrait.ArcherData.LightbarColor);
+                    FNAExtensions.SetLightBarEXT((PlayerIndex)this.playerIndex, this.portrait.ArcherData.LightbarColor);
                 }
                 TFGame.Players[this.playerIndex] = false;
                 if (TFGame.PlayerInputs[this.playerIndex] != null)

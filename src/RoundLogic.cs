@@ -136,6 +136,7 @@ namespace TowerFall
 		public virtual void OnUpdate()
 		{
 			SaveData.Instance.Stats.TimePlayed += Engine.DeltaTicks;
+			Session.SongTimer += Engine.DeltaTicks;
 			if (RoundStarted)
 			{
 				Time += Engine.DeltaTicks;
@@ -366,6 +367,37 @@ namespace TowerFall
 		public bool FFACheckForAllButOneDead()
 		{
 			return Session.CurrentLevel.LivingPlayers <= 1;
+		}
+
+		/// <summary>
+		/// Checks if only one player remains alive.
+		/// </summary>
+		public bool CheckForAllButOneDead()
+		{
+			// Without teams this is true with one or zero living players. With teams, the first
+			// living player's allegiance is kept and any living player of another allegiance makes
+			// it false, so it is also true when nobody is alive. Every entry in Players is cast to
+			// Player and dereferenced.
+			if (!Session.MatchSettings.TeamMode)
+				return Session.CurrentLevel.LivingPlayers <= 1;
+
+			Allegiance team = Allegiance.Neutral;
+			bool canEnd = true;
+			for (int i = 0; i < Session.CurrentLevel.Players.Count; i++)
+			{
+				Player player = Session.CurrentLevel.Players[i] as Player;
+				if (!player.Dead)
+				{
+					if (team == Allegiance.Neutral)
+						team = player.Allegiance;
+					else if (player.Allegiance != team)
+					{
+						canEnd = false;
+						break;
+					}
+				}
+			}
+			return canEnd;
 		}
 
 		public bool TeamCheckForRoundOver(out Allegiance surviving)

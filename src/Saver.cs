@@ -35,7 +35,7 @@ namespace TowerFall
 		private Action onComplete;
 
 		public Saver(bool menu = false, Action onComplete = null)
-			: base(new Vector2(280, 200), menu? Layers.PauseMenu : Layers.HUD)
+			: base(new Vector2(280, 200), menu ? 0 : 3)
 		{
 			Depth = -2000000;
 			this.onComplete = onComplete;

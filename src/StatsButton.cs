@@ -29,12 +29,12 @@ namespace TowerFall
 			this.menuAction = menuAction;
 			tweenTo = targetPosition = position;
 
-			image = new Sprite<int>(Game.Atlas["tome"], 17, 18);
+			image = new Sprite<int>(TFGame.Atlas["tome"], 17, 18);
 			image.CenterOrigin();
 			image.Scale = Vector2.One * 3f;
 			Add(image);
 
-			title = new OutlineText(Game.Font, "STATS", new Vector2(0f, 30f), Text.HorizontalAlign.Center, Text.VerticalAlign.Center);
+			title = new OutlineText(TFGame.Font, "STATS", new Vector2(0f, 30f), Text.HorizontalAlign.Center, Text.VerticalAlign.Center);
 			title.Color = Color.White;
 			title.Scale = Vector2.One * 2f;
 			Add(title);

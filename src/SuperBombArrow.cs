@@ -108,7 +108,7 @@ namespace TowerFall
 					&& !Level.Session.MatchSettings.IsFriendly((BuriedIn.Entity as PlayerCorpse).PlayerIndex, PlayerIndex);
 				// Explode 10 units behind the arrow's facing, floored to whole pixels. If
 				// SpawnSuper reports failure there, it retries at the arrow's exact position.
-				Vector2 spawn = (Position + Calc.AngleToVector(Direction + (float)Math.PI, 10f)).Floor();
+				Vector2 spawn = Calc.Floor(Position + Calc.AngleToVector(Direction + (float)Math.PI, 10f));
 
 				if (!Explosion.SpawnSuper(Level, spawn, PlayerIndex, exploded))
 					Explosion.SpawnSuper(Level, Position, PlayerIndex, exploded);

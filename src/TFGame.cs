@@ -34,6 +34,10 @@ namespace TowerFall
 		public static bool[] CoOpCrowns = new bool[4];
 		public static ArcherData.ArcherTypes[] AltSelect = new ArcherData.ArcherTypes[4];
 
+		public const int GameWidth = 320;
+		public const int GameHeight = 240;
+		public const int MaxPlayers = 4;
+
 		public const int DEPTH_FLOAT_TEXT = -1000;
 		public const int DEPTH_MIASMA = -600;
 		public const int DEPTH_LAVA = -500;
@@ -223,8 +227,8 @@ namespace TowerFall
 			if (GameData.DarkWorldDLC)
 				OpenSansFont = Content.Load<SpriteFont>("Misc/OpenSans");
 			// Assign Draw stuff
-			Draw.Particle = Atlas["particle"];
-			Draw.Pixel = new Subtexture(Draw.Particle, 0, 0, 1, 1);
+			Monocle.Draw.Particle = Atlas["particle"];
+			Monocle.Draw.Pixel = new Subtexture(Monocle.Draw.Particle, 0, 0, 1, 1);
 			Screen.LeftImage = Atlas["aspectBarLeft"];
 			Screen.RightImage = Atlas["aspectBarRight"];
 		}

@@ -8,6 +8,8 @@ namespace TowerFall
 	{
 		private Image image;
 
+		private ArrowCushion arrows;
+
 		private Vector2 speed;
 
 		private Vector2 startPosition;
@@ -19,14 +21,10 @@ namespace TowerFall
 			this.startPosition = position;
 			base.Collider = new Hitbox(12f, 12f, -6f, -6f);
 			base.EnableTarget(true, 0, Allegiance.Neutral);
-			base.Tag(new GameTags[]
-			{
-				GameTags.TargetableByOrb,
-				GameTags.Platform
-			});
-			this.image = new Image(Game.Atlas["target"], new Rectangle?(new Rectangle(0, 0, 20, 20)));
+			this.image = new Image(TFGame.Atlas["target"], new Rectangle?(new Rectangle(0, 0, 20, 20)));
 			this.image.CenterOrigin();
 			base.Add(this.image);
+			base.Add(this.arrows = new ArrowCushion(false, false));
 		}
 
 		public Target(XmlElement xml) : this(Calc.Position(xml))
@@ -64,11 +62,11 @@ namespace TowerFall
 		/// Every hit bounces the target. Only the first hit clears Seek and moves the clip 20
 		/// pixels right to the hit frame.
 		/// </summary>
-		public override void OnArrowHit(Arrow arrow)
+		public override bool OnArrowHit(Arrow arrow)
 		{
 			this.image.Scale = Vector2.One * 0.8f;
 			this.speed = arrow.Speed * 0.65f;
-			arrow.BuryFollow(this, 4f, false, false);
+			this.arrows.AddArrow(arrow, 4f);
 			if (!this.Hit)
 			{
 				this.Seek = false;
@@ -77,6 +75,7 @@ namespace TowerFall
 				clipRect2.X += 20;
 				this.image.ClipRect = clipRect2;
 			}
+			return true;
 		}
 	}
 }

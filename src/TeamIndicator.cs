@@ -9,8 +9,8 @@ namespace TowerFall
 
 		public TeamIndicator(Allegiance team) : base(false, false)
 		{
-			// Any allegiance other than TeamA gets the team B marker.
-			this.subtexture = ((team == Allegiance.TeamA) ? Game.Atlas["player/teamA"] : Game.Atlas["player/teamB"]);
+			// Any allegiance other than Blue gets the team B marker.
+			this.subtexture = ((team == Allegiance.Blue) ? TFGame.Atlas["player/teamA"] : TFGame.Atlas["player/teamB"]);
 		}
 
 		public override void Render()

@@ -22,7 +22,7 @@ namespace TowerFall
 		
 		public TilesetData(Texture2D texture, AutotileData autotiling)
 		{
-			Texture texture2 = new Texture(texture);
+			Monocle.Texture texture2 = new Monocle.Texture(texture);
 			Texture = new Subtexture(texture2);
 			AutotileData = autotiling;
 		}

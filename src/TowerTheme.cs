@@ -19,12 +19,27 @@ namespace TowerFall
 
         public int Wind;
 
-        public string Lanterns;
+        public enum LanternTypes
+        {
+            CathedralTorch,
+            MoonstoneCrystal
+        }
 
-        public Subtexture Tileset;
-        public Subtexture BGTileset;
-        public AutotileData AutotileData;
-        public AutotileData BGAutotileData;
+        public LanternTypes Lanterns;
+
+        public enum Worlds
+        {
+            Normal,
+            Dark
+        }
+
+        public Worlds World;
+        public MapButton.TowerType TowerType;
+
+        // Ids into GameData.Tilesets and GameData.BGs ("Custom" for a workshop tower's own data).
+        public string Tileset;
+        public string BGTileset;
+        public string BackgroundID;
 
         public XmlElement BackgroundData;
         public XmlElement ForegroundData;
@@ -44,6 +59,14 @@ namespace TowerFall
 
         public Color CrackedBlockColor;
 
+        public TowerTheme()
+        {
+            // The same defaults an element without these children gets.
+            InvisibleOpacities = new float[] { 0.2f, 0.2f, 0.2f, 0.2f, 0.2f, 0.2f, 0.2f, 0.2f, 0.2f };
+            DrillParticleColor = Color.Red;
+            CrackedBlockColor = Calc.HexToColor("4EB1E9");
+        }
+
         public TowerTheme(XmlElement xml)
         {
             Name = Calc.ChildText(xml, "Name");
@@ -53,11 +76,13 @@ namespace TowerFall
             DarknessColor = Calc.Invert(Calc.ChildHexColor(xml, "DarknessColor", Color.Black));
             DarknessOpacity = Calc.ChildFloat(xml, "DarknessOpacity");
             Wind = Calc.ChildInt(xml, "Wind", 0);
-            Lanterns = Calc.ChildText(xml, "Lanterns");
+            Lanterns = Calc.ChildEnum<LanternTypes>(xml, "Lanterns", LanternTypes.CathedralTorch);
+            World = Calc.ChildEnum<Worlds>(xml, "World", Worlds.Normal);
+            TowerType = Calc.ChildEnum<MapButton.TowerType>(xml, "TowerType", MapButton.TowerType.Normal);
 
-            string bg = Calc.ChildText(xml, "Background");
-            BackgroundData = GameData.BGs[bg]["Background"];
-            ForegroundData = GameData.BGs[bg]["Foreground"];
+            BackgroundID = Calc.ChildText(xml, "Background");
+            BackgroundData = GameData.BGs[BackgroundID]["Background"];
+            ForegroundData = GameData.BGs[BackgroundID]["Foreground"];
             
             if (Calc.HasChild(xml, "PlayerInvisibility"))
             {
@@ -82,15 +107,8 @@ namespace TowerFall
             Cold = Calc.ChildBool(xml, "Cold", false);
 			CrackedBlockColor = Calc.ChildHexColor(xml, "CrackedBlockColor", "4EB1E9");
             
-            // Set Tilesets
-            XmlElement ts = GameData.Tilesets[Calc.ChildText(xml, "Tileset")];
-            XmlElement bgts = GameData.Tilesets[Calc.ChildText(xml, "BGTileset")];
-
-            Tileset = TFGame.Atlas[Calc.Attr(ts, "image")];
-            AutotileData = new AutotileData(ts);
-
-            BGTileset = TFGame.Atlas[Calc.Attr(bgts, "image")];
-            BGAutotileData = new AutotileData(bgts);
+            Tileset = Calc.ChildText(xml, "Tileset");
+            BGTileset = Calc.ChildText(xml, "BGTileset");
         }
 
         public void OnLoad()
@@ -101,8 +119,21 @@ namespace TowerFall
             // Set Particle Color
             Particles.DrillArrowDig.Color = DrillParticleColor;
 
-            // Set Fire Colors
-            switch (FireType)
+            SetFireColors(FireType);
+        }
+
+        /// <summary>
+        /// At the end of the final dark-world fight the world turns back to normal: torches and
+        /// lava take the normal fire colours again.
+        /// </summary>
+        public static void EndingSwitchToNormalWorld()
+        {
+            SetFireColors(FireTypes.Normal);
+        }
+
+        private static void SetFireColors(FireTypes fireType)
+        {
+            switch (fireType)
             {
                 case FireTypes.Normal:
                     Particles.BGTorch.Color =

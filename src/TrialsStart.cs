@@ -37,7 +37,7 @@ namespace TowerFall
 
         private IEnumerator SkipSequence()
         {
-            foreach (var ui in Level.Players)
+            foreach (Player ui in Level.Players)
             ui.Indicator.OnIntroStart(false);
             yield return 10;
             session.StartRound();
@@ -131,7 +131,7 @@ namespace TowerFall
             Add(exit);
             yield return exit.Wait();
 
-            foreach (var ui in Level.Players)
+            foreach (Player ui in Level.Players)
                 ui.Indicator.OnIntroStart(false);
 
             session.StartRound();

@@ -80,7 +80,7 @@ namespace TowerFall
 			: base(true, true)
 		{
 			mode = dustMode;
-			origin = origin.Round();
+			origin = Calc.Round(origin);
 			// With ChunkSize 1 there is one piece per pixel, so the grid matches the subtexture's
 			// width and height.
 			data = new PixelData[subtexture.Width / ChunkSize, subtexture.Height / ChunkSize];

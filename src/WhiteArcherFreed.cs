@@ -195,7 +195,7 @@ namespace TowerFall
 			state = States.Shooting;
 
 			// Find targets
-			List<Player> targets = Level.Layers[Layer.Bottom].GetList<Player>();
+			List<Player> targets = Level.Layers[0].GetList<Player>();
 			for (int i = 0; i < targets.Count; i++)
 			{
 				if (WrapMath.WrapLineHit(Level, GameTags.Solid, Position + Player.ArrowOffset, targets[i].Position + Player.ArrowOffset))
@@ -212,7 +212,7 @@ namespace TowerFall
 
 					// Target aim direction
 					float direction = WrapMath.WrapAngle(Position + Player.ArrowOffset, target.Position + Player.ArrowOffset);
-					float aimDirection = Calc.Snap(direction, Calc.ToRad * 45); // Angle towards target, snapped to nearest 45 degree increment
+					float aimDirection = Calc.Snap(direction, Calc.DEG_TO_RAD * 45); // Angle towards target, snapped to nearest 45 degree increment
 
 					// Aim
 					archerData.SFX.Aim.Play(X, 1f);

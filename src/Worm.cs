@@ -171,7 +171,7 @@ namespace TowerFall
 
 				yield return 10;
 
-				Add(new Coroutine(Brambles.CreateBrambles(Level, Position + stickDir * 6f)));
+				Add(new Coroutine(Brambles.CreateBrambles(Level, Position + stickDir * 6f, -1, null)));
 
 				yield return 50;
 

@@ -37,6 +37,15 @@ namespace TowerFall
 			XGamepad = MInput.XGamepads[xGamepadID];
 		}
 
+		/// <summary>
+		/// Refreshes which pads are attached, so the first AssignInputs sees the pads present at
+		/// start-up.
+		/// </summary>
+		public static void Init()
+		{
+			MInput.UpdateJoysticks();
+		}
+
 		public MInput.XGamepadData XGamepad;
 		public int XGamepadIndex;
 

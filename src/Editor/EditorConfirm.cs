@@ -13,7 +13,7 @@ namespace TowerFall.Editor
 		public EditorConfirm(EditorScene editor, string title)
 		{
 			this.editor = editor;
-			this.SetLayer(0, new Layer());
+			this.SetLayer(0, new Monocle.Layer());
 			this.Add(new EditorConfirmTitle(title));
 		}
 

@@ -4,7 +4,7 @@ using Microsoft.Xna.Framework;
 
 namespace TowerFall.Editor
 {
-    public class EditorLevelLayer : Layer
+    public class EditorLevelLayer : Monocle.Layer
     {
         private RenderTarget2D canvas;
 

@@ -81,7 +81,7 @@ namespace TowerFall.Editor {
         public EditorScene(Tower tower)
             : base() {
             this.SetLayer(-1, LevelLayer = new EditorLevelLayer());
-            this.SetLayer(0, new Layer());
+            this.SetLayer(0, new Monocle.Layer());
             if (tower == null) {
                 if (Tower == null) {
                     Tower = new Tower();

@@ -28,7 +28,7 @@ namespace TowerFall.Editor
 
         public EditorSubmit()
         {
-            SetLayer(0, new Layer());
+            SetLayer(0, new Monocle.Layer());
             tags = new List<SubmitTag>();
         }
 

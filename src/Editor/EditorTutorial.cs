@@ -5,7 +5,7 @@ namespace TowerFall.Editor
 {
 	public class EditorTutorial : EditorUI
 	{
-		public EditorTutorial() : base(new Vector2(155, 510))
+		public EditorTutorial() : base(new Vector2(155, 510), 0, 0)
 		{
 		}
 

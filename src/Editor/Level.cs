@@ -145,7 +145,7 @@ namespace TowerFall.Editor
             return info;
         }
 
-        public Texture GetPreviewTexture()
+        public Monocle.Texture GetPreviewTexture()
         {
             Color[] data = new Color[32 * 24];
             for (int x = 0; x < 32; x++)
@@ -162,7 +162,7 @@ namespace TowerFall.Editor
             }
             Texture2D tex2d = new Texture2D(Engine.Instance.GraphicsDevice, 32, 24);
             tex2d.SetData(data);
-            return new Texture(tex2d);
+            return new Monocle.Texture(tex2d);
         }
     }
 }

@@ -57,7 +57,7 @@ namespace TowerFall.Editor
 		{
 			Editor = editor;
 
-			SetLayer(0, new Layer());
+			SetLayer(0, new Monocle.Layer());
 
 			oldMusicVolume = Music.MasterVolume;
 			Music.MasterVolume *= MUSIC_DUCK;

@@ -21,7 +21,7 @@ namespace TowerFall.Editor
             this.Theme = tower.GetTestTheme();
             
             icon = TowerMapData.BuildIcon(tower.IconData.DataAsString, tower.IconData.Tile);
-            Texture tex = new Texture(icon);
+            Monocle.Texture tex = new Monocle.Texture(icon);
             this.Theme.Icon = new Subtexture(tex);
 
             if (this.Theme.Tileset == "Custom")

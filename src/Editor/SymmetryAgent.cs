@@ -8,6 +8,11 @@ namespace TowerFall.Editor
 		{
 			LeftToRight,
 			RightToLeft,
+
+			// Toolbar names: a plain click mirrors the left half onto the right, with Shift the
+			// right half is flipped onto the left.
+			Mirrored = LeftToRight,
+			Flipped = RightToLeft
 		}
 
 		SymmetryType type;

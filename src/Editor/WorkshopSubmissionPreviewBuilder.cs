@@ -12,7 +12,7 @@ namespace TowerFall.Editor
         private Tower tower;
         private RenderTarget2D texture;
         private SubmitPreviewLevelSystem system;
-        private Level level;
+        private TowerFall.Level level;
 
         public WorkshopSubmissionPreviewBuilder(Tower tower)
         {
@@ -68,7 +68,7 @@ namespace TowerFall.Editor
             Draw.SpriteBatch.End();
             Engine.Instance.GraphicsDevice.SetRenderTarget(null);
 
-            Texture tex = new Texture(texture);
+            Monocle.Texture tex = new Monocle.Texture(texture);
             Preview = new Subtexture(tex);
         }
 

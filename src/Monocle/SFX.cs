@@ -12,6 +12,105 @@ using Microsoft.Xna.Framework.Audio;
 
 namespace Monocle
 {
+    /*
+     * The base sound: one .wav file under Audio.LOAD_PREFIX, left without Data when the file is
+     * absent. Every Play starts a fresh instance so copies overlap; the instances still sounding
+     * are kept so Stop, Pause, Resume and pitch changes reach them. Each sound registers itself
+     * with Audio, and plays and stops are recorded there for replays.
+     */
+    public class SFX
+    {
+        public SoundEffect Data { get; private set; }
+        public bool ObeysMasterPitch { get; private set; }
+        private System.Collections.Generic.List<SoundEffectInstance> playing = new System.Collections.Generic.List<SoundEffectInstance>();
+
+        public SFX(string filename, bool obeysMasterPitch = true)
+        {
+            this.ObeysMasterPitch = obeysMasterPitch;
+            if (filename != null && System.IO.File.Exists(Audio.LOAD_PREFIX + filename + ".wav"))
+                this.Data = SoundEffect.FromFile(Audio.LOAD_PREFIX + filename + ".wav");
+            Audio.Register(this);
+        }
+
+        public virtual void Play(float panX = 160, float volume = 1f)
+        {
+            if (this.Data == null || Audio.MasterVolume <= 0)
+                return;
+
+            this.AddToPlayedList(panX, volume);
+            this.playing.RemoveAll(i => i.State == SoundState.Stopped && Dispose(i));
+
+            SoundEffectInstance instance = this.Data.CreateInstance();
+            instance.Volume = MathHelper.Clamp(volume * Audio.MasterVolume, 0, 1);
+            instance.Pan = CalculatePan(panX);
+            if (this.ObeysMasterPitch)
+                instance.Pitch = Audio.MasterPitch;
+            instance.Play();
+            this.playing.Add(instance);
+        }
+
+        public virtual void Stop(bool addToList = true)
+        {
+            bool anyPlaying = false;
+            foreach (SoundEffectInstance instance in this.playing)
+            {
+                if (instance.State != SoundState.Stopped)
+                {
+                    anyPlaying = true;
+                    instance.Stop();
+                }
+            }
+            if (addToList && anyPlaying)
+                this.AddToStoppedList();
+        }
+
+        public virtual void Pause()
+        {
+            foreach (SoundEffectInstance instance in this.playing)
+                if (instance.State == SoundState.Playing)
+                    instance.Pause();
+        }
+
+        public virtual void Resume()
+        {
+            foreach (SoundEffectInstance instance in this.playing)
+                if (instance.State == SoundState.Paused)
+                    instance.Resume();
+        }
+
+        internal virtual void OnPitchChange()
+        {
+            foreach (SoundEffectInstance instance in this.playing)
+                instance.Pitch = Audio.MasterPitch;
+        }
+
+        /// <summary>
+        /// Maps a horizontal screen position (0 to 320, centre 160) to a pan of -1 to 1.
+        /// </summary>
+        protected static float CalculatePan(float x)
+        {
+            return MathHelper.Clamp((x - 160f) / 160f, -1f, 1f);
+        }
+
+        protected void AddToPlayedList(float panX, float volume)
+        {
+            if (Audio.RegisterSFX)
+                Audio.SFXPlayedList.Add(new SFXPlayData(this, panX, volume));
+        }
+
+        protected void AddToStoppedList()
+        {
+            if (Audio.RegisterSFX)
+                Audio.SFXStoppedList.Add(this);
+        }
+
+        private static bool Dispose(SoundEffectInstance instance)
+        {
+            instance.Dispose();
+            return true;
+        }
+    }
+
     public struct SFXPlayData
     {
         public SFX SFX;
