@@ -12,7 +12,7 @@ namespace TowerFall
         public Climbable(Vector2 position)
             : base(position)
         {
-            base.Tag(Tags.Climbable);
+            base.Tag(GameTags.Climbable);
             base.Depth = 110;
         }
 
@@ -20,7 +20,7 @@ namespace TowerFall
         {
             // Players are moved before the chain itself. Hitting a solid makes that player fall
             // off instead of blocking the chain.
-            foreach (Entity entity in base.Scene[Tags.Player])
+            foreach (Entity entity in base.Scene[GameTags.Player])
             {
                 Player player = (Player)entity;
                 if (player.IsClimbing(this))
@@ -33,7 +33,7 @@ namespace TowerFall
 
         public override void MoveExactV(int move, Action<Solid> onCollide = null)
         {
-            foreach (Entity entity in base.Scene[Tags.Player])
+            foreach (Entity entity in base.Scene[GameTags.Player])
             {
                 Player player = (Player)entity;
                 if (player.IsClimbing(this))

@@ -46,7 +46,7 @@ namespace TowerFall
             flash.Origin = eye.Origin;
             flash.Visible = false;
             Add(flash);
-            arrows = new ArrowCushion();
+            arrows = new ArrowCushion(false, false);
 			Add(arrows);
 
             // Logic
@@ -128,7 +128,7 @@ namespace TowerFall
             {
                 wiggler.Start();
                 Sounds.en_flowerbossEyeHitNull.Play(X);
-                arrow.EnterFallModeBounceFrom(Position);
+                arrow.EnterFallModeBounceFrom(Position, false);
                 return false;
             }
         }

@@ -198,33 +198,33 @@ namespace TowerFall
             {
                 case EvilCrystal.CrystalColors.Red:
                     Sounds.en_crystalFire.Play(this.X, 1f);
-                    this.Level.Add<Arrow>(Arrow.Create(ArrowTypes.Laser, (Entity)this, this.Position, angle, new int?(), new int?()));
+                    this.Level.Add<Arrow>(Arrow.Create(ArrowTypes.Laser, this, this.Position, angle, new int?(), new int?()));
                     break;
                 case EvilCrystal.CrystalColors.Blue:
                     Sounds.en_crystalFire.Play(this.X, 1f);
                     if (!second)
                     {
-                        this.Level.Add<Arrow>(Arrow.Create(ArrowTypes.Laser, (Entity)this, this.Position, angle, new int?(), new int?()));
+                        this.Level.Add<Arrow>(Arrow.Create(ArrowTypes.Laser, this, this.Position, angle, new int?(), new int?()));
                         break;
                     }
                     Level level1 = this.Level;
                     Vector2 position1 = this.Position;
                     num = angle + 0.17453294f;
-                    Arrow create1 = Arrow.Create(ArrowTypes.Laser, (Entity)this, position1, num, new int?(), new int?());
+                    Arrow create1 = Arrow.Create(ArrowTypes.Laser, this, position1, num, new int?(), new int?());
                     level1.Add<Arrow>(create1);
                     Level level2 = this.Level;
                     Vector2 position2 = this.Position;
                     num = angle - 0.17453294f;
-                    Arrow create2 = Arrow.Create(ArrowTypes.Laser, (Entity)this, position2, num, new int?(), new int?());
+                    Arrow create2 = Arrow.Create(ArrowTypes.Laser, this, position2, num, new int?(), new int?());
                     level2.Add<Arrow>(create2);
                     break;
                 case EvilCrystal.CrystalColors.Green:
                     Sounds.en_greenCrystalFire.Play(this.X, 1f);
-                    this.Level.Add<Arrow>(Arrow.Create(ArrowTypes.Bolt, (Entity)this, this.Position, angle, new int?(), new int?()));
+                    this.Level.Add<Arrow>(Arrow.Create(ArrowTypes.Bolt, this, this.Position, angle, new int?(), new int?()));
                     break;
                 case EvilCrystal.CrystalColors.Pink:
                     Sounds.en_diamondCrystalFire.Play(this.X, 1f);
-                    this.Level.Add<Arrow>(Arrow.Create(ArrowTypes.Prism, (Entity)this, this.Position, angle, new int?(), new int?()));
+                    this.Level.Add<Arrow>(Arrow.Create(ArrowTypes.Prism, this, this.Position, angle, new int?(), new int?()));
                     break;
             }
         }
@@ -265,7 +265,7 @@ namespace TowerFall
                         if (!this.CollideCheck(GameTags.Solid, this.Position + Calc.AngleToVector(angle, 10f)))
                         {
                             Sounds.en_crystalFire.Play(this.X);
-                            Arrow create = Arrow.Create(ArrowTypes.Laser, (Entity)this, this.Position, angle, new int?(-1), new int?(this.KillerIndex));
+                            Arrow create = Arrow.Create(ArrowTypes.Laser, this, this.Position, angle, new int?(-1), new int?(this.KillerIndex));
                             this.Level.Add<Arrow>(create);
                         }
                         yield return (object)3;
@@ -281,7 +281,7 @@ namespace TowerFall
                         if (!this.CollideCheck(GameTags.Solid, this.Position + Calc.AngleToVector(angle, 10f)))
                         {
                             Sounds.en_greenCrystalFire.Play(this.X);
-                            Arrow create = Arrow.Create(ArrowTypes.Bolt, (Entity)this, this.Position, angle, new int?(-1), new int?(this.KillerIndex));
+                            Arrow create = Arrow.Create(ArrowTypes.Bolt, this, this.Position, angle, new int?(-1), new int?(this.KillerIndex));
                             this.Level.Add<Arrow>(create);
                             break;
                         }
@@ -298,7 +298,7 @@ namespace TowerFall
                         if (!this.CollideCheck(GameTags.Solid, this.Position + Calc.AngleToVector(angle, 10f)))
                         {
                             Sounds.en_diamondCrystalFire.Play(this.X);
-                            Arrow create = Arrow.Create(ArrowTypes.Prism, (Entity)this, this.Position, angle, new int?(-1), new int?(this.KillerIndex));
+                            Arrow create = Arrow.Create(ArrowTypes.Prism, this, this.Position, angle, new int?(-1), new int?(this.KillerIndex));
                             this.Level.Add<Arrow>(create);
                         }
                         yield return (object)2;

@@ -11,7 +11,7 @@ namespace TowerFall
         private Counter tryExpandCounter;
 
         public ExpandingPlatform(Vector2 position)
-            : base(position, 30f, 10f, false)
+            : base(position, 30, 10, false)
         {
             this.Collider.Position = new Vector2(-15f, -5f);
             this.Collidable = this.Visible = false;

@@ -105,7 +105,7 @@ namespace TowerFall
 			Vector2 cooldownDisplayPos = new Vector2(0, -15);
 			Add(new CooldownDisplay(cooldownDisplayPos, delegate()
 			{
-				return canDodgeCounter.Value && State != ST_DIE;
+				return canDodgeCounter && State != ST_DIE;
 			}));
 		}
 
@@ -132,7 +132,7 @@ namespace TowerFall
 			sprite.Scale.X = Calc.Approach(sprite.Scale.X, 1f, 0.05f * Engine.TimeMult);
 			sprite.Scale.Y = Calc.Approach(sprite.Scale.Y, 1f, 0.05f * Engine.TimeMult);
 
-			if (canDodgeCounter.Value && State != ST_DODGE)
+			if (canDodgeCounter && State != ST_DODGE)
 			{
 				canDodgeCounter.Update();
 			}
@@ -152,7 +152,7 @@ namespace TowerFall
 
 		protected override void OnPlayerTouch(Player player)
 		{
-			if ((State == ST_DODGE && Speed != Vector2.Zero) || !canDodgeCounter.Value)
+			if ((State == ST_DODGE && Speed != Vector2.Zero) || !canDodgeCounter)
 			{
 				player.Hurt(DeathCause.Enemy, Position);
 			}
@@ -168,7 +168,7 @@ namespace TowerFall
 
 		public override void OnArrowSeeking(Arrow arrow)
 		{
-			if (Alive && !canDodgeCounter.Value)
+			if (Alive && !canDodgeCounter)
 			{
 				float distSquared = WrapMath.WrapDistanceSquared(Position, arrow.Position);
 				if (distSquared > 400 && distSquared < 1600)

@@ -30,7 +30,7 @@ namespace TowerFall {
 		public float Percent { get; private set; }
 		public bool Finished { get; private set; }
 
-		public GifExporter(ReplayData data, Action<bool> onComplete) : base(GameTags.HUD) {
+		public GifExporter(ReplayData data, Action<bool> onComplete) : base(3) {
 			Depth = -1000000;
 			Data = data;
 			this.onComplete = onComplete;

@@ -17,7 +17,7 @@ namespace TowerFall
 
         private int amount;
 
-        public IntroControls(Action onComplete)
+        public IntroControls(Action onComplete = null)
         {
             this.onComplete = onComplete;
             Position = new Vector2(160f, -120f);

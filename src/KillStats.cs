@@ -86,6 +86,37 @@ namespace TowerFall
 			return csum;
 		}
 
+		public static KillStats operator +(KillStats a, KillStats b)
+		{
+			return new KillStats()
+			{
+				Kills = a.Kills + b.Kills,
+				TeamKills = a.TeamKills + b.TeamKills,
+				SelfKills = a.SelfKills + b.SelfKills,
+				Environment = a.Environment + b.Environment,
+				Green = a.Green + b.Green,
+				Blue = a.Blue + b.Blue,
+				Pink = a.Pink + b.Pink,
+				Orange = a.Orange + b.Orange,
+				White = a.White + b.White,
+				Yellow = a.Yellow + b.Yellow,
+				Cyan = a.Cyan + b.Cyan,
+				Purple = a.Purple + b.Purple,
+				ArrowKills = a.ArrowKills + b.ArrowKills,
+				ShockKills = a.ShockKills + b.ShockKills,
+				ExplosionKills = a.ExplosionKills + b.ExplosionKills,
+				BramblesKills = a.BramblesKills + b.BramblesKills,
+				JumpedOnKills = a.JumpedOnKills + b.JumpedOnKills,
+				LavaKills = a.LavaKills + b.LavaKills,
+				SpikeBallKills = a.SpikeBallKills + b.SpikeBallKills,
+				OrbKills = a.OrbKills + b.OrbKills,
+				SquishKills = a.SquishKills + b.SquishKills,
+				CursedBowKills = a.CursedBowKills + b.CursedBowKills,
+				CountdownKills = a.CountdownKills + b.CountdownKills,
+				EnemyKills = a.EnemyKills + b.EnemyKills
+			};
+		}
+
 		/// <summary>
 		/// Sums only the death-type counters; the character and cause groups count the same kills
 		/// again.

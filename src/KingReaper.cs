@@ -812,6 +812,42 @@ namespace TowerFall {
 			private float posAdd;
 			public float AngleOffset;
 
+			public ReaperBeam(Enemy enemy, float angle, float posAdd, bool bothSides, int addTime)
+				: base(enemy.Position) {
+				Depth = -295;
+				this.enemy = enemy;
+				this.posAdd = posAdd;
+				this.bothSides = bothSides;
+				this.addTime = addTime;
+				Tag(GameTags.LightSource);
+				LightRadius = 30;
+				Collidable = false;
+				spriteRight = TFGame.BossSpriteData.GetSpriteInt("KingBeam");
+				spriteRight.Play(0);
+				Add(spriteRight);
+				if (bothSides) {
+					spriteLeft = TFGame.BossSpriteData.GetSpriteInt("KingBeam");
+					spriteLeft.Scale.X = -1;
+					spriteLeft.FlipY = true;
+					spriteLeft.Play(0);
+					Add(spriteLeft);
+				}
+				SetAngle(angle);
+
+				Tween tween = Tween.Create(Tween.TweenMode.Oneshot, Ease.CubeOut, 60, true);
+				tween.OnUpdate = (t) => {
+					spriteRight.Scale.Y = MathHelper.Lerp(0, 0.5f, t.Eased);
+					spriteRight.Color = Color.White * MathHelper.Lerp(0, 2, t.Eased);
+					LightAlpha = MathHelper.Lerp(0, 4, t.Eased);
+					if (bothSides) {
+						spriteLeft.Scale.Y = spriteRight.Scale.Y;
+						spriteLeft.Color = spriteRight.Color;
+					}
+				};
+				tween.OnComplete = (t) => Fire();
+				Add(tween);
+			}
+
 			public override void Update() {
 				base.Update();
 

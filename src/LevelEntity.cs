@@ -191,11 +191,11 @@ namespace TowerFall
 		{
 		}
 
-		public void EnableTarget(bool seek = false, int priority = 0, Allegiance seekAllegiance = Allegiance.Neutral)
+		public void EnableTarget(bool seek = false, int priority = 0, Allegiance allegiance = Allegiance.Neutral)
 		{
 			this.Seek = seek;
 			this.SeekPriority = priority;
-			this.Allegiance = seekAllegiance;
+			this.Allegiance = allegiance;
 			this.Tag(GameTags.Target);
 		}
 

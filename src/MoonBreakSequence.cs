@@ -65,7 +65,7 @@ public class MoonBreakSequence : Entity
 		level.Frozen = true;
 		Audio.RegisterSFX = false;
 		Audio.Pause();
-		map = new MapRenderer(neverCull: true);
+		map = new MapRenderer(true);
 		map.Offset = new Vector2(160f, 120f);
 		map.Visible = false;
 		Add(map);

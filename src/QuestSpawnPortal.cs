@@ -137,10 +137,10 @@ public class QuestSpawnPortal : LevelEntity
 			base.Level.Add(new Exploder(Position, facing, Nodes));
 			break;
 		case "Birdman":
-			base.Level.Add(new Birdman(Position, facing, dark: false));
+			base.Level.Add(new Birdman(Position, facing, darkWorld: false));
 			break;
 		case "DarkBirdman":
-			base.Level.Add(new Birdman(Position, facing, dark: true));
+			base.Level.Add(new Birdman(Position, facing, darkWorld: true));
 			break;
 		case "EvilCrystal":
 			base.Level.Add(new EvilCrystal(Position, facing, EvilCrystal.CrystalColors.Red, Nodes));

@@ -8,13 +8,13 @@ namespace TowerFall
 {
 	public class Skeleton : Enemy
 	{
-		public Skeleton(Vector2 position, Facing facing, ArrowTypes arrows, bool hasShield, bool hasWings, bool canMimic, bool jester, bool boss) : base(position, facing, 4, 1, GetBounty(arrows, boss), arrows, arrows)
+		public Skeleton(Vector2 position, Facing facing, ArrowTypes arrows = ArrowTypes.Normal, bool special = false, bool wings = false, bool mimic = false, bool jester = false, bool boss = false) : base(position, facing, 4, 1, GetBounty(arrows, boss), arrows, arrows)
 		{
 			Collider = new WrapHitbox(10f, 12f, -5f, -4f);
 			TargetCollider = new WrapHitbox(12f, 14f, -6f, -7f);
 			Tag(GameTags.LightSource);
 			LightRadius = 60f;
-			this.canMimic = canMimic;
+			this.canMimic = mimic;
 			this.jester = jester;
 			CollectArrowsHitbox = new WrapHitbox(20f, 24f, -10f, -12f);
 			ExplosionCheckOffsets = new Vector2[]
@@ -26,7 +26,7 @@ namespace TowerFall
 			};
             BouncesOnPlayer = true;
             LaserBounceStart = 6;
-			if (hasWings)
+			if (wings)
 			{
 				this.wings = new PlayerWings(this);
 				Add(this.wings);
@@ -67,7 +67,7 @@ namespace TowerFall
                 }
 			}
 			Add(this.body);
-			if (hasShield)
+			if (special)
 			{
 				this.shield = new PlayerShield(this);
 				Add(this.shield);

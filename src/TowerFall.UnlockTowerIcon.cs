@@ -61,7 +61,7 @@ namespace TowerFall
 			Add(spin);
 			yield return spin.Wait();
 			Sounds.sfx_trainingStartLevelStone.Play();
-			map.Shake();
+			map.Shake(10);
 			MenuInput.RumbleAll();
 			yield return 30;
 			Vector2 titleTarget = imageTarget + new Vector2(0f, 30f);

@@ -233,7 +233,7 @@ namespace TowerFall
                 Vector2 textStart = textEnd + Vector2.UnitX * -20;
                 
                 
-                var icon = ai.GetSprite();
+                var icon = ai.GetSprite(false);
                 icon.CenterOrigin();
                 icon.Position = iconStart;
                 icon.Scale = Vector2.One * 1.5f;

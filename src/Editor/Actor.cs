@@ -15,6 +15,20 @@ namespace TowerFall.Editor
 	
 		private Hitbox hitbox;
 
+		public Level Level;
+		public ActorData Data;
+		public int Width;
+		public int Height;
+		public Vector2 Node;
+
+		public enum MouseMode
+		{
+			None,
+			Move,
+			Resize,
+			Node
+		}
+
 		public enum Types
 		{
 			PlayerSpawn = 0x0,
@@ -77,13 +91,107 @@ namespace TowerFall.Editor
 			hitbox = GetActorHitbox(type);
 		}
 
+		public Actor(Level level, ActorData data, Vector2 position)
+		{
+			Level = level;
+			Data = data;
+			Position = position;
+			Width = data.DefaultWidth;
+			Height = data.DefaultHeight;
+			Node = position;
+		}
+
+		public Actor(Level level, XmlElement xml, string name)
+		{
+			Level = level;
+			Data = ActorData.Data[name];
+			Width = Data.ResizeableX ? xml.AttrInt("width", Data.DefaultWidth) : Data.DefaultWidth;
+			Height = Data.ResizeableY ? xml.AttrInt("height", Data.DefaultHeight) : Data.DefaultHeight;
+			Position = xml.Position() - XMLOffset;
+			Node = Data.HasNode && xml["node"] != null ? xml.FirstNode() - XMLOffset : Position;
+		}
+
 		#endregion
 
 		#region Instance Methods
 
 		public void Render()
 		{
-			Actor.DrawActor(Type, Position, 1f, 1f);
+			if (Data == null)
+			{
+				Actor.DrawActor(Type, Position, 1f, 1f);
+				return;
+			}
+			if (Data.HasNode && Node != Position)
+			{
+				Draw.Line(Position, Node, Color.White * 0.5f);
+				DrawAt(Node, 0.5f);
+			}
+			DrawAt(Position, 1f);
+		}
+
+		private void DrawAt(Vector2 at, float alpha)
+		{
+			if (Data.Renderer != null)
+				Data.Renderer(this, at, alpha);
+			else
+				Draw.TextureCentered(Data.Subtexture, at, Color.White * alpha);
+		}
+
+		/// <summary>
+		/// Position is the centre of the actor's box; the saved x,y sit at the data's origin from it,
+		/// the origin stretching with the actor's size.
+		/// </summary>
+		private Vector2 XMLOffset
+		{
+			get { return Data.Origin * new Vector2(Width / (float)Data.DefaultWidth, Height / (float)Data.DefaultHeight); }
+		}
+
+		/// <summary>
+		/// Keeps a centre inside the 320x240 level; actors that may wrap only keep their centre inside.
+		/// </summary>
+		public Vector2 EnforceBounds(Vector2 at)
+		{
+			float halfW = Data.AllowScreenWrap ? 0f : Width / 2f;
+			float halfH = Data.AllowScreenWrap ? 0f : Height / 2f;
+			at.X = MathHelper.Clamp(at.X, halfW, 320f - halfW);
+			at.Y = MathHelper.Clamp(at.Y, halfH, 240f - halfH);
+			return at;
+		}
+
+		public MouseMode CheckPosition(Vector2 at)
+		{
+			float left = Position.X - Width / 2f;
+			float top = Position.Y - Height / 2f;
+			if (at.X >= left && at.Y >= top && at.X < left + Width && at.Y < top + Height)
+			{
+				if ((Data.ResizeableX && at.X >= left + Width - 4f) || (Data.ResizeableY && at.Y >= top + Height - 4f))
+					return MouseMode.Resize;
+				return MouseMode.Move;
+			}
+			if (Data.HasNode && Math.Abs(at.X - Node.X) < Width / 2f && Math.Abs(at.Y - Node.Y) < Height / 2f)
+				return MouseMode.Node;
+			return MouseMode.None;
+		}
+
+		/// <summary>
+		/// False for actors whose box crosses the middle line, as a mirrored copy would overlap them.
+		/// </summary>
+		public bool CanSymmetryClone
+		{
+			get { return Math.Abs(Position.X - 160f) >= Width / 2f; }
+		}
+
+		/// <summary>
+		/// A copy mirrored across the level's middle line, onto the half the symmetry writes.
+		/// </summary>
+		public Actor SymmetryClone(SymmetryAgent.SymmetryType type)
+		{
+			Actor clone = new Actor(Level, Data, new Vector2(320f - Position.X, Position.Y));
+			clone.Width = Width;
+			clone.Height = Height;
+			clone.Node = new Vector2(320f - Node.X, Node.Y);
+			return clone;
 		}
 
 		#endregion
@@ -97,6 +205,29 @@ namespace TowerFall.Editor
 		public void FromXML(XmlElement xml)
 		{
 			return;
+		}
+
+		/// <summary>
+		/// Team spawns are saved by side: TeamSpawnA on the left half, TeamSpawnB on the right.
+		/// </summary>
+		public XmlElement ToXML(XmlDocument doc)
+		{
+			string name = Data.Name;
+			if (name == "TeamSpawn")
+				name = Position.X <= 160f ? "TeamSpawnA" : "TeamSpawnB";
+			XmlElement xml = doc.CreateElement(name);
+			Vector2 offset = XMLOffset;
+			xml.SetAttr("x", Position.X + offset.X);
+			xml.SetAttr("y", Position.Y + offset.Y);
+			xml.SetAttr("width", Width);
+			xml.SetAttr("height", Height);
+			if (Data.HasNode)
+			{
+				XmlElement node = xml.CreateChild("node");
+				node.SetAttr("x", Node.X + offset.X);
+				node.SetAttr("y", Node.Y + offset.Y);
+			}
+			return xml;
 		}
 	}
 }

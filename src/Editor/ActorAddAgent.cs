@@ -10,10 +10,10 @@ namespace TowerFall.Editor
     public class ActorAddAgent : Agent
     {
         private Vector2 position;
-        private Actor.Types type;
+        private ActorData type;
         private Actor actor;
 
-        public ActorAddAgent(Vector2 position, Actor.Types type)
+        public ActorAddAgent(Vector2 position, ActorData type)
             : base()
         {
             this.position = position;
@@ -24,13 +24,19 @@ namespace TowerFall.Editor
         {
             // A new Actor is built on every Do, so a redo adds a fresh instance, and Undo removes
             // whichever instance was added last.
-            this.actor = new Actor(this.position, this.type);
+            this.actor = new Actor(Level, this.type, this.position);
             Level.ActorsLayer.Actors.Add(this.actor);
+            Level.ActorsLayer.TotalWeight += this.actor.Data.Weight;
+            Editor.AddActorParticles(this.actor);
+            Editor.LevelTitleDisplay.RefreshModesBanners();
         }
 
         public override void Undo()
         {
             Level.ActorsLayer.Actors.Remove(this.actor);
+            Level.ActorsLayer.TotalWeight -= this.actor.Data.Weight;
+            Editor.RemoveActorParticles(this.actor);
+            Editor.LevelTitleDisplay.RefreshModesBanners();
         }
     }
 }

@@ -24,12 +24,13 @@ namespace TowerFall.Editor
 
 		public override void OnMouseClick(Vector2 localPosition)
 		{
-			if (EditorScene.ActorBrush != null)
+			if (Editor.ActorBrush != null && this.Level.ActorsLayer.CanAddActors)
 			{
 				Vector2 grid = LocalToGrid(localPosition, 10f);
-				this.Level.AgentStack.Do(new ActorAddAgent(grid, EditorScene.ActorBrush.Value));
+				if (!this.Level.ActorsLayer.AlreadyExists(Editor.ActorBrush, grid))
+					this.Level.AgentStack.Do(new ActorAddAgent(grid, Editor.ActorBrush));
 				if (!EditorScene.Ctrl)
-					EditorScene.ActorBrush = null;
+					Editor.ActorBrush = null;
 			}
 		}
 	}

@@ -90,7 +90,7 @@ namespace Monocle
 			}
 		}
 
-		private void Execute(string line)
+		public void Execute(string line)
 		{
 			string[] words = line.Split(new char[] { ' ' }, StringSplitOptions.RemoveEmptyEntries);
 			if (words.Length == 0)

@@ -329,6 +329,11 @@ namespace Monocle
 			return collider != null && collider.Collide(point);
 		}
 
+		public bool CollideCheck(Rectangle rect)
+		{
+			return collider != null && collider.Collide(rect);
+		}
+
 		public bool CollideCheck(Entity other)
 		{
 			return other.Collidable && collider != null && other.Collider != null && collider.Collide(other.Collider);

@@ -18,12 +18,14 @@ namespace Monocle
 		JumpPad,
 		Target,
 		Chain,
+		Climbable,
 		TreasureChest,
 
 		PlayerCollider,
 		PlayerCollectible,
 		ExplosionCollider,
 		LavaCollider,
+		LavaDash,
 		PlayerGhostCollider,
 		ShockCollider,
 
