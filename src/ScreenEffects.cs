@@ -48,7 +48,7 @@ namespace TowerFall
 		public static void Initialize()
 		{
 			if (effect != null)
-				effect.Dispose();
+				Engine.Instance.Content.UnloadAsset("Misc\\ScreenEffects");
 
 			effect = Engine.Instance.Content.Load<Effect>("Misc\\ScreenEffects");
 			sineCounter = effect.Parameters["Counter"];

@@ -605,7 +605,7 @@ namespace TowerFall
 		public static void LoadLightingEffect()
 		{
 			if (LightingEffect != null)
-				LightingEffect.Dispose();
+				Engine.Instance.Content.UnloadAsset("Misc\\LightingEffect");
 			LightingEffect = Engine.Instance.Content.Load<Effect>("Misc\\LightingEffect");
 			LightingAlpha = LightingEffect.Parameters["Alpha"];
 		}

@@ -101,7 +101,16 @@ namespace Monocle
 			{
 				string[] args = new string[words.Length - 1];
 				Array.Copy(words, 1, args, 0, args.Length);
-				action(args);
+				// A command that fails (a bad argument, or the wrong scene for it) is reported
+				// here instead of ending the program.
+				try
+				{
+					action(args);
+				}
+				catch (Exception e)
+				{
+					Log(words[0] + " failed: " + e.Message);
+				}
 			}
 			else
 				Log("Unknown command: " + words[0]);

@@ -38,6 +38,9 @@ namespace Monocle
 			Graphics.PreferredBackBufferHeight = (int)(height * scale);
 			Graphics.DeviceCreated += OnGraphicsCreated;
 			Graphics.DeviceReset += OnGraphicsReset;
+			// The window can end up another size than asked (a fullscreen request the desktop
+			// refuses); the picture is fitted to the back buffer it really got.
+			Window.ClientSizeChanged += (sender, e) => Screen.HandleFullscreenViewport();
 			Screen = new Screen(this, width, height, scale);
 			Commands = new Commands();
 			Content.RootDirectory = "Content";
@@ -106,7 +109,7 @@ namespace Monocle
 
 		protected override void Update(GameTime gameTime)
 		{
-			TimeMult = (float)(gameTime.ElapsedGameTime.TotalSeconds * 60.0) * TimeRate;
+			TimeMult = (float)((double)gameTime.ElapsedGameTime.Ticks / TargetElapsedTime.Ticks) * TimeRate;
 			DeltaTime = (float)gameTime.ElapsedGameTime.TotalSeconds * TimeRate;
 			DeltaTicks = (long)(gameTime.ElapsedGameTime.Ticks * TimeRate);
 

@@ -79,6 +79,14 @@ namespace Monocle
 			get { return currentAnim != null && currentAnim.Loop; }
 		}
 
+		/// <summary>
+		/// A still animation: the frames are shown without a delay to advance them.
+		/// </summary>
+		public void Add(T id, params int[] frames)
+		{
+			Add(id, 0f, true, frames);
+		}
+
 		public void Add(T id, float delay, params int[] frames)
 		{
 			Add(id, delay, true, frames);

@@ -34,9 +34,12 @@ namespace Monocle
 				Start();
 		}
 
+		/// <summary>
+		/// A Oneshot tween runs at once (callers add it and never start it); others wait for Start.
+		/// </summary>
 		public static Tween Create(TweenMode mode, Ease.Easer easer = null, int duration = 1, bool start = false)
 		{
-			return new Tween(mode, easer, duration, start);
+			return new Tween(mode, easer, duration, start || mode == TweenMode.Oneshot);
 		}
 
 		/// <summary>
@@ -80,7 +83,7 @@ namespace Monocle
 		public override void Update()
 		{
 			FramesLeft -= Engine.TimeMult;
-			float progress = Duration <= 0 ? 1f : Math.Max(0f, 1f - FramesLeft / Duration);
+			float progress = Duration <= 0 ? 1f : Math.Min(1f, Math.Max(0f, 1f - FramesLeft / Duration));
 			Percent = Reverse ? 1f - progress : progress;
 			Eased = Ease(Percent);
 			if (OnUpdate != null)

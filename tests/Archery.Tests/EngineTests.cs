@@ -51,11 +51,13 @@ namespace Archery.Tests
 		[Fact]
 		public void GridCollidesWithTheCellsThatAreSet()
 		{
-			bool[,] cells = Calc.GetBitData("000\n010\n000", 3, 3);
+			bool[,] cells = Calc.GetBitData("000\n111\n000", 3, 3);
 			Entity grid = new Entity(Vector2.Zero) { Collider = new Grid(10, 10, cells) };
 			Entity box = new Entity(new Vector2(12, 12)) { Collider = new Hitbox(4, 4) };
 			Assert.True(grid.Collider.Collide((Hitbox)box.Collider));
-			box.Position = new Vector2(2, 2);
+			box.Position = new Vector2(2, 16);
+			Assert.True(grid.Collider.Collide((Hitbox)box.Collider));
+			box.Position = new Vector2(2, 20);
 			Assert.False(grid.Collider.Collide((Hitbox)box.Collider));
 			Assert.True(((Grid)grid.Collider).CheckRow(1));
 			Assert.False(((Grid)grid.Collider).CheckRow(0));

@@ -1,0 +1,45 @@
+using System;
+using System.IO;
+using Monocle;
+using TowerFall;
+using Xunit;
+
+namespace Archery.Tests
+{
+	/// <summary>
+	/// Starts the program as Main does (without the intro), in a window of the test's display, with
+	/// its save folder in a fresh temporary folder, and steps it frame by frame until loading ends.
+	/// </summary>
+	public class GameFixture : IDisposable
+	{
+		public static readonly string SaveHome = Path.Combine(Path.GetTempPath(), "archery-tests-" + Guid.NewGuid().ToString("N"));
+
+		public TFGame Game { get; private set; }
+
+		public GameFixture()
+		{
+			Directory.CreateDirectory(SaveHome);
+			Environment.SetEnvironmentVariable("XDG_DATA_HOME", SaveHome);
+			Directory.SetCurrentDirectory(AppContext.BaseDirectory);
+			Game = new TFGame(true);
+			for (int i = 0; i < 600 && !TFGame.Loaded; i++)
+				Game.RunOneFrame();
+		}
+
+		public void Frames(int count)
+		{
+			for (int i = 0; i < count; i++)
+				Game.RunOneFrame();
+		}
+
+		public void Dispose()
+		{
+			Game.Dispose();
+		}
+	}
+
+	[CollectionDefinition("Game")]
+	public class GameCollection : ICollectionFixture<GameFixture>
+	{
+	}
+}
