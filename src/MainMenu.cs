@@ -1051,7 +1051,7 @@ namespace TowerFall
 					SaveData.Instance.DarkWorld.RevealAll();
 				Background.AscensionTransition();
 				PlayMenuMusic(false, true);
-				Add(new ScreenFlash(Color.White, 1f));
+				Add(new ScreenFlash(Color.White, 1f, 0));
 				Sounds.sfx_trainingSuccess.Play();
 			});
 			if (!SaveData.Instance.Unlocks.GunnStyle)
@@ -1061,7 +1061,7 @@ namespace TowerFall
 					SaveOnTransition = true;
 					SaveData.Instance.Unlocks.GunnStyle = true;
 					SaveData.Instance.Unlocks.HandleVariantsAndAchievements(UnlockData.Unlocks.GunnStyle);
-					Add(new ScreenFlash(Color.White, 1f));
+					Add(new ScreenFlash(Color.White, 1f, 0));
 					Sounds.sfx_trainingSuccess.Play();
 				});
 			}
