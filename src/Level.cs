@@ -35,8 +35,9 @@ namespace TowerFall
 		public ReplayRecorder ReplayRecorder { get; private set; }
 		public ReplayViewer ReplayViewer { get; private set; }
 		public KingIntro KingIntro { get; private set; }
-		public int FullWidth { get; private set; }
-		public int FullHeight { get; private set; }
+		// Static: VersusStart reads them before it is in a level.
+		public static int FullWidth { get; private set; } = WIDTH;
+		public static int FullHeight { get; private set; } = HEIGHT;
 
 		public bool Ending;
 		public bool CanEnd = true;

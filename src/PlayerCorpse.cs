@@ -254,7 +254,7 @@ namespace TowerFall
 			Revived = true;
 			if (ghost != null && ghost.Scene != null)
 				ghost.Despawn(this);
-			Player player = new Player(PlayerIndex, Position - Vector2.UnitY * 2f, Allegiance, TeamColor, PlayerInventory.Default, Player.HatStates.NoHat, false, true, false);
+			Player player = new Player(PlayerIndex, Position - Vector2.UnitY * 2f, Allegiance, TeamColor, PlayerInventory.Default, Player.HatStates.NoHat, false, false, false);
 			Level.Add(player);
 			RemoveSelf();
 			return player;

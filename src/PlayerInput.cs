@@ -97,6 +97,7 @@ namespace TowerFall
 			}
 
 			TFGame.PlayerInputs = inputs;
+			MenuButtons.Update();
 		}
 
 		public static float? GetAimDirection(Vector2 axis, bool snap)

@@ -4,6 +4,7 @@
  * to ReplayData, which rebases their timeline to zero. Frame objects are recycled from the oldest
  * window entry or from a static cache shared by all recorders.
  */
+using System;
 using System.Collections.Generic;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
@@ -128,8 +129,9 @@ namespace TowerFall
 		{
 			// A frame becomes due each time the accumulated rate passes 1, so at a rate of 0.5
 			// only every second update records, while frameIndex advances by the time multiplier.
-			// Each update is one fixed step of real time, whatever the game's time rate.
-			ticksCounter += TFGame.FrameTime.Ticks;
+			// Each update is one fixed step of real time, whatever the game's time rate; it is
+			// rounded up to whole ticks, so four steps reach the 1/15 s a 15 fps GIF frame waits.
+			ticksCounter += (long)Math.Ceiling(TimeSpan.TicksPerSecond / 60.0);
 			timeCounter += Engine.TimeRate;
 			if (timeCounter >= 1f)
 			{

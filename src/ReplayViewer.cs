@@ -63,6 +63,18 @@ namespace TowerFall
 				return;
 			}
 
+			// The save-replay input exports the replay being watched as a GIF; the viewer stays
+			// hidden while the exporter runs, and finishes when it is done or cancelled.
+			for (int i = 0; i < 4; i++)
+				if (TFGame.PlayerInputs[i] != null && TFGame.PlayerInputs[i].MenuSaveReplay)
+				{
+					Active = Visible = false;
+					Audio.Stop();
+					ScreenEffects.Reset();
+					Scene.Add(new GifExporter(data, (saved) => Finish()));
+					return;
+				}
+
 			if (coroutine)
 				coroutine.Update();
 
@@ -194,6 +206,17 @@ namespace TowerFall
 				Draw.TextureCentered(MenuButtons.Alt, new Vector2(310f - (spriteWidth / 2f), 212f), Color.White, MenuInput.AltCheck ? new Vector2(1.2f, 0.8f) : Vector2.One, 0);
 				Draw.TextCentered(TFGame.Font, "SLOW", new Vector2(310f - totalWidth + (textWidth / 2f), 212f), Color.White);
 			}
+
+			for (int i = 0; i < 4; i++)
+				if (TFGame.PlayerInputs[i] != null)
+				{
+					Subtexture saveIcon = TFGame.PlayerInputs[i].SaveReplayIcon;
+					float saveY = SaveData.Instance.Options.CanSkipReplays ? 198f : 226f;
+					float textWidth = TFGame.Font.MeasureString("SAVE GIF").X;
+					Draw.TextureCentered(saveIcon, new Vector2(310f - (saveIcon.Width / 2f), saveY), Color.White);
+					Draw.TextCentered(TFGame.Font, "SAVE GIF", new Vector2(310f - textWidth - 6 - saveIcon.Width + (textWidth / 2f), saveY), Color.White);
+					break;
+				}
 			
 			if (inputRenderers != null)
 				for (int i = 0; i < 4; i++)

@@ -111,9 +111,17 @@ namespace TowerFall
 			RoundLogic.OnLevelLoadFinish();
 		}
 
+		/// <summary>
+		/// Players spawned before the round start frozen and flashing; the round start frees them.
+		/// </summary>
 		public void StartRound()
 		{
 			RoundLogic.OnRoundStart();
+			foreach (Player player in CurrentLevel.Players)
+			{
+				player.Unfreeze();
+				player.StopFlashing();
+			}
 		}
 
 		public void OnPlayerDeath(Player player, PlayerCorpse corpse, int playerIndex, DeathCause cause, Vector2 position, int killerIndex)

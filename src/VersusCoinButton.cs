@@ -25,6 +25,9 @@ namespace TowerFall
 		public override void Update()
 		{
 			base.Update();
+			// Hidden like the rows below it while the mode cannot be played; the mode's warning
+			// takes its place.
+			Visible = MainMenu.VersusMatchSettings.CanPlayThisMode;
 			if (!Selected)
 				return;
 

@@ -133,8 +133,13 @@ namespace Moments.Encoder
 		{
 			int count = (pixels.Length + quality - 1) / quality;
 			int[] samples = new int[count];
+			// Each row's samples start one column further on, so a pattern as wide as the step
+			// (10-pixel tiles at Quality 10) is not always sampled at the same column.
 			for (int i = 0; i < count; i++)
-				samples[i] = Pack(pixels[i * quality]);
+			{
+				int at = i * quality;
+				samples[i] = Pack(pixels[Math.Min(pixels.Length - 1, at + at / width % quality)]);
+			}
 
 			List<int[]> boxes = new List<int[]>();
 			boxes.Add(MakeBox(samples, 0, count));
