@@ -136,6 +136,57 @@ namespace Archery.Tests
 			}
 		}
 
+		private static int[] GifSizeAndFrames(string file)
+		{
+			byte[] gif = File.ReadAllBytes(file);
+			int width = gif[6] | gif[7] << 8, height = gif[8] | gif[9] << 8, frames = 0;
+			int at = 13 + ((gif[10] & 0x80) != 0 ? 3 << ((gif[10] & 7) + 1) : 0);
+			while (gif[at] != 0x3B)
+			{
+				if (gif[at] == 0x2C)
+				{
+					frames++;
+					byte flags = gif[at + 9];
+					at += 10 + ((flags & 0x80) != 0 ? 3 << ((flags & 7) + 1) : 0) + 1;
+				}
+				else
+					at += 2;
+				while (gif[at] != 0)
+					at += gif[at] + 1;
+				at++;
+			}
+			return new[] { width, height, frames };
+		}
+
+		[Fact]
+		public void GifExporterWritesTheRecordedReplay()
+		{
+			ReplayRecorder recorder = new ReplayRecorder(null);
+			for (int i = 0; i < 60; i++)
+			{
+				recorder.RecordUpdate();
+				recorder.RecordRender();
+			}
+			recorder.End();
+			Assert.Equal(60, recorder.Data.Frames.Length);
+
+			Scene menu = fixture.Game.Scene;
+			Scene watching = new Scene();
+			watching.SetLayer(3, new Layer());
+			GifExporter exporter = new GifExporter(recorder.Data, completed => { });
+			watching.Add(exporter);
+			fixture.Game.Scene = watching;
+			for (int i = 0; i < 200 && !exporter.Finished; i++)
+				fixture.Frames(1);
+			fixture.Game.Scene = menu;
+			fixture.Frames(1);
+
+			Assert.True(File.Exists(Path.Combine(TFGame.OSSaveDir, "ReplayExport_Config.xml")));
+			Assert.Equal(Path.Combine(TFGame.OSSaveDir, "TowerFall Replays"), GifExportOptions.ExportTo);
+			int[] gif = GifSizeAndFrames(Path.Combine(GifExportOptions.ExportTo, "replay0.gif"));
+			Assert.Equal(new[] { 320 * GifExportOptions.Scale, 240 * GifExportOptions.Scale, 15 }, gif);
+		}
+
 		[Fact]
 		public void ActorsStopAgainstSolidsAndLandOnJumpThrus()
 		{
