@@ -136,6 +136,21 @@ namespace Archery.Tests
 			}
 		}
 
+		[Fact]
+		public void ConsoleCommandsReachTheirMethods()
+		{
+			Commands commands = fixture.Game.Commands;
+			commands.Execute("test 2");
+			LevelLoader loader = Assert.IsType<LevelLoader>(fixture.Game.NextScene);
+			Assert.Equal(Modes.LevelTest, loader.Session.MatchSettings.Mode);
+			Assert.Equal(2, ((VersusLevelSystem)loader.Session.MatchSettings.LevelSystem).VersusTowerData.ID.X);
+			commands.Execute("menu");
+			Assert.IsType<MainMenu>(fixture.Game.NextScene);
+			fixture.Frames(1);
+			for (int i = 0; i < 4; i++)
+				TFGame.Players[i] = false;
+		}
+
 		private static int[] GifSizeAndFrames(string file)
 		{
 			byte[] gif = File.ReadAllBytes(file);
