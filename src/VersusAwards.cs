@@ -383,7 +383,7 @@ namespace TowerFall
 					{
 						if (s.Kills.Kills >= 4)
 						{
-							for (int i = 0; i < ArcherData.Amount; i++)
+							for (int i = 0; i < Math.Min(ArcherData.Amount, 8); i++)
 								if (i != TFGame.Characters[p] && (float)s.Kills[i] >= (float)s.Kills.Kills * 0.80f)
 									return s.Kills[i];
 						}
