@@ -87,7 +87,7 @@ namespace TowerFall.Editor
 			base.SetLevel(level);
 			// tileset is only loaded in Added, so before the entity joins a scene there is nothing
 			// to rebuild with.
-			if (Scene != null)
+			if (Scene != null && tileset != null)
 				HandleGraphicsReset();
 		}
 

@@ -77,7 +77,7 @@ namespace TowerFall.Editor
 			base.SetLevel(level);
 			// tileset is only set in Added, which itself rebuilds, so a level set before that is
 			// drawn then.
-			if (Scene != null)
+			if (Scene != null && tileset != null)
 				HandleGraphicsReset();
 		}
 
