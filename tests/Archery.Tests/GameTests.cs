@@ -52,6 +52,7 @@ namespace Archery.Tests
 		public void StartPathLoadsContentGameDataAndSave()
 		{
 			Assert.True(TFGame.Loaded);
+			Assert.True(GameData.DarkWorldDLC);
 			Assert.IsType<MainMenu>(fixture.Game.Scene);
 			Assert.NotNull(SaveData.Instance);
 			Assert.True(File.Exists(Path.Combine(TFGame.OSSaveDir, "tf_saveData")));
