@@ -1,0 +1,137 @@
+using System;
+using System.Linq;
+using Microsoft.Xna.Framework;
+using Microsoft.Xna.Framework.Input;
+using Monocle;
+using TowerFall;
+using KeyboardInput = TowerFall.KeyboardInput;
+using Xunit;
+
+namespace Archery.Tests
+{
+	[Collection("Game")]
+	public class DarkWorldTests
+	{
+		private readonly GameFixture fixture;
+
+		public DarkWorldTests(GameFixture fixture)
+		{
+			this.fixture = fixture;
+		}
+
+		private Level Level => fixture.Game.Scene as Level;
+
+		private T Find<T>() where T : Entity => Level.Layers.Values.Select(l => l.GetFirst<T>()).FirstOrDefault(e => e != null);
+
+		// Steps frames until done; each frame runs the step first (e.g. killing what spawned).
+		private void StepUntil(Func<bool> done, Action step = null, int limit = 5000)
+		{
+			for (int i = 0; i < limit && !done(); i++)
+			{
+				step?.Invoke();
+				fixture.Frames(1);
+			}
+			Assert.True(done());
+		}
+
+		// Kills each hurtable enemy the way an arrow of player 1 does.
+		private void KillEnemies()
+		{
+			foreach (Enemy enemy in Level[GameTags.Enemy].Cast<Enemy>().ToList())
+				if (enemy.Alive && enemy.CanHurt)
+					enemy.Hurt(Vector2.UnitX, 10, 0);
+		}
+
+		// Waits until the level of the given round has started, and returns its round logic.
+		private DarkWorldRoundLogic StartedRound(int round)
+		{
+			StepUntil(() => Level != null && Level.Session.RoundIndex == round && Level.Session.RoundLogic.RoundStarted);
+			return Assert.IsType<DarkWorldRoundLogic>(Level.Session.RoundLogic);
+		}
+
+		[Fact]
+		public void LevelsLeadThroughTheExitPortalToTheBossAndAContinueReplaysIt()
+		{
+			Scene menu = fixture.Game.Scene;
+			TFGame.Players[0] = true;
+			DarkWorldTowerStats saved = SaveData.Instance.DarkWorld.Towers[0];
+			SaveData.Instance.DarkWorld.Towers[0] = new DarkWorldTowerStats();
+			RoundLogic.Restarted = true;
+			try
+			{
+				Assert.True(GameData.DarkWorldDLC);
+				KeyboardInput input = Assert.IsType<KeyboardInput>(TFGame.PlayerInputs[0]);
+				MatchSettings settings = MatchSettings.GetDefaultDarkWorld();
+				DarkWorldLevelSystem system = Assert.IsType<DarkWorldLevelSystem>(settings.LevelSystem);
+				int round = 0;
+				while (system.GetLevelData(settings.DarkWorldDifficulty, round + 1).LevelMode != DarkWorldTowerData.LevelData.BossModes.Boss)
+					round++;
+				Assert.True(round > 0);
+				Session session = new Session(settings);
+				session.StartGame();
+				// Straight to the last level before the boss, as each earlier level's exit hands over.
+				while (session.RoundIndex < round)
+					session.GotoNextRound();
+
+				// The level opens its exit portal once its waves are cleared; entering it carries the
+				// archer's inventory to the boss level.
+				DarkWorldRoundLogic logic = StartedRound(round);
+				fixture.Frames(200);
+				Assert.Null(logic.Control.Portal);
+				int kills = session.DarkWorldState.EnemyKills[0];
+				StepUntil(() => logic.Control.Portal != null, KillEnemies);
+				Assert.True(session.DarkWorldState.EnemyKills[0] > kills);
+				Player archer = Level.GetPlayer(0);
+				archer.Arrows.Arrows.Clear();
+				archer.Arrows.AddArrows(ArrowTypes.Bomb);
+				StepUntil(() => logic.Control.PlayerEnteredPortal, () => archer.Position = logic.Control.Portal.Position);
+				StepUntil(() => session.RoundIndex != round);
+				Assert.Equal(++round, session.RoundIndex);
+				Assert.Equal(ArrowTypes.Bomb, session.DarkWorldState.StartOfLevelInventories[0].Arrows.Arrows[0]);
+
+				// The boss level sets up its boss, which starts the boss fight after the intro.
+				DarkWorldRoundLogic boss = StartedRound(round);
+				Assert.NotNull(Find<AmaranthBoss>());
+				StepUntil(() => boss.MaxBossHealth > 0, null, 1000);
+				Assert.Equal(boss.MaxBossHealth, boss.BossHealth);
+
+				// Deaths spend the lives; the last one ends in game over, whose continue (player 1's
+				// confirm, let go between presses) replays the boss level with lives and inventory back.
+				int lives = session.DarkWorldState.ExtraLives;
+				StepUntil(() => Find<DarkWorldGameOver>() != null, () =>
+				{
+					Player player = Level.GetPlayer(0);
+					if (player != null && !player.Dead)
+						player.Die(DeathCause.Arrow, -1);
+				});
+				Assert.Equal(0, session.DarkWorldState.ExtraLives);
+				Assert.Equal(lives + 1, session.DarkWorldState.Deaths[0]);
+				Assert.Equal((ulong)(lives + 1), SaveData.Instance.DarkWorld.Towers[0].Deaths);
+				StepUntil(() => Find<PauseMenu>() != null, null, 1000);
+				PauseMenu pause = Find<PauseMenu>();
+				Level over = Level;
+				for (int i = 0; i < 60 && session.DarkWorldState.Continues == 0; i++)
+				{
+					MInput.Keyboard.PreviousState = new KeyboardState();
+					MInput.Keyboard.CurrentState = i % 2 == 0 ? new KeyboardState() : new KeyboardState(input.Config.Jump[0]);
+					pause.Update();
+				}
+				MInput.Keyboard.PreviousState = MInput.Keyboard.CurrentState = new KeyboardState();
+				Assert.Equal(1, session.DarkWorldState.Continues);
+				StepUntil(() => fixture.Game.Scene != over, null, 10);
+				boss = StartedRound(round);
+				Assert.Equal(lives, session.DarkWorldState.ExtraLives);
+				Assert.Equal(ArrowTypes.Normal, Level.GetPlayer(0).Arrows.Arrows[0]);
+				Assert.NotNull(Find<AmaranthBoss>());
+			}
+			finally
+			{
+				fixture.Game.Scene = menu;
+				fixture.Frames(1);
+				TFGame.Players[0] = false;
+				RoundLogic.Restarted = false;
+				SaveData.Instance.DarkWorld.Towers[0] = saved;
+			}
+		}
+	}
+}
