@@ -35,17 +35,17 @@ namespace Archery.Tests
 		}
 
 		/// <summary>
-		/// Plays a match of the mode on the second tower with the given players joined, then
+		/// Plays a match of the mode on the tower (the second unless given) with the given players joined, then
 		/// returns to the main menu.
 		/// </summary>
-		private void Match(Modes mode, int players, MatchSettings.MatchLengths length, Action<MatchSettings> setup, Action<Session> play)
+		private void Match(Modes mode, int players, MatchSettings.MatchLengths length, Action<MatchSettings> setup, Action<Session> play, int tower = 1)
 		{
 			PlayerInput[] inputs = TFGame.PlayerInputs;
 			Join(players);
 			TFGame.PlayerInputs = new PlayerInput[] { new Pressing(), null, null, null };
 			try
 			{
-				MatchSettings settings = new MatchSettings(GameData.VersusTowers[1].GetLevelSystem(), mode, length);
+				MatchSettings settings = new MatchSettings(GameData.VersusTowers[tower].GetLevelSystem(), mode, length);
 				setup(settings);
 				Session session = new Session(settings);
 				session.StartGame();
@@ -170,6 +170,34 @@ namespace Archery.Tests
 				AssertMatchWon(session, (int)Allegiance.Red);
 				Assert.Equal(new[] { 0, 1 }, session.Scores);
 			});
+		}
+
+		[Fact]
+		public void MoonBreaksAtTheEndOfItsLevelOnceEveryDefaultTowerWasPlayed()
+		{
+			UnlockData unlocks = SaveData.Instance.Unlocks;
+			ulong[] plays = SaveData.Instance.Stats.VersusTowerPlays;
+			ulong[] before = (ulong[])plays.Clone();
+			for (int i = 0; i < 8; i++)
+				plays[i] = Math.Max(plays[i], 1);
+			try
+			{
+				Match(Modes.LastManStanding, 2, MatchSettings.MatchLengths.Standard, settings => ((VersusLevelSystem)settings.LevelSystem).StartOnLevel(0), session =>
+				{
+					MoonBreakSequence moon = session.CurrentLevel.Layers[3].GetFirst<MoonBreakSequence>();
+					Assert.NotNull(moon);
+					Kill(session, 1, 0);
+					Until(() => moon.Finished, false);
+					Assert.True(unlocks.Moonstone);
+					Until(() => Hud<VersusRoundResults>(session) != null, false);
+					Assert.Equal(new[] { 1, 0, 0, 0 }, session.Scores);
+				}, 0);
+			}
+			finally
+			{
+				unlocks.Moonstone = false;
+				before.CopyTo(plays, 0);
+			}
 		}
 
 		[Fact]
