@@ -34,7 +34,7 @@ namespace TowerFall
 			// If the folder does not exist, nothing opens. Passing a directory path to
 			// Process.Start has the shell open it.
 			if (Directory.Exists(EditorBase.WorkshopDirectory))
-				Process.Start(EditorBase.WorkshopDirectory);
+				Process.Start(new ProcessStartInfo(EditorBase.WorkshopDirectory) { UseShellExecute = true });
 			// The menu does not change, so the button is deconfirmed and selected again, ready to
 			// be pressed once more.
 			Deconfirm();

@@ -423,7 +423,7 @@ namespace TowerFall
 		public static void OpenLog()
 		{
 			if (File.Exists(FILENAME))
-				Process.Start(FILENAME);
+				Process.Start(new ProcessStartInfo(FILENAME) { UseShellExecute = true });
 		}
 
 		public static void StartLoadLog()
@@ -694,7 +694,7 @@ namespace TowerFall
 		public static bool OpenStoreDarkWorldDLC()
 		{
 			Sounds.ui_click.Play(160f, 1f);
-			Process.Start("http://store.games.example/towerfall-dark-world");
+			Process.Start(new ProcessStartInfo("http://store.games.example/towerfall-dark-world") { UseShellExecute = true });
 			return true;
 		}
 	}
