@@ -1,6 +1,4 @@
-using System;
 using System.Linq;
-using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Input;
 using Monocle;
 using TowerFall;
@@ -23,29 +21,10 @@ namespace Archery.Tests
 
 		private T Find<T>() where T : Entity => Level.Layers.Values.Select(l => l.GetFirst<T>()).FirstOrDefault(e => e != null);
 
-		// Steps frames until done; each frame runs the step first (e.g. killing what spawned).
-		private void StepUntil(Func<bool> done, Action step = null, int limit = 5000)
-		{
-			for (int i = 0; i < limit && !done(); i++)
-			{
-				step?.Invoke();
-				fixture.Frames(1);
-			}
-			Assert.True(done());
-		}
-
-		// Kills each hurtable enemy the way an arrow of player 1 does.
-		private void KillEnemies()
-		{
-			foreach (Enemy enemy in Level[GameTags.Enemy].Cast<Enemy>().ToList())
-				if (enemy.Alive && enemy.CanHurt)
-					enemy.Hurt(Vector2.UnitX, 10, 0);
-		}
-
 		// Waits until the level of the given round has started, and returns its round logic.
 		private DarkWorldRoundLogic StartedRound(int round)
 		{
-			StepUntil(() => Level != null && Level.Session.RoundIndex == round && Level.Session.RoundLogic.RoundStarted);
+			fixture.StepUntil(() => Level != null && Level.Session.RoundIndex == round && Level.Session.RoundLogic.RoundStarted);
 			return Assert.IsType<DarkWorldRoundLogic>(Level.Session.RoundLogic);
 		}
 
@@ -79,26 +58,26 @@ namespace Archery.Tests
 				fixture.Frames(200);
 				Assert.Null(logic.Control.Portal);
 				int kills = session.DarkWorldState.EnemyKills[0];
-				StepUntil(() => logic.Control.Portal != null, KillEnemies);
+				fixture.StepUntil(() => logic.Control.Portal != null, fixture.KillEnemies);
 				Assert.True(session.DarkWorldState.EnemyKills[0] > kills);
 				Player archer = Level.GetPlayer(0);
 				archer.Arrows.Arrows.Clear();
 				archer.Arrows.AddArrows(ArrowTypes.Bomb);
-				StepUntil(() => logic.Control.PlayerEnteredPortal, () => archer.Position = logic.Control.Portal.Position);
-				StepUntil(() => session.RoundIndex != round);
+				fixture.StepUntil(() => logic.Control.PlayerEnteredPortal, () => archer.Position = logic.Control.Portal.Position);
+				fixture.StepUntil(() => session.RoundIndex != round);
 				Assert.Equal(++round, session.RoundIndex);
 				Assert.Equal(ArrowTypes.Bomb, session.DarkWorldState.StartOfLevelInventories[0].Arrows.Arrows[0]);
 
 				// The boss level sets up its boss, which starts the boss fight after the intro.
 				DarkWorldRoundLogic boss = StartedRound(round);
 				Assert.NotNull(Find<AmaranthBoss>());
-				StepUntil(() => boss.MaxBossHealth > 0, null, 1000);
+				fixture.StepUntil(() => boss.MaxBossHealth > 0, null, 1000);
 				Assert.Equal(boss.MaxBossHealth, boss.BossHealth);
 
 				// Deaths spend the lives; the last one ends in game over, whose continue (player 1's
 				// confirm, let go between presses) replays the boss level with lives and inventory back.
 				int lives = session.DarkWorldState.ExtraLives;
-				StepUntil(() => Find<DarkWorldGameOver>() != null, () =>
+				fixture.StepUntil(() => Find<DarkWorldGameOver>() != null, () =>
 				{
 					Player player = Level.GetPlayer(0);
 					if (player != null && !player.Dead)
@@ -107,7 +86,7 @@ namespace Archery.Tests
 				Assert.Equal(0, session.DarkWorldState.ExtraLives);
 				Assert.Equal(lives + 1, session.DarkWorldState.Deaths[0]);
 				Assert.Equal((ulong)(lives + 1), SaveData.Instance.DarkWorld.Towers[0].Deaths);
-				StepUntil(() => Find<PauseMenu>() != null, null, 1000);
+				fixture.StepUntil(() => Find<PauseMenu>() != null, null, 1000);
 				PauseMenu pause = Find<PauseMenu>();
 				Level over = Level;
 				for (int i = 0; i < 60 && session.DarkWorldState.Continues == 0; i++)
@@ -118,7 +97,7 @@ namespace Archery.Tests
 				}
 				MInput.Keyboard.PreviousState = MInput.Keyboard.CurrentState = new KeyboardState();
 				Assert.Equal(1, session.DarkWorldState.Continues);
-				StepUntil(() => fixture.Game.Scene != over, null, 10);
+				fixture.StepUntil(() => fixture.Game.Scene != over, null, 10);
 				boss = StartedRound(round);
 				Assert.Equal(lives, session.DarkWorldState.ExtraLives);
 				Assert.Equal(ArrowTypes.Normal, Level.GetPlayer(0).Arrows.Arrows[0]);

@@ -1,5 +1,7 @@
 using System;
 using System.IO;
+using System.Linq;
+using Microsoft.Xna.Framework;
 using Monocle;
 using TowerFall;
 using Xunit;
@@ -30,6 +32,25 @@ namespace Archery.Tests
 		{
 			for (int i = 0; i < count; i++)
 				Game.RunOneFrame();
+		}
+
+		// Steps frames until done; each frame runs the step first (e.g. killing what spawned).
+		public void StepUntil(Func<bool> done, Action step = null, int limit = 5000)
+		{
+			for (int i = 0; i < limit && !done(); i++)
+			{
+				step?.Invoke();
+				Frames(1);
+			}
+			Assert.True(done());
+		}
+
+		// Kills each hurtable enemy of the level on screen the way an arrow of player 1 does.
+		public void KillEnemies()
+		{
+			foreach (Enemy enemy in (Game.Scene as Level)[GameTags.Enemy].Cast<Enemy>().ToList())
+				if (enemy.Alive && enemy.CanHurt)
+					enemy.Hurt(Vector2.UnitX, 10, 0);
 		}
 
 		public void Dispose()

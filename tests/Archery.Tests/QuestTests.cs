@@ -1,6 +1,5 @@
 using System;
 using System.Linq;
-using Microsoft.Xna.Framework;
 using Monocle;
 using TowerFall;
 using Xunit;
@@ -21,25 +20,6 @@ namespace Archery.Tests
 
 		private bool Has<T>() where T : Entity => Level.Layers.Values.Any(l => l.GetFirst<T>() != null);
 
-		// Steps frames until done; each frame runs the step first (e.g. killing what spawned).
-		private void StepUntil(Func<bool> done, Action step = null, int limit = 3000)
-		{
-			for (int i = 0; i < limit && !done(); i++)
-			{
-				step?.Invoke();
-				fixture.Frames(1);
-			}
-			Assert.True(done());
-		}
-
-		// Kills each hurtable enemy the way an arrow of player 1 does.
-		private void KillEnemies()
-		{
-			foreach (Enemy enemy in Level[GameTags.Enemy].Cast<Enemy>().ToList())
-				if (enemy.Alive && enemy.CanHurt)
-					enemy.Hurt(Vector2.UnitX, 10, 0);
-		}
-
 		// Starts tower 0 in solo quest as the program does, skipping the title (as a restart does).
 		private QuestRoundLogic StartQuest(Action<QuestRoundLogic> play)
 		{
@@ -52,7 +32,7 @@ namespace Archery.Tests
 			{
 				Assert.IsType<KeyboardInput>(TFGame.PlayerInputs[0]);
 				new Session(MatchSettings.GetDefaultQuest()).StartGame();
-				StepUntil(() => Level != null && Level.Session.RoundLogic.RoundStarted);
+				fixture.StepUntil(() => Level != null && Level.Session.RoundLogic.RoundStarted, null, 3000);
 				QuestRoundLogic quest = Assert.IsType<QuestRoundLogic>(Level.Session.RoundLogic);
 				Assert.Equal(1ul, SaveData.Instance.Quest.Towers[0].TotalAttempts);
 				play(quest);
@@ -80,21 +60,21 @@ namespace Archery.Tests
 				{
 					Assert.Equal(wave, quest.CurrentWave);
 					// The wave stays while its enemies live.
-					StepUntil(() => !quest.BetweenWaves && Level[GameTags.Enemy].Count > 0);
+					fixture.StepUntil(() => !quest.BetweenWaves && Level[GameTags.Enemy].Count > 0, null, 3000);
 					fixture.Frames(100);
 					Assert.Equal(wave, quest.CurrentWave);
 					Assert.False(Has<QuestComplete>());
 					int kills = quest.EnemyKills[0];
 					if (wave < waves - 1)
-						StepUntil(() => quest.CurrentWave == wave + 1, KillEnemies);
+						fixture.StepUntil(() => quest.CurrentWave == wave + 1, fixture.KillEnemies, 3000);
 					else
-						StepUntil(() => Has<QuestComplete>(), KillEnemies);
+						fixture.StepUntil(() => Has<QuestComplete>(), fixture.KillEnemies, 3000);
 					Assert.True(quest.EnemyKills[0] > kills);
 				}
 				Assert.True(Level.Ending);
 
 				// QuestComplete records the tower and saves it to the file.
-				StepUntil(() => Has<PauseMenu>(), null, 2000);
+				fixture.StepUntil(() => Has<PauseMenu>(), null, 2000);
 				Assert.True(SaveData.Instance.Quest.Towers[0].CompletedNormal);
 				SaveData file = Calc.LoadFile<SaveData>(System.IO.Path.Combine(TFGame.OSSaveDir, "tf_saveData"), out string error);
 				Assert.Null(error);
@@ -111,13 +91,13 @@ namespace Archery.Tests
 				Assert.Equal(QuestRoundLogic.SOLO_LIVES, lives);
 				// Killed whenever alive (enemies may do it too): each death spends a life and the
 				// revive brings the archer back, until a death with none left ends the game.
-				StepUntil(() => Level.Ending, () =>
+				fixture.StepUntil(() => Level.Ending, () =>
 				{
 					Assert.Equal(lives - quest.Deaths[0], quest.ExtraLives[0]);
 					Player player = Level.GetPlayer(0);
 					if (player != null && !player.Dead)
 						player.Die(DeathCause.Arrow, -1);
-				});
+				}, 3000);
 				int wave = quest.CurrentWave;
 				Assert.Equal(lives + 1, quest.Deaths[0]);
 				Assert.True(Has<QuestGameOver>());
