@@ -98,7 +98,8 @@ namespace TowerFall.Editor
 			Position = position;
 			Width = data.DefaultWidth;
 			Height = data.DefaultHeight;
-			Node = position;
+			// A node starts one width to the right, where it can be grabbed apart from the box.
+			Node = data.HasNode ? EnforceBounds(position + Vector2.UnitX * Width) : position;
 		}
 
 		public Actor(Level level, XmlElement xml, string name)

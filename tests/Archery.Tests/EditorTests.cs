@@ -125,6 +125,64 @@ namespace Archery.Tests
 			}
 		}
 
+		private static void Drag(EditorUI ui, Vector2 from, Vector2 to)
+		{
+			ui.OnMouseClick(from);
+			ui.Clicked = true;
+			ui.OnMouseOver(to);
+			ui.Clicked = false;
+			ui.OnMouseOver(to);
+		}
+
+		[Fact]
+		public void ActorsLayerPlacesMovesResizesAndRemovesActorsWithTheirNodes()
+		{
+			Scene menu = fixture.Game.Scene;
+			EditorScene editor = new EditorScene(new Tower());
+			fixture.Game.Scene = editor;
+			fixture.Frames(1);
+			try
+			{
+				ActorsLayerUI ui = editor.ActorsLayerUI;
+				AgentStack stack = editor.CurrentLevel.AgentStack;
+				editor.ActorBrush = ActorData.Data["MovingPlatform"];
+				ui.OnMouseClick(new Vector2(71, 69));
+				EditorActor platform = Assert.Single(editor.CurrentLevel.ActorsLayer.Actors);
+				Assert.Null(editor.ActorBrush);
+				Assert.Equal(new Vector2(70, 70), platform.Position);
+				Assert.Equal(new Vector2(90, 70), platform.Node);
+
+				// The node, then the right edge, then the box; the node follows the box's moves.
+				Drag(ui, new Vector2(92, 70), new Vector2(142, 38));
+				Assert.Equal(new Vector2(140, 40), platform.Node);
+				Drag(ui, new Vector2(78, 70), new Vector2(101, 90));
+				Assert.Equal(new Vector2(40, 20), new Vector2(platform.Width, platform.Height));
+				Assert.Equal(new Vector2(80, 70), platform.Position);
+				Assert.Equal(new Vector2(150, 40), platform.Node);
+				Drag(ui, new Vector2(70, 65), new Vector2(50, 85));
+				Assert.Equal(new Vector2(60, 90), platform.Position);
+				Assert.Equal(new Vector2(130, 60), platform.Node);
+				Assert.Contains("<node x=\"110\" y=\"50\"", editor.CurrentLevel.ActorsLayer.ToXML(new XmlDocument()).InnerXml);
+
+				stack.Undo();
+				Assert.Equal(new Vector2(80, 70), platform.Position);
+				Assert.Equal(new Vector2(150, 40), platform.Node);
+
+				int weight = editor.CurrentLevel.ActorsLayer.TotalWeight;
+				ui.OnMouseRightClick(new Vector2(80, 70));
+				Assert.Empty(editor.CurrentLevel.ActorsLayer.Actors);
+				Assert.Equal(0, editor.CurrentLevel.ActorsLayer.TotalWeight);
+				stack.Undo();
+				Assert.Same(platform, Assert.Single(editor.CurrentLevel.ActorsLayer.Actors));
+				Assert.Equal(weight, editor.CurrentLevel.ActorsLayer.TotalWeight);
+			}
+			finally
+			{
+				fixture.Game.Scene = menu;
+				fixture.Frames(1);
+			}
+		}
+
 		[Fact]
 		public void CustomLevelSystemPlaysEveryLevelOfASavedTower()
 		{
