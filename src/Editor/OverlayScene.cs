@@ -720,6 +720,7 @@ namespace TowerFall.Editor
 		{
 			OverlayRecommendedModeButton recommend = new OverlayRecommendedModeButton(new Vector2(600, 100));
 			ModeUI.Add(recommend);
+			ModeUI.Add(new OverlayTournamentRules(new Vector2(800, 90)));
 			
 			Vector2 pos = new Vector2(350, 90);
 
