@@ -70,13 +70,15 @@ namespace Archery.Tests
 
 				// The boss level sets up its boss, which starts the boss fight after the intro.
 				DarkWorldRoundLogic boss = StartedRound(round);
+				int lives = session.DarkWorldState.ExtraLives;
+				int deaths = session.DarkWorldState.Deaths[0];
 				Assert.NotNull(Find<AmaranthBoss>());
 				fixture.StepUntil(() => boss.MaxBossHealth > 0, null, 1000);
 				Assert.Equal(boss.MaxBossHealth, boss.BossHealth);
 
-				// Deaths spend the lives; the last one ends in game over, whose continue (player 1's
-				// confirm, let go between presses) replays the boss level with lives and inventory back.
-				int lives = session.DarkWorldState.ExtraLives;
+				// Deaths spend the lives (the boss may take one first); the last one ends in game over, whose
+				// continue (player 1's confirm, let go between presses) replays the boss level with lives and
+				// inventory back.
 				fixture.StepUntil(() => Find<DarkWorldGameOver>() != null, () =>
 				{
 					Player player = Level.GetPlayer(0);
@@ -84,8 +86,8 @@ namespace Archery.Tests
 						player.Die(DeathCause.Arrow, -1);
 				});
 				Assert.Equal(0, session.DarkWorldState.ExtraLives);
-				Assert.Equal(lives + 1, session.DarkWorldState.Deaths[0]);
-				Assert.Equal((ulong)(lives + 1), SaveData.Instance.DarkWorld.Towers[0].Deaths);
+				Assert.Equal(deaths + lives + 1, session.DarkWorldState.Deaths[0]);
+				Assert.Equal((ulong)session.DarkWorldState.Deaths[0], SaveData.Instance.DarkWorld.Towers[0].Deaths);
 				fixture.StepUntil(() => Find<PauseMenu>() != null, null, 1000);
 				PauseMenu pause = Find<PauseMenu>();
 				Level over = Level;
@@ -99,7 +101,7 @@ namespace Archery.Tests
 				Assert.Equal(1, session.DarkWorldState.Continues);
 				fixture.StepUntil(() => fixture.Game.Scene != over, null, 10);
 				boss = StartedRound(round);
-				Assert.Equal(lives, session.DarkWorldState.ExtraLives);
+				Assert.Equal(3, session.DarkWorldState.ExtraLives);
 				Assert.Equal(ArrowTypes.Normal, Level.GetPlayer(0).Arrows.Arrows[0]);
 				Assert.NotNull(Find<AmaranthBoss>());
 			}
