@@ -160,13 +160,26 @@ namespace TowerFall.Editor
 			return at;
 		}
 
+		/// <summary>
+		/// Whether a point inside the box lies on its right, or its lower, edge that resizes it.
+		/// </summary>
+		public bool OnResizeEdgeX(Vector2 at)
+		{
+			return Data.ResizeableX && at.X >= Position.X + Width / 2f - 4f;
+		}
+
+		public bool OnResizeEdgeY(Vector2 at)
+		{
+			return Data.ResizeableY && at.Y >= Position.Y + Height / 2f - 4f;
+		}
+
 		public MouseMode CheckPosition(Vector2 at)
 		{
 			float left = Position.X - Width / 2f;
 			float top = Position.Y - Height / 2f;
 			if (at.X >= left && at.Y >= top && at.X < left + Width && at.Y < top + Height)
 			{
-				if ((Data.ResizeableX && at.X >= left + Width - 4f) || (Data.ResizeableY && at.Y >= top + Height - 4f))
+				if (OnResizeEdgeX(at) || OnResizeEdgeY(at))
 					return MouseMode.Resize;
 				return MouseMode.Move;
 			}

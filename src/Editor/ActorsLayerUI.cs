@@ -9,7 +9,8 @@ namespace TowerFall.Editor
 		private Actor.MouseMode dragMode;
 		private Vector2 dragStart;
 		private Vector2 dragFrom;
-		private Vector2 dragCorner;
+		private bool resizeX;
+		private bool resizeY;
 		private Agent dragAgent;
 		private ActorsRemoveAgent removeAgent;
 
@@ -54,7 +55,8 @@ namespace TowerFall.Editor
 						dragFrom = new Vector2(dragActor.Width, dragActor.Height);
 					else
 						dragFrom = dragMode == Actor.MouseMode.Node ? dragActor.Node : dragActor.Position;
-					dragCorner = dragActor.Position - new Vector2(dragActor.Width, dragActor.Height) / 2f;
+					resizeX = dragActor.OnResizeEdgeX(localPosition);
+					resizeY = dragActor.OnResizeEdgeY(localPosition);
 				}
 			}
 		}
@@ -80,10 +82,8 @@ namespace TowerFall.Editor
 						break;
 					case Actor.MouseMode.Resize:
 						// Only the grabbed edges move.
-						bool edgeX = dragActor.Data.ResizeableX && dragStart.X >= dragCorner.X + dragFrom.X - 4f;
-						bool edgeY = dragActor.Data.ResizeableY && dragStart.Y >= dragCorner.Y + dragFrom.Y - 4f;
-						int width = edgeX ? (int)MathHelper.Clamp(to.X, dragActor.Data.MinWidth, dragActor.Data.MaxWidth) : -1;
-						int height = edgeY ? (int)MathHelper.Clamp(to.Y, dragActor.Data.MinHeight, dragActor.Data.MaxHeight) : -1;
+						int width = resizeX ? (int)MathHelper.Clamp(to.X, dragActor.Data.MinWidth, dragActor.Data.MaxWidth) : -1;
+						int height = resizeY ? (int)MathHelper.Clamp(to.Y, dragActor.Data.MinHeight, dragActor.Data.MaxHeight) : -1;
 						if (dragAgent is ResizeActorAgent)
 							(dragAgent as ResizeActorAgent).UpdateChange(width, height);
 						else if ((width != -1 && width != dragActor.Width) || (height != -1 && height != dragActor.Height))
