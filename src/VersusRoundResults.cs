@@ -49,7 +49,6 @@ namespace TowerFall
 		{
 			this.session = session;
 			this.events = events;
-			Depth = -10000;
 			icon = DeathSkull.GetSprite();
 			crown = TFGame.Atlas["versus/crown"];
 			iconSep = icon.Width + 2;

@@ -99,6 +99,9 @@ namespace Archery.Tests
 			Until(() => Hud<VersusMatchResults>(session) != null, false);
 			Assert.Equal(winnerScoreIndex, session.GetWinner());
 			Assert.Equal(matches + 1, SaveData.Instance.Stats.MatchesPlayed);
+			// The results are drawn over the round scoreboard's darkening, not under it.
+			List<Entity> hud = session.CurrentLevel.Layers[3].Entities;
+			Assert.True(hud.IndexOf(Hud<VersusRoundResults>(session)) < hud.IndexOf(Hud<VersusPlayerMatchResults>(session)));
 			for (int i = 0; i < 4; i++)
 				Assert.Equal(TFGame.Players[i] && session.GetScoreIndex(i) == winnerScoreIndex, session.MatchStats[i].Won);
 		}
