@@ -1,4 +1,5 @@
 using System.Linq;
+using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Input;
 using Monocle;
 using TowerFall;
@@ -26,6 +27,53 @@ namespace Archery.Tests
 		{
 			fixture.StepUntil(() => Level != null && Level.Session.RoundIndex == round && Level.Session.RoundLogic.RoundStarted);
 			return Assert.IsType<DarkWorldRoundLogic>(Level.Session.RoundLogic);
+		}
+
+		[Fact]
+		public void TheBossBecomesActiveDiesToArrowsAndTheTowerIsCompleted()
+		{
+			Scene menu = fixture.Game.Scene;
+			TFGame.Players[0] = true;
+			DarkWorldTowerStats saved = SaveData.Instance.DarkWorld.Towers[0];
+			SaveData.Instance.DarkWorld.Towers[0] = new DarkWorldTowerStats();
+			RoundLogic.Restarted = true;
+			try
+			{
+				MatchSettings settings = MatchSettings.GetDefaultDarkWorld();
+				DarkWorldLevelSystem system = Assert.IsType<DarkWorldLevelSystem>(settings.LevelSystem);
+				Session session = new Session(settings);
+				session.StartGame();
+				while (system.GetLevelData(settings.DarkWorldDifficulty, session.RoundIndex).LevelMode != DarkWorldTowerData.LevelData.BossModes.Boss)
+					session.GotoNextRound();
+				DarkWorldRoundLogic logic = StartedRound(session.RoundIndex);
+
+				// The boss's intro plays its animation to the end before the boss takes hits.
+				AmaranthBoss boss = Find<AmaranthBoss>();
+				fixture.StepUntil(() => boss.State == 1, null, 1000);
+
+				// Arrows of the shielded archer from all sides (its shield turns some away) until it dies.
+				float angle = 0f;
+				int frame = 0;
+				fixture.StepUntil(() => Find<DarkWorldComplete>() != null, () =>
+				{
+					Player player = Level.GetPlayer(0);
+					if (player == null || player.Dead)
+						return;
+					player.HasShield = true;
+					if (boss.State == 1 && frame++ % 12 == 0)
+						Level.Add(Arrow.Create(ArrowTypes.Normal, player, boss.Position + Calc.AngleToVector(angle += 2.4f, 36f), angle + MathHelper.Pi));
+				});
+				Assert.Equal(0, logic.BossHealth);
+				fixture.StepUntil(() => SaveData.Instance.DarkWorld.Towers[0].CompletedNormal, null, 300);
+			}
+			finally
+			{
+				fixture.Game.Scene = menu;
+				fixture.Frames(1);
+				TFGame.Players[0] = false;
+				RoundLogic.Restarted = false;
+				SaveData.Instance.DarkWorld.Towers[0] = saved;
+			}
 		}
 
 		[Fact]
