@@ -71,7 +71,7 @@ namespace TowerFall.Editor
 			base.Begin();
 			if (Engine.Instance.PreviousScene is MainMenu)
 				this.BeginEditor();
-			else if (Engine.Instance.PreviousScene is Level)
+			else if (Engine.Instance.PreviousScene is TowerFall.Level)
 				this.ReturnToEditor();
 		}
 
