@@ -1,3 +1,4 @@
+using System;
 using System.Linq;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Input;
@@ -29,8 +30,9 @@ namespace Archery.Tests
 			return Assert.IsType<DarkWorldRoundLogic>(Level.Session.RoundLogic);
 		}
 
-		[Fact]
-		public void TheBossBecomesActiveDiesToArrowsAndTheTowerIsCompleted()
+		// Plays the first tower on its default settings with player 1 from fresh tower stats, then puts the
+		// menu, the player and the stats back.
+		private void OnFirstTower(Action<MatchSettings, DarkWorldLevelSystem> play)
 		{
 			Scene menu = fixture.Game.Scene;
 			TFGame.Players[0] = true;
@@ -41,6 +43,23 @@ namespace Archery.Tests
 			{
 				MatchSettings settings = MatchSettings.GetDefaultDarkWorld();
 				DarkWorldLevelSystem system = Assert.IsType<DarkWorldLevelSystem>(settings.LevelSystem);
+				play(settings, system);
+			}
+			finally
+			{
+				fixture.Game.Scene = menu;
+				fixture.Frames(1);
+				TFGame.Players[0] = false;
+				RoundLogic.Restarted = false;
+				SaveData.Instance.DarkWorld.Towers[0] = saved;
+			}
+		}
+
+		[Fact]
+		public void TheBossBecomesActiveDiesToArrowsAndTheTowerIsCompleted()
+		{
+			OnFirstTower((settings, system) =>
+			{
 				Session session = new Session(settings);
 				session.StartGame();
 				while (system.GetLevelData(settings.DarkWorldDifficulty, session.RoundIndex).LevelMode != DarkWorldTowerData.LevelData.BossModes.Boss)
@@ -65,31 +84,16 @@ namespace Archery.Tests
 				});
 				Assert.Equal(0, logic.BossHealth);
 				fixture.StepUntil(() => SaveData.Instance.DarkWorld.Towers[0].CompletedNormal, null, 300);
-			}
-			finally
-			{
-				fixture.Game.Scene = menu;
-				fixture.Frames(1);
-				TFGame.Players[0] = false;
-				RoundLogic.Restarted = false;
-				SaveData.Instance.DarkWorld.Towers[0] = saved;
-			}
+			});
 		}
 
 		[Fact]
 		public void LevelsLeadThroughTheExitPortalToTheBossAndAContinueReplaysIt()
 		{
-			Scene menu = fixture.Game.Scene;
-			TFGame.Players[0] = true;
-			DarkWorldTowerStats saved = SaveData.Instance.DarkWorld.Towers[0];
-			SaveData.Instance.DarkWorld.Towers[0] = new DarkWorldTowerStats();
-			RoundLogic.Restarted = true;
-			try
+			OnFirstTower((settings, system) =>
 			{
 				Assert.True(GameData.DarkWorldDLC);
 				KeyboardInput input = Assert.IsType<KeyboardInput>(TFGame.PlayerInputs[0]);
-				MatchSettings settings = MatchSettings.GetDefaultDarkWorld();
-				DarkWorldLevelSystem system = Assert.IsType<DarkWorldLevelSystem>(settings.LevelSystem);
 				int round = 0;
 				while (system.GetLevelData(settings.DarkWorldDifficulty, round + 1).LevelMode != DarkWorldTowerData.LevelData.BossModes.Boss)
 					round++;
@@ -152,15 +156,7 @@ namespace Archery.Tests
 				Assert.Equal(3, session.DarkWorldState.ExtraLives);
 				Assert.Equal(ArrowTypes.Normal, Level.GetPlayer(0).Arrows.Arrows[0]);
 				Assert.NotNull(Find<AmaranthBoss>());
-			}
-			finally
-			{
-				fixture.Game.Scene = menu;
-				fixture.Frames(1);
-				TFGame.Players[0] = false;
-				RoundLogic.Restarted = false;
-				SaveData.Instance.DarkWorld.Towers[0] = saved;
-			}
+			});
 		}
 	}
 }
