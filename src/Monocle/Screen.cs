@@ -1,10 +1,11 @@
 /*
  * The game's back buffer: scenes render into RenderTarget (Width by Height game pixels), which is
  * then drawn Scale times larger into the window, centred, through Effect when one is set. Offset
- * and OffsetAdd move that picture by game pixels (screen shake). In a window the window is sized
- * to fit the picture; in fullscreen the picture is scaled to the largest size that fits the
- * display, and the side bars left beside it show LeftImage and RightImage, pushed outward by
- * -PadOffset game pixels.
+ * and OffsetAdd move that picture by game pixels (screen shake, the space orb, scrolling and
+ * offset worlds); it wraps around its edges, so what leaves on one side comes in on the other.
+ * In a window the window is sized to fit the picture; in fullscreen the picture is scaled to the
+ * largest size that fits the display, and the side bars left beside it show LeftImage and
+ * RightImage, pushed outward by -PadOffset game pixels.
  */
 using System;
 using Microsoft.Xna.Framework;
@@ -149,8 +150,9 @@ namespace Monocle
 			PresentationParameters pp = device.PresentationParameters;
 			Vector2 corner = new Vector2((int)((pp.BackBufferWidth - Width * scale) / 2f), (int)((pp.BackBufferHeight - Height * scale) / 2f));
 
-			Draw.SpriteBatch.Begin(SpriteSortMode.Deferred, BlendState.Opaque, SamplerState.PointClamp, DepthStencilState.None, RasterizerState.CullNone, Effect);
-			Draw.SpriteBatch.Draw(RenderTarget, corner + (Offset + OffsetAdd) * scale, null, Color.White, 0f, Vector2.Zero, scale, SpriteEffects.None, 0f);
+			Vector2 offset = Offset + OffsetAdd;
+			Draw.SpriteBatch.Begin(SpriteSortMode.Deferred, BlendState.Opaque, SamplerState.PointWrap, DepthStencilState.None, RasterizerState.CullNone, Effect);
+			Draw.SpriteBatch.Draw(RenderTarget, corner, new Rectangle(-(int)Math.Round(offset.X), -(int)Math.Round(offset.Y), Width, Height), Color.White, 0f, Vector2.Zero, scale, SpriteEffects.None, 0f);
 			Draw.SpriteBatch.End();
 
 			if (corner.X > 0f && LeftImage != null && RightImage != null)

@@ -1,7 +1,9 @@
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using System.Xml;
 using Microsoft.Xna.Framework;
+using Microsoft.Xna.Framework.Graphics;
 using Monocle;
 using TowerFall;
 using Xunit;
@@ -91,6 +93,29 @@ namespace Archery.Tests
 			Sprite<int> made = TFGame.SpriteData.GetSpriteInt(sprite.Attr("id"));
 			Assert.Equal(sprite.AttrInt("frameWidth"), made.Width);
 			Assert.True(made.ContainsAnimation(int.Parse(sprite["Anim"].Attr("id"))));
+		}
+
+		[Fact]
+		public void AnOffsetPictureWrapsAroundTheScreenEdges()
+		{
+			// A white picture moved by half a screen, drawn into a window of twice its size as the engine's Draw does.
+			Monocle.Screen screen = fixture.Game.Screen;
+			GraphicsDevice device = fixture.Game.GraphicsDevice;
+			bool fullscreen = fixture.Game.Graphics.IsFullScreen;
+			screen.DisableFullscreen(2f);
+			fixture.Frames(3);
+			device.SetRenderTarget(screen.RenderTarget);
+			device.Clear(Color.White);
+			screen.Offset = new Vector2(screen.Width / 2, screen.Height / 2);
+			typeof(Monocle.Screen).GetMethod("Render", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(screen, null);
+			screen.Offset = Vector2.Zero;
+
+			// Every pixel of the window is white: no black where the picture was moved away.
+			Color[] window = new Color[screen.Width * 2 * screen.Height * 2];
+			device.GetBackBufferData(window);
+			if (fullscreen)
+				screen.EnableFullscreen(Monocle.Screen.FullscreenMode.LargestScale);
+			Assert.All(window, pixel => Assert.Equal(Color.White, pixel));
 		}
 
 		[Fact]
