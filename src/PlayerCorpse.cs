@@ -220,7 +220,8 @@ namespace TowerFall
 		}
 
 		/// <summary>
-		/// Burns the body away; with flicker it flashes for a moment first.
+		/// Burns the body away; with flicker it flashes for a moment first. It may be called straight after
+		/// Player.Die, while the body still waits to be added (so Level is not yet set, but Scene is).
 		/// </summary>
 		public void LavaCollide(bool flicker)
 		{
@@ -229,7 +230,7 @@ namespace TowerFall
 			burning = true;
 			Collidable = false;
 			Speed.Y = -2f;
-			Level.Particles.Emit(Particles.Fire, 6, Position, Vector2.One * 5f);
+			(Scene as Level).Particles.Emit(Particles.Fire, 6, Position, Vector2.One * 5f);
 			if (flicker)
 				Flash(30, RemoveSelf);
 			else

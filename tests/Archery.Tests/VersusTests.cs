@@ -176,6 +176,41 @@ namespace Archery.Tests
 		}
 
 		[Fact]
+		public void AnArcherInTheLavaBurnsAndTheRoundGoesOnToItsEnd()
+		{
+			Match(Modes.LastManStanding, 2, MatchSettings.MatchLengths.Standard, settings => settings.Variants.AlwaysLava.Value = true, session =>
+			{
+				Player player = session.CurrentLevel.GetPlayer(1);
+				Lava lava = null;
+				Until(() => (lava = session.CurrentLevel.Layers.Values.Select(l => l.GetFirst<Lava>()).FirstOrDefault(e => e != null)) != null && lava.Collidable, false);
+				for (int i = 0; i < 600 && !player.Dead; i++)
+				{
+					player.Position = lava.Position + new Microsoft.Xna.Framework.Vector2(160, 4);
+					fixture.Frames(1);
+				}
+				Assert.True(player.Dead);
+
+				// The body that the lava death leaves burns away before it is in the level.
+				fixture.Frames(1);
+				Assert.Empty(session.CurrentLevel[GameTags.Corpse]);
+				Until(() => Hud<VersusRoundResults>(session) != null, false);
+			});
+		}
+
+		[Fact]
+		public void AGhostOutlivesItsSpawnAnimation()
+		{
+			Match(Modes.LastManStanding, 3, MatchSettings.MatchLengths.Standard, settings => settings.Variants.ReturnAsGhosts[0] = true, session =>
+			{
+				Kill(session, 0, 1);
+				PlayerGhost ghost = null;
+				Until(() => (ghost = session.CurrentLevel.Layers.Values.Select(l => l.GetFirst<PlayerGhost>()).FirstOrDefault(e => e != null)) != null, false);
+				fixture.Frames(60);
+				Assert.NotNull(ghost.Scene);
+			});
+		}
+
+		[Fact]
 		public void MoonBreaksAtTheEndOfItsLevelOnceEveryDefaultTowerWasPlayed()
 		{
 			UnlockData unlocks = SaveData.Instance.Unlocks;
