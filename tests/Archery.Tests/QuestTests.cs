@@ -1,5 +1,6 @@
 using System;
 using System.Linq;
+using Microsoft.Xna.Framework;
 using Monocle;
 using TowerFall;
 using Xunit;
@@ -20,21 +21,22 @@ namespace Archery.Tests
 
 		private bool Has<T>() where T : Entity => Level.Layers.Values.Any(l => l.GetFirst<T>() != null);
 
-		// Starts tower 0 in solo quest as the program does, skipping the title (as a restart does).
-		private QuestRoundLogic StartQuest(Action<QuestRoundLogic> play)
+		// Starts a tower (tower 0 by default) in solo quest as the program does, skipping the title
+		// (as a restart does).
+		private QuestRoundLogic StartQuest(Action<QuestRoundLogic> play, int tower = 0)
 		{
 			Scene menu = fixture.Game.Scene;
 			TFGame.Players[0] = true;
-			QuestTowerStats saved = SaveData.Instance.Quest.Towers[0];
-			SaveData.Instance.Quest.Towers[0] = new QuestTowerStats { Revealed = true };
+			QuestTowerStats saved = SaveData.Instance.Quest.Towers[tower];
+			SaveData.Instance.Quest.Towers[tower] = new QuestTowerStats { Revealed = true };
 			RoundLogic.Restarted = true;
 			try
 			{
 				Assert.IsType<KeyboardInput>(TFGame.PlayerInputs[0]);
-				new Session(MatchSettings.GetDefaultQuest()).StartGame();
+				new Session(new MatchSettings(GameData.QuestLevels[tower].GetLevelSystem(), Modes.Quest, MatchSettings.MatchLengths.Standard)).StartGame();
 				fixture.StepUntil(() => Level != null && Level.Session.RoundLogic.RoundStarted, null, 3000);
 				QuestRoundLogic quest = Assert.IsType<QuestRoundLogic>(Level.Session.RoundLogic);
-				Assert.Equal(1ul, SaveData.Instance.Quest.Towers[0].TotalAttempts);
+				Assert.Equal(1ul, SaveData.Instance.Quest.Towers[tower].TotalAttempts);
 				play(quest);
 				return quest;
 			}
@@ -44,7 +46,7 @@ namespace Archery.Tests
 				fixture.Frames(1);
 				TFGame.Players[0] = false;
 				RoundLogic.Restarted = false;
-				SaveData.Instance.Quest.Towers[0] = saved;
+				SaveData.Instance.Quest.Towers[tower] = saved;
 			}
 		}
 
@@ -80,6 +82,43 @@ namespace Archery.Tests
 				Assert.Null(error);
 				Assert.True(file.Quest.Towers[0].CompletedNormal);
 			});
+		}
+
+		[Fact]
+		public void TheReaperWaveTurnsTheKingIntoTheReaperWhichDiesToArrowsAndTheQuestCompletes()
+		{
+			const int tower = 11;
+			StartQuest(quest =>
+			{
+				KingIntro intro = Level.KingIntro;
+				Assert.NotNull(intro);
+				fixture.StepUntil(() => quest.CurrentWave == quest.TotalWaves - 1, fixture.KillEnemies, 5000);
+
+				// The reaper wave: the king transforms, then the reaper takes his place.
+				KingReaper reaper = null;
+				fixture.StepUntil(() => (reaper = Level.Layers[0].GetFirst<KingReaper>()) != null, null, 1000);
+				Assert.True(intro.Transformed);
+
+				// Arrows of the shielded archer from all sides (the reaper's shield turns some away) until it dies.
+				float angle = 0f;
+				int frame = 0;
+				fixture.StepUntil(() => !reaper.Alive, () =>
+				{
+					Player player = Level.GetPlayer(0);
+					if (player == null || player.Dead)
+						return;
+					player.HasShield = true;
+					if (frame++ % 12 == 0)
+						Level.Add(Arrow.Create(ArrowTypes.Normal, player, reaper.Position + Calc.AngleToVector(angle += 2.4f, 36f), angle + MathHelper.Pi));
+				}, 5000);
+				Assert.Equal(0, reaper.KillerIndex);
+
+				// Its death drops the crown, and the quest completes and is saved.
+				fixture.StepUntil(() => Has<Crown>(), null, 1000);
+				fixture.StepUntil(() => Has<QuestComplete>(), null, 1000);
+				fixture.StepUntil(() => Has<PauseMenu>(), null, 2000);
+				Assert.True(SaveData.Instance.Quest.Towers[tower].CompletedNormal);
+			}, tower);
 		}
 
 		[Fact]
