@@ -30,18 +30,19 @@ namespace Archery.Tests
 			return Assert.IsType<DarkWorldRoundLogic>(Level.Session.RoundLogic);
 		}
 
-		// Plays the first tower on its default settings with player 1 from fresh tower stats, then puts the
+		// Plays the given tower on its default settings with player 1 from fresh tower stats, then puts the
 		// menu, the player and the stats back.
-		private void OnFirstTower(Action<MatchSettings, DarkWorldLevelSystem> play)
+		private void OnTower(int tower, Action<MatchSettings, DarkWorldLevelSystem> play)
 		{
 			Scene menu = fixture.Game.Scene;
 			TFGame.Players[0] = true;
-			DarkWorldTowerStats saved = SaveData.Instance.DarkWorld.Towers[0];
-			SaveData.Instance.DarkWorld.Towers[0] = new DarkWorldTowerStats();
+			DarkWorldTowerStats saved = SaveData.Instance.DarkWorld.Towers[tower];
+			SaveData.Instance.DarkWorld.Towers[tower] = new DarkWorldTowerStats();
 			RoundLogic.Restarted = true;
 			try
 			{
 				MatchSettings settings = MatchSettings.GetDefaultDarkWorld();
+				settings.LevelSystem = GameData.DarkWorldTowers[tower].GetLevelSystem();
 				DarkWorldLevelSystem system = Assert.IsType<DarkWorldLevelSystem>(settings.LevelSystem);
 				play(settings, system);
 			}
@@ -51,14 +52,19 @@ namespace Archery.Tests
 				fixture.Frames(1);
 				TFGame.Players[0] = false;
 				RoundLogic.Restarted = false;
-				SaveData.Instance.DarkWorld.Towers[0] = saved;
+				SaveData.Instance.DarkWorld.Towers[tower] = saved;
 			}
 		}
 
-		[Fact]
-		public void TheBossBecomesActiveDiesToArrowsAndTheTowerIsCompleted()
+		// Each boss fights through its phases: what it spawns comes out of the level's portals along their paths.
+		[Theory]
+		[InlineData(0)]
+		[InlineData(1)]
+		[InlineData(2)]
+		[InlineData(3)]
+		public void TheBossBecomesActiveDiesToArrowsAndTheTowerIsCompleted(int tower)
 		{
-			OnFirstTower((settings, system) =>
+			OnTower(tower, (settings, system) =>
 			{
 				Session session = new Session(settings);
 				session.StartGame();
@@ -66,11 +72,9 @@ namespace Archery.Tests
 					session.GotoNextRound();
 				DarkWorldRoundLogic logic = StartedRound(session.RoundIndex);
 
-				// The boss's intro plays its animation to the end before the boss takes hits.
-				AmaranthBoss boss = Find<AmaranthBoss>();
-				fixture.StepUntil(() => boss.State == 1, null, 1000);
-
-				// Arrows of the shielded archer from all sides (its shield turns some away) until it dies.
+				// Arrows of the shielded archer, while it may shoot, from all sides at all that seeking arrows go for or
+				// arrows hit (the boss's parts once out of their intro, its shields and shots, what it spawns; some turn
+				// arrows away) until the boss dies.
 				float angle = 0f;
 				int frame = 0;
 				fixture.StepUntil(() => Find<DarkWorldComplete>() != null, () =>
@@ -79,18 +83,19 @@ namespace Archery.Tests
 					if (player == null || player.Dead)
 						return;
 					player.HasShield = true;
-					if (boss.State == 1 && frame++ % 12 == 0)
-						Level.Add(Arrow.Create(ArrowTypes.Normal, player, boss.Position + Calc.AngleToVector(angle += 2.4f, 36f), angle + MathHelper.Pi));
-				});
+					if (frame++ % 12 == 0 && !Player.ShootLock)
+						foreach (LevelEntity target in Level[GameTags.Target].Cast<LevelEntity>().Where(e => (e.Seek || e.Collidable) && !(e is Player)).ToList())
+							Level.Add(Arrow.Create(ArrowTypes.Normal, player, target.Position + Calc.AngleToVector(angle += 2.4f, 36f), angle + MathHelper.Pi));
+				}, 20000);
 				Assert.Equal(0, logic.BossHealth);
-				fixture.StepUntil(() => SaveData.Instance.DarkWorld.Towers[0].CompletedNormal, null, 300);
+				fixture.StepUntil(() => SaveData.Instance.DarkWorld.Towers[tower].CompletedNormal, null, 300);
 			});
 		}
 
 		[Fact]
 		public void LevelsLeadThroughTheExitPortalToTheBossAndAContinueReplaysIt()
 		{
-			OnFirstTower((settings, system) =>
+			OnTower(0, (settings, system) =>
 			{
 				Assert.True(GameData.DarkWorldDLC);
 				KeyboardInput input = Assert.IsType<KeyboardInput>(TFGame.PlayerInputs[0]);
