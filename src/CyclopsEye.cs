@@ -331,7 +331,7 @@ namespace TowerFall
             Eye eye = Level.Add(new Eye(this.Position + eyeSprite.Position));
             eye.SnapToScreen = false;
             eye.DestroyOnExitCamera = false;
-            while (Level.CameraY >= -1)
+            while (this.Y >= -this.Level.CameraY + 1)
             {
                 this.Position.Y -= 1;
                 this.moveOffset.Y = this.eyeSprite.Position.Y;
@@ -341,7 +341,7 @@ namespace TowerFall
             this.Position.Y = (int)(-this.Level.CameraY);
             this.moveOffset = Vector2.Zero;
             yield return 10;
-            this.State = 2;
+            this.State = 1;
         }
 
         private IEnumerator ShakeHead( int time )

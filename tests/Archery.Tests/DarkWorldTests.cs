@@ -56,6 +56,35 @@ namespace Archery.Tests
 			}
 		}
 
+		// Starts the given tower's boss level, and returns its round logic.
+		private DarkWorldRoundLogic StartedBossLevel(MatchSettings settings, DarkWorldLevelSystem system)
+		{
+			Session session = new Session(settings);
+			session.StartGame();
+			while (system.GetLevelData(settings.DarkWorldDifficulty, session.RoundIndex).LevelMode != DarkWorldTowerData.LevelData.BossModes.Boss)
+				session.GotoNextRound();
+			return StartedRound(session.RoundIndex);
+		}
+
+		// Arrows of the shielded archer, while it may shoot, from all sides at all that seeking arrows go for or
+		// arrows hit (the boss's parts once out of their intro, its shields and shots, what it spawns; some turn
+		// arrows away) until done.
+		private void ShootUntil(Func<bool> done)
+		{
+			float angle = 0f;
+			int frame = 0;
+			fixture.StepUntil(done, () =>
+			{
+				Player player = Level.GetPlayer(0);
+				if (player == null || player.Dead)
+					return;
+				player.HasShield = true;
+				if (frame++ % 12 == 0 && !Player.ShootLock)
+					foreach (LevelEntity target in Level[GameTags.Target].Cast<LevelEntity>().Where(e => (e.Seek || e.Collidable) && !(e is Player)).ToList())
+						Level.Add(Arrow.Create(ArrowTypes.Normal, player, target.Position + Calc.AngleToVector(angle += 2.4f, 36f), angle + MathHelper.Pi));
+			}, 20000);
+		}
+
 		// Each boss fights through its phases: what it spawns comes out of the level's portals along their paths.
 		[Theory]
 		[InlineData(0)]
@@ -66,29 +95,25 @@ namespace Archery.Tests
 		{
 			OnTower(tower, (settings, system) =>
 			{
-				Session session = new Session(settings);
-				session.StartGame();
-				while (system.GetLevelData(settings.DarkWorldDifficulty, session.RoundIndex).LevelMode != DarkWorldTowerData.LevelData.BossModes.Boss)
-					session.GotoNextRound();
-				DarkWorldRoundLogic logic = StartedRound(session.RoundIndex);
-
-				// Arrows of the shielded archer, while it may shoot, from all sides at all that seeking arrows go for or
-				// arrows hit (the boss's parts once out of their intro, its shields and shots, what it spawns; some turn
-				// arrows away) until the boss dies.
-				float angle = 0f;
-				int frame = 0;
-				fixture.StepUntil(() => Find<DarkWorldComplete>() != null, () =>
-				{
-					Player player = Level.GetPlayer(0);
-					if (player == null || player.Dead)
-						return;
-					player.HasShield = true;
-					if (frame++ % 12 == 0 && !Player.ShootLock)
-						foreach (LevelEntity target in Level[GameTags.Target].Cast<LevelEntity>().Where(e => (e.Seek || e.Collidable) && !(e is Player)).ToList())
-							Level.Add(Arrow.Create(ArrowTypes.Normal, player, target.Position + Calc.AngleToVector(angle += 2.4f, 36f), angle + MathHelper.Pi));
-				}, 20000);
+				DarkWorldRoundLogic logic = StartedBossLevel(settings, system);
+				ShootUntil(() => Find<DarkWorldComplete>() != null);
 				Assert.Equal(0, logic.BossHealth);
 				fixture.StepUntil(() => SaveData.Instance.DarkWorld.Towers[tower].CompletedNormal, null, 300);
+			});
+		}
+
+		// Hurt to two thirds of its health, the cyclops gets mad (state 2): left alone, it rises to the top of the
+		// screen and goes back to its fists and shots (state 1).
+		[Fact]
+		public void TheMadCyclopsRisesAndFightsOn()
+		{
+			OnTower(2, (settings, system) =>
+			{
+				DarkWorldRoundLogic logic = StartedBossLevel(settings, system);
+				CyclopsEye boss = Find<CyclopsEye>();
+				ShootUntil(() => boss.State == 2);
+				fixture.StepUntil(() => boss.State == 1, null, 600);
+				Assert.True(logic.BossHealth > 0);
 			});
 		}
 
