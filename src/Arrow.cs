@@ -556,6 +556,7 @@ namespace TowerFall
 						if (otherArrow != null && otherArrow.State == ArrowStates.Drilling && Vector2.Dot(Speed, otherArrow.Speed) < 0.5f)
 						{
 							Sounds.sfx_drillCollide.Play(X, 1f);
+							Collider = temp;
 							RemoveSelf();
 							otherArrow.RemoveSelf();
 						}
@@ -567,6 +568,7 @@ namespace TowerFall
 								{
 									enemy.Hurt(this);
 									Sounds.sfx_drillCollide.Play(X, 1f);
+									Collider = temp;
 									RemoveSelf();
 									return;
 								}
