@@ -37,7 +37,7 @@ namespace TowerFall
 			arrowData.Rotation = (float)Calc.Range(Calc.Random, -22, 44) * 0.017453292f;
 			if (!this.lockDirection)
 			{
-				arrowData.Rotation += arrow.Direction + this.rotation;
+				arrowData.Rotation += arrow.Direction - this.rotation;
 			}
 			this.UpdateArrowRotation(arrowData);
 			this.arrowDatas.Add(arrowData);
