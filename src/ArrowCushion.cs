@@ -55,11 +55,11 @@ namespace TowerFall
 			// position plus the cushion Offset. Entity must already be set here.
 			if (!lockOffset)
 				data.Offset = arrow.Position - (Entity.Position + offset);
-			// Each arrow gets a random tilt. Without lockDirection, the arrow's own direction and
-			// the cushion rotation are added on top.
+			// Each arrow gets a random tilt. Without lockDirection, the arrow's own direction is
+			// added, less the cushion rotation that UpdateArrowRotation adds back.
 			data.Rotation = Calc.Range(Calc.Random, -22, 44) * 0.017453292f;
 			if (!lockDirection)
-				data.Rotation += (arrow.Direction + rotation);
+				data.Rotation += arrow.Direction - rotation;
 			UpdateArrowRotation(data);
 
 			ArrowDatas.Add(data);
