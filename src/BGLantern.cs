@@ -41,7 +41,7 @@ namespace TowerFall
 				if (partDir != -(float)Math.PI / 2)
 					partDir += MathHelper.Clamp(Calc.AngleDifference(partDir, -(float)Math.PI / 2), -(float)Math.PI / 90, (float)Math.PI / 90);
 				Entity player = CollideFirst(GameTags.Player);
-				if (player != null)
+				if (player != null && (player as Player).Speed != Vector2.Zero)
 					partDir = Calc.Angle((player as Player).Speed);
 
 				if (Level.OnInterval(3))
