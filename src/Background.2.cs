@@ -355,7 +355,7 @@ namespace TowerFall
                     num = 1;
                     this.sprite.Position = Calc.Range(Calc.Random, this.nodes[0].Position - this.nodes[0].PositionRange / 2f, this.nodes[0].PositionRange);
                 }
-                this.targetPosition = Calc.Range(Calc.Random, this.nodes[num].Position, this.nodes[num].PositionRange);
+                this.targetPosition = Calc.Range(Calc.Random, this.nodes[num].Position - this.nodes[num].PositionRange / 2f, this.nodes[num].PositionRange);
                 this.currentSpeed = Calc.Range(Calc.Random, this.nodes[this.currentNode].Speed, this.nodes[this.currentNode].SpeedRange);
                 this.delayCounter.Set(Calc.Range(Calc.Random, this.nodes[this.currentNode].Delay, this.nodes[this.currentNode].DelayRange));
                 this.sprite.Play(this.nodes[this.currentNode].AnimID, false);
