@@ -689,7 +689,7 @@ namespace TowerFall
 					this.sprite.Position = Calc.Range(Calc.Random, this.nodes[0].Position - this.nodes[0].PositionRange / 2, this.nodes[0].PositionRange);
 				}
 
-				this.targetPosition = Calc.Range(Calc.Random, this.nodes[next].Position, this.nodes[next].PositionRange);
+				this.targetPosition = Calc.Range(Calc.Random, this.nodes[next].Position - this.nodes[next].PositionRange / 2, this.nodes[next].PositionRange);
 				this.currentSpeed = Calc.Range(Calc.Random, this.nodes[this.currentNode].Speed, this.nodes[this.currentNode].SpeedRange);
 				this.delayCounter.Set(Calc.Range(Calc.Random, this.nodes[this.currentNode].Delay, this.nodes[this.currentNode].DelayRange));
 				this.sprite.Play(this.nodes[this.currentNode].AnimID);
