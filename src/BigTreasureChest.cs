@@ -53,7 +53,7 @@ namespace TowerFall
 			scheduler.ScheduleAction(StartAppear, 10);
 			Add(scheduler);
 			
-			Active = open = waiting = true;
+			Active = waiting = true;
 			LightVisible = Visible = Collidable = false;
 		}
 
@@ -136,6 +136,8 @@ namespace TowerFall
 
 		private void Open()
 		{
+			if (open)
+				return;
 			Collidable = false;
 			open = true;
 			// Moves the source rectangle to the open-chest frame, 20 pixels to the right in the
