@@ -45,7 +45,7 @@ namespace TowerFall
 				if (TFGame.Players[i])
 				{
 					Player player = new Player(
-						i, respawns[i] + Vector2.UnitY * 2f,
+						i, respawns[Players] + Vector2.UnitY * 2f,
 						Allegiance.Blue, Allegiance.Neutral,
 						Session.DarkWorldState.StartOfLevelInventories[i], Session.DarkWorldState.NextLevelHatStates[i],
 						true, true, true
