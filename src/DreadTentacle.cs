@@ -172,6 +172,7 @@ namespace TowerFall
 
             yield return 30;
             Collidable = false;
+            Attacking = false;
 		}
 
 		void TweenOut()
@@ -197,6 +198,7 @@ namespace TowerFall
 				TweenOut();
 			}
 			Collidable = false;
+			Attacking = false;
 		}
 	}
 }
