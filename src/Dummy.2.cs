@@ -148,7 +148,7 @@ namespace TowerFall
 			var corpse = new PlayerCorpse(this, arrow == null ? -1 : arrow.PlayerIndex);
 			Level.Add(corpse);
 			if (head != null)
-				LoseHead();
+				LoseHead(arrow);
 			if (Chain)
 				DettachFromChain();
 			Collidable = false;
