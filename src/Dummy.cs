@@ -153,7 +153,7 @@ namespace TowerFall
 			var corpse = new PlayerCorpse(PlayerCorpse.EnemyCorpses.Dummy, Position + new Vector2(0f, 12f), Facing, -1);
 			Level.Add(corpse);
 			if (head != null)
-				LoseHead();
+				LoseHead(arrow);
 			if (Chain)
 				DettachFromChain();
 			Collidable = false;
