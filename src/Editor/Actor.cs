@@ -52,7 +52,7 @@ namespace TowerFall.Editor
 			Subtexture subtexture;
 			Vector2 justify;
 			GetActorTexture(type, out subtexture, out justify);
-			return new Hitbox(subtexture.Width, subtexture.Height, subtexture.Width * -justify.X * 0.5f, subtexture.Height * -justify.Y * 0.5f);
+			return new Hitbox(subtexture.Width, subtexture.Height, subtexture.Width * -justify.X, subtexture.Height * -justify.Y);
 		}
 
 		private static void GetActorTexture(Types type, out Subtexture subtexture, out Vector2 justify)
