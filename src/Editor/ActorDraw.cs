@@ -332,7 +332,7 @@ namespace TowerFall.Editor {
                 }
                 for (int i = 0; i < (actor.Width - 20) / 10; i++) {
                     for (int j = 0; j < (actor.Height - 20) / 10; j++) {
-                        Draw.Texture(tiles, new Rectangle((1 + i % 2) * 10, (1 + i % 2) * 10, 10, 10), vector + new Vector2(10 + i * 10, 10 + j * 10), Color.White * alpha);
+                        Draw.Texture(tiles, new Rectangle((1 + i % 2) * 10, (1 + j % 2) * 10, 10, 10), vector + new Vector2(10 + i * 10, 10 + j * 10), Color.White * alpha);
                     }
                 }
             }
