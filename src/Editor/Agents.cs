@@ -71,6 +71,7 @@ namespace TowerFall.Editor {
 
 		public AgentStack(Level level)
 		{
+			this.level = level;
 			this.undo = new List<Agent>();
 			this.redo = new Stack<Agent>();
 		}
