@@ -22,7 +22,7 @@ namespace TowerFall.Editor
 		{
 			MemoryStream stream = new MemoryStream();
 			texture.SaveAsPng(stream, texture.Width, texture.Height);
-			byte[] bytes = stream.GetBuffer();
+			byte[] bytes = stream.ToArray();
 			stream.Close();
 			return Convert.ToBase64String(bytes, Base64FormattingOptions.InsertLineBreaks);
 		}
