@@ -435,9 +435,9 @@ namespace TowerFall.Editor
 			Engine.Instance.GraphicsDevice.SetRenderTarget(null);
 
 			string desktop = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.DesktopDirectory), "grid.png");
-			FileStream fs = new FileStream(desktop, FileMode.Create);
-			render.SaveAsPng(fs, 640, 480);
-			fs.Close();
+			using (FileStream fs = new FileStream(desktop, FileMode.Create))
+				render.SaveAsPng(fs, 640, 480);
+			render.Dispose();
 		}
 
 		public static void SFXTick()
