@@ -57,8 +57,10 @@ namespace TowerFall.Editor
 						Editor.ActorsLayerUI.Visible = !value;
 						break;
 					case 2:
+						Editor.BGLayerUI.Visible = !value;
 						break;
 					case 3:
+						Editor.TilesLayerUI.Visible = !value;
 						break;
 					default:
 						throw new Exception("Index out of range");
