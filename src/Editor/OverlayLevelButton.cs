@@ -68,6 +68,11 @@ namespace TowerFall.Editor
 		{
 			if (this.texture != null)
 				this.texture.Unload();
+			if (this.levelImage != null)
+			{
+				Remove(this.levelImage);
+				this.levelImage = null;
+			}
 			if (Level != null)
 			{
 				texture = Level.GetPreviewTexture();
@@ -147,6 +152,7 @@ namespace TowerFall.Editor
 				addImage.Visible = false;
 				this.image.SwapSubtexture(TFGame.EditorAtlas["overlay/levels/level"], null);
 				InitlevelImage();
+				modes = Level.GetModesInfo();
 				this.Editor.Tower.Levels.Add(this.Level);
 				manager.ClickToAddCheck();
 				if (manager.Selection != null)
