@@ -54,7 +54,7 @@ namespace TowerFall.Editor
 			if (Scene.OnInterval(15))
 				interval = !interval;
 
-			if (!EditorBase.Ctrl)
+			if (!EditorBase.Ctrl && editing)
 			{
 				if (repeatKey.HasValue)
 				{
