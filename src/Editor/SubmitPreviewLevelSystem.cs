@@ -33,7 +33,7 @@ namespace TowerFall.Editor
             if (this.Theme.BackgroundID == "Custom")
                 this.customBackground = CustomData.StringToTexture(Tower.CustomBackground.Data);
             
-            num = startAtLevel % Tower.Levels.Count;
+            num = (startAtLevel + Tower.Levels.Count - 1) % Tower.Levels.Count;
         }
 
         public override TreasureSpawner GetTreasureSpawner(Session session)
