@@ -108,7 +108,7 @@ namespace TowerFall.Editor
                     if (data.Length > 0)
                     {
                         Sounds.ed_blockErase.Play(160, 1);
-                        if (data[data.Length - 1] == '\n')
+                        if (data.EndsWith("\r\n"))
                             SetData(data.Substring(0, data.Length - 2));
                         else
                             SetData(data.Substring(0, data.Length - 1));
