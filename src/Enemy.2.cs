@@ -219,7 +219,7 @@ namespace TowerFall
 			{
 				if (e != this && CollideCheck(e))
 				{
-					Vector2 push = WrapMath.Shortest(Position, e.Position);
+					Vector2 push = WrapMath.Shortest(e.Position, Position);
                     push = push.SafeNormalize(0.1f * Engine.TimeMult);
 					Speed += push;
 				}
