@@ -225,7 +225,7 @@ namespace TowerFall
 			if (State < ST_DEAD)
 				SetFacing(Speed.X);
 
-			if (State >= ST_DEAD)
+			if (State < ST_DEAD)
 				sprite.Rotation = angleSine.Value * 15 * 0.017453292f;
 			else
 				sprite.Rotation = 0;
