@@ -263,6 +263,7 @@ namespace TowerFall
                                 counters.Add(counter);
                             }
 
+                            counter = new Counter();
                             Vector2 posY = new Vector2(-SPRITES_SEP / 2 + SPRITES_SEP * sy, distX);
                             if (!WrapMath.WrapLineHit(Level, GameTags.Solid, Position, Position + posY))
                             {
