@@ -87,6 +87,7 @@ namespace TowerFall
 				sidesSpeed.X = MathHelper.Lerp(sidesSpeed.X, 0.1f, 0.1f);
 				sidesSpeed.Y += 0.003f;
 				sidesAlpha = Calc.Approach(sidesAlpha, 0, 0.015f);
+				leftImage.Color = rightImage.Color = Color.White * (startAlpha * sidesAlpha);
 				// The halves tilt away from each other by up to a quarter turn as sidesAlpha falls
 				// from 1 to 0.
 				leftImage.Rotation = (Ease.SineOut(1 - sidesAlpha) * (float)Math.PI) * 0.25f;
