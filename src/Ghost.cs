@@ -180,7 +180,7 @@ namespace TowerFall
 
 		public override bool OnArrowHit(Arrow arrow)
 		{
-			if (arrow.CanCatchFire)
+			if (ghostType >= GhostTypes.Fire && arrow.CanCatchFire)
 				arrow.Fire.Start();
 
 			return base.OnArrowHit(arrow);
