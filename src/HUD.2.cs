@@ -88,6 +88,8 @@ namespace TowerFall
         public void StopFlashing()
         {
             Flashing = false;
+            flashCounter = 0;
+            delayCounter = 0;
             HUDVisible = true;
         }
 
