@@ -70,6 +70,7 @@ namespace TowerFall
 		public void StopFlashing()
 		{
 			Flashing = false;
+			flashCounter = 0;
 			HUDVisible = true;
 		}
 
