@@ -117,8 +117,7 @@ namespace TowerFall
             headSprite = TFGame.SpriteData.GetSpriteString(head);
             headSprite.Play(headAnim, false);
             Add(headSprite);
-            if (Calc.HasChild(bodyXML, "HeadXOrigins"))
-                headXOrigins = Calc.ReadCSVInt(bodyXML["HeadXOrigins"].InnerText);
+            headXOrigins = Calc.HasChild(bodyXML, "HeadXOrigins") ? Calc.ReadCSVInt(bodyXML["HeadXOrigins"].InnerText) : null;
             // HeadYOrigins is read without a HasChild check, so the body XML is expected to
             // contain it.
             headYOrigins = Calc.ReadCSVInt(bodyXML["HeadYOrigins"].InnerText);
@@ -133,10 +132,8 @@ namespace TowerFall
             hideBow = Calc.ChildBool(bodyXML, "HideBow", false);
             // DownY replaces the bow's Y when aiming straight down, per Update.
             bowDownY = Calc.ChildInt(bowXML, "DownY");
-            if (Calc.HasChild(bodyXML, "BowXOffsets"))
-                bowXOffsets = Calc.ReadCSVInt(Calc.ChildText(bodyXML, "BowXOffsets"));
-            if (Calc.HasChild(bodyXML, "BowYOffsets"))
-                bowYOffsets = Calc.ReadCSVInt(Calc.ChildText(bodyXML, "BowYOffsets"));
+            bowXOffsets = Calc.HasChild(bodyXML, "BowXOffsets") ? Calc.ReadCSVInt(Calc.ChildText(bodyXML, "BowXOffsets")) : null;
+            bowYOffsets = Calc.HasChild(bodyXML, "BowYOffsets") ? Calc.ReadCSVInt(Calc.ChildText(bodyXML, "BowYOffsets")) : null;
 
             // Red team reuses the same animations but swaps each sprite's texture for the
             // RedTexture atlas entry named in its XML.
