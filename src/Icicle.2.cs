@@ -60,6 +60,7 @@ namespace TowerFall
                 if (CollideCheck(GameTags.Solid))
                 {
                     Explode();
+                    return;
                 }
 
                 Enemy enemy = CollideFirst(GameTags.Enemy) as Enemy;
