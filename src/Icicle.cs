@@ -61,7 +61,10 @@ namespace TowerFall
                 Y += vSpeed * Engine.TimeMult;
 
                 if (CollideCheck(GameTags.Solid))
+                {
                     Explode();
+                    return;
+                }
                 
                 var enemy = CollideFirst(GameTags.Enemy) as Enemy;
                 if (enemy && enemy != cannotHit)
