@@ -206,7 +206,7 @@ namespace TowerFall
 				Position = Vector2.Lerp(start, start + Vector2.UnitY * -30, i / (float)60);
 				image.Position -= shakeOffset;
 				shakeOffset = Calc.Range(Calc.Random, Vector2.One * -2, Vector2.One * 4);
-				Position += shakeOffset;
+				image.Position += shakeOffset;
 				image.Scale.X = image.Scale.Y = Calc.Approach(image.Scale.X, 3, 0.1f);
 				// Wobble amplitude scales by i/60, growing toward the end; the sine term gives a
 				// swing period of 24 frames.
