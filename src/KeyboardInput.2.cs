@@ -180,7 +180,7 @@ namespace TowerFall
 
         public override Subtexture StartIcon
         {
-            get { return TFGame.MenuAtlas["controls/keyboard/confirm"]; }
+            get { return TFGame.MenuAtlas["controls/keyboard/start"]; }
         }
 
         public override Subtexture SkipReplayIcon
