@@ -126,7 +126,7 @@ namespace TowerFall
                 int x = rect.X;
                 if (width > 0)
                 {
-                    int pillarHeight = Calc.Random.Next(rect.Height - 2);
+                    int pillarHeight = Calc.Random.Next(Math.Max(0, rect.Height - 2));
                     if (pillarHeight > 0)
                         pillarHeight += 2;
                     int pillarOffset = Calc.Random.Next(rect.Height - pillarHeight);
@@ -156,7 +156,7 @@ namespace TowerFall
                 int x = rect.Right - width;
                 if (width > 0)
                 {
-                    int pillarHeight = Calc.Random.Next(rect.Height - 2);
+                    int pillarHeight = Calc.Random.Next(Math.Max(0, rect.Height - 2));
                     if (pillarHeight > 0)
                         pillarHeight += 2;
                     int pillarOffset = Calc.Random.Next(rect.Height - pillarHeight);
