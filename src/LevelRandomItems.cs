@@ -210,7 +210,7 @@ namespace TowerFall
                 {
                     for (int x = 1; x < 16; x++)
                     {
-                        if (solids[x, y] && !solids[x, y - 1] && !Collide(padBadRects, x, y))
+                        if (solids[x, y] && !solids[x, y - 1] && !Collide(mudBadRects, x, y - 1))
                         {
                             if (rect.HasValue)
                             {
@@ -462,7 +462,7 @@ namespace TowerFall
                     bool collide = true;
                     for (int add = 0; add <= 1 + i; add++)
                     {
-                        if (BaseSolids[16 + add, (ySpike - 2) - i] || BaseSolids[16 + add, (ySpike + 1) + i])
+                        if (BaseSolids[16 + add, ((ySpike - 2) - i + 24) % 24] || BaseSolids[16 + add, (ySpike + 1) + i])
                         {
                             collide = false;
                             break;
