@@ -51,7 +51,7 @@ namespace TowerFall
 					break;
 				case MoveDirs.Down:
 					swapThreshold = 240;
-					particleAddSpeed = Vector2.Zero;
+					particleAddSpeed = Vector2.UnitY * MOVE_SPEED;
 					break;
 				case MoveDirs.Up:
 					swapThreshold = -Height;
