@@ -51,7 +51,7 @@ namespace TowerFall
                 scrollAlpha = 1f;
             Draw.TextureCentered(TFGame.MenuAtlas["darkWorld/smallGlowMap"], pos, Color.White * (0.7f + 0.3f * alphaSine.Value) * scrollAlpha);
             Draw.TextureCentered(TFGame.MenuAtlas["darkWorld/small"], pos, Color.White * scrollAlpha);
-            Draw.OutlineTextCentered(TFGame.Font, "EXPANSION", pos + new Vector2(0f, 15f), QuestDifficultySelect.LegendaryColor, Color.Black * scrollAlpha);
+            Draw.OutlineTextCentered(TFGame.Font, "EXPANSION", pos + new Vector2(0f, 15f), QuestDifficultySelect.LegendaryColor * scrollAlpha, Color.Black * scrollAlpha);
         }
     }
 }
