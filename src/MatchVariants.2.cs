@@ -944,7 +944,7 @@ namespace TowerFall
 
 		public static implicit operator bool(Variant variant)
 		{
-			return variant.value;
+			return variant.Value;
 		}
 	}
 	public class Exclusions : Attribute
