@@ -20,6 +20,8 @@ namespace TowerFall
 		public static void Update()
 		{
 			MenuButtons.SkipReplay = null;
+			MenuButtons.StartGame = null;
+			MenuButtons.AltShoot = null;
 			MenuButtons.Alt = null;
 			MenuButtons.Back = null;
 			MenuButtons.Confirm = null;
