@@ -57,8 +57,10 @@ namespace TowerFall
 			XmlElement config;
 			if (GamepadMap.ContainsKey(productName))
 				config = GamepadMap[productName];
-			else
+			else if (GamepadMap.ContainsKey("default"))
 				config = GamepadMap["default"];
+			else
+				config = new XmlDocument().CreateElement("gamepad");
 
 			name = Calc.ChildText(config, "name", "???").ToUpper();
 			jump = LoadBinaryInputs(config["jump"]);
