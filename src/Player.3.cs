@@ -2619,7 +2619,7 @@ namespace TowerFall
 					}
 				}
 
-				if (player.Speed.X > player.Width)
+				if (Math.Abs(player.Speed.X) > player.Width)
 				{
 					Vector2 fakePos = player.Position + new Vector2(-player.Speed.X / 2, 0);
 					for (int b = a + 1; b < level.Players.Count; b++)
