@@ -3501,7 +3501,7 @@ namespace TowerFall
 							PlayerOnPlayer(p, o);
 					}
 
-					if (p.Speed.X > p.Width)
+					if (Math.Abs(p.Speed.X) > p.Width)
 					{
 						Vector2 positionSwept = p.Position - Vector2.UnitX * p.Speed.X * 0.5f;
 						for (int j = i + 1; j < level.Players.Count; j++)
