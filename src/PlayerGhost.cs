@@ -302,7 +302,7 @@ namespace TowerFall
 		private int NormalUpdate()
 		{
 			float? aimDirection = PlayerInput.GetAimDirection(input.AimAxis, false);
-			if (aimDirection.HasValue && aimDirection == lastDir && !(Speed.LengthSquared() >= moveMax * moveMax - 1f))
+			if (aimDirection.HasValue && aimDirection == lastDir && Speed.LengthSquared() >= moveMax * moveMax - 1f)
 				moveMax = Math.Min(moveMax + MOVE_INCREASE * Engine.TimeMult, MOVE_MAX);
 			else
 				moveMax = MOVE_NORMAL;
