@@ -161,7 +161,7 @@ namespace TowerFall
         public void CaptiveDie(Vector2 direction)
         {
 	        if (!finished)
-		        Shatter(Vector2.Zero);
+		        Shatter(direction);
         }
         
         public void CaptiveForceShatter()
