@@ -55,6 +55,10 @@ namespace TowerFall
 				image.Rotation = endRotation * t.Percent;
 				this.Position = Vector2.Lerp(startPosition, endPosition, t.Percent);
 			};
+			tween.OnComplete = delegate(Tween t)
+			{
+				RemoveSelf();
+			};
 			Add(tween);
 
 			return this;
