@@ -176,7 +176,7 @@ namespace TowerFall
 				for (int i = 0; i < 2; i++)
 				{
 					bool hasCrown = Calc.Count(true, playerWonKills[i], playerWonDeaths[i], playerWonCombos[i]) >=
-						Calc.Count(true, playerWonKills[i], playerWonDeaths[i], playerWonCombos[i]);
+						Calc.Count(true, playerWonKills[1 - i], playerWonDeaths[1 - i], playerWonCombos[1 - i]);
 
 					// left and right offsets
 					var position = new Vector2((int)(125 + 70 * i), 80);
