@@ -217,7 +217,7 @@ namespace TowerFall
 				// sfx_enemyKill, so that array needs six entries.
 				int multiplier = Math.Min(combos[killerIndex], 6) - 1;
 				int pts = points + multiplier * 100;
-				AwardPoints(at, killerIndex, pts);
+				Scores[killerIndex] += pts;
 
 				var popup = Cache.Create<QuestScorePopup>();
 				popup.Init(at, pts, TFGame.Characters[killerIndex]);
