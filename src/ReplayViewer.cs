@@ -173,7 +173,7 @@ namespace TowerFall
 							lineScale = (float)lineY / 60f;
 						else if (lineY > 180)
 							lineScale = 1f - (lineY - 180) / 60;
-						Draw.Rect(0f, lineY - 1, 320f, 2f, Color.White * 0.3f * lineAlpha);
+						Draw.Rect(0f, lineY - lineScale, 320f, 2f * lineScale, Color.White * 0.3f * lineAlpha);
 					}
 				}
 				Draw.SpriteBatch.End();
