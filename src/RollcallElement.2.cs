@@ -74,7 +74,7 @@ namespace TowerFall
             if (rightArrow.Visible)
             {
                 rightArrow.X = 20f + arrowSine.Value * 3f + 6f * (rightArrowWiggle ? arrowWiggle.Value : 0f);
-                leftArrow.X = -19f - arrowSine.Value * 3f + 6f * (!rightArrowWiggle ? arrowWiggle.Value : 0f);
+                leftArrow.X = -19f - arrowSine.Value * 3f - 6f * (!rightArrowWiggle ? arrowWiggle.Value : 0f);
             }
             if (this.input != null)
             {
