@@ -132,7 +132,7 @@ namespace TowerFall
 			}
 
 			// wait a bit before saving
-			yield return 10;
+			retry: yield return 10;
 			var task = Task.Factory.StartNew(() =>
 			{
 				// Other code that locks the same instance cannot change it mid-save.
@@ -157,12 +157,12 @@ namespace TowerFall
 				{
 					if (CanHandleError)
 					{
-						// Confirm leaves the loop with saving still enabled, then waits 10 before
-						// finishing.
+						// Confirm hides the panel and goes back to wait 10 and save again.
 						if (MenuInput.Confirm)
 						{
 							Sounds.ui_click.Play(160, 1);
-							break;
+							showError = false;
+							goto retry;
 						}
 						else if (MenuInput.Back)
 						{
