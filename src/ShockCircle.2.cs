@@ -80,7 +80,7 @@ namespace TowerFall
                         {
                             Vector2 vector2 = Calc.SafeNormalize(enemy.Position - Position, 5f);
                             enemy.Hurt(vector2, PlayerIndex, (Arrow)null, (Explosion)null);
-                            break;
+                            continue;
                         }
                     }
                 }
