@@ -68,6 +68,7 @@ namespace TowerFall
 			// Init
 			this.canMimic = canMimic;
 			this.jester = jester;
+			gravityMult = 1f;
 
 			// Make Stuff
 			CollectArrowsHitbox = new WrapHitbox(20, 24, -10, -12);
