@@ -631,7 +631,7 @@ namespace TowerFall
 		private bool canMimic;
         private bool hasMimiced;
 		private float failChanceAdd;
-		private float gravityMult;
+		private float gravityMult = 1f;
 		private List<Vector2> warpPoints;
 		private Comparison<Vector2> warpSorter;
 		private Counter canFakeOutCounter;
