@@ -212,8 +212,10 @@ namespace TowerFall
 								int value = moveH;
 								int mult = Math.Sign(value);
 								Solid collide = null;
-								while (value != 0 && (collide = CollideFirst(GameTags.Solid) as Solid) != null)
+								Solid hit;
+								while (value != 0 && (hit = CollideFirst(GameTags.Solid) as Solid) != null)
 								{
+									collide = hit;
 									X -= mult;
 									value -= mult;
 								}
@@ -260,8 +262,10 @@ namespace TowerFall
 											int value = moveV;
 											int mult = Math.Sign(value);
 											Solid collide = null;
-											while (value != 0 && (collide = CollideFirst(GameTags.Solid) as Solid) != null)
+											Solid hit;
+											while (value != 0 && (hit = CollideFirst(GameTags.Solid) as Solid) != null)
 											{
+												collide = hit;
 												Y -= mult;
 												value -= mult;
 											}
