@@ -218,6 +218,7 @@ namespace TowerFall
 		{
 			if (exploding)
 			{
+				exploding = false;
 				Explosion.Spawn(Level, Position, playerIndex);
 				Sounds.pu_bombArrowExplode.Play(X);
 
