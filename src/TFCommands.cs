@@ -32,7 +32,10 @@ namespace TowerFall
 			});
 			commands.RegisterCommand("variants_current", (args) =>
 			{
-				(Scene as Level).Session.MatchSettings.Variants.LogVariants();
+				if (Scene is Level)
+					(Scene as Level).Session.MatchSettings.Variants.LogVariants();
+				else
+					commands.Log("Command can only be used during gameplay!");
 			});
 			commands.RegisterCommand("test", (args) =>
 			{
