@@ -408,7 +408,12 @@ public class TFGame : Engine
             Calc.Log("=== LOADING COMPLETE ===");
             Loader.Message = "";
             TFGame.GameLoaded = true;
-        }));
+        })).ContinueWith((Action<Task>)(t =>
+        {
+            TFGame.Log(t.Exception);
+            TFGame.OpenLog();
+            Engine.Instance.Exit();
+        }), TaskContinuationOptions.OnlyOnFaulted);
     }
 
     public static IEnumerator MainMenuLoadWait()
