@@ -405,6 +405,8 @@ namespace TowerFall
 				writer.WriteLine("==========================================");
 				writer.WriteLine(MARKER);
 				writer.WriteLine();
+				if (whileLoading)
+					message = "~LOADING ERROR~\r\n" + message;
 				writer.Write(message);
 			}
 			else
