@@ -94,7 +94,7 @@ namespace TowerFall.Twitter
 			requestBuilder.AppendLine(part);
 			requestBuilder.AppendLine(string.Format("Content-Disposition: form-data; name=\"{0}\"", "key"));
 			requestBuilder.AppendLine();
-			requestBuilder.AppendLine(message);
+			requestBuilder.AppendLine(TWITPIC_KEY);
 
 			// Filename / Data
 			requestBuilder.AppendLine(part);
