@@ -185,7 +185,7 @@ namespace TowerFall
 
         public static implicit operator bool(Variant variant)
         {
-            return variant.value;
+            return variant.Value;
         }
     }
 
