@@ -560,12 +560,18 @@ namespace TowerFall
 		{
 			ulong highest = 1uL;
 			ulong secondHighest = 0uL;
+			ulong topRating = 0uL;
 			for (int i = 0; i < 4; i++)
 			{
 				if (TFGame.Players[i] && awardInfo.CheckCanAward(settings, i))
 				{
 					ulong rating = awardInfo.Rater(playerStats[i], i);
+					if (rating > highest)
+					{
+						secondHighest = Math.Max(secondHighest, topRating);
+					}
 					highest = Math.Max(rating, highest);
+					topRating = Math.Max(rating, topRating);
 					if (rating < highest && rating > secondHighest)
 					{
 						secondHighest = rating;
