@@ -31,7 +31,7 @@ namespace TowerFall
 				system.OldVariants = MainMenu.VersusMatchSettings.Variants.GetPreset();
 				MainMenu.VersusMatchSettings.Mode = WorkshopModeOverlay.ModeFromRecommended(data.RecommendedMode, MainMenu.VersusMatchSettings.Mode);
 				MainMenu.VersusMatchSettings.Variants.ApplyPreset(data.Variants);
-				if (!SaveData.Instance.Options.RemoveScrollEffects)
+				if (SaveData.Instance.Options.RemoveScrollEffects)
 					MainMenu.VersusMatchSettings.Variants.DisableScrollEffects();
 			}
 			global::Monocle.Music.Stop();
@@ -293,7 +293,10 @@ namespace TowerFall
 			this.sprite.OnAnimationComplete = (Action<Sprite<string>>)(s =>
 		   {
 			   if (s.CurrentAnimID == "up")
+			   {
 				   s.Play("idleUp");
+				   return;
+			   }
 			   else if (!(s.CurrentAnimID == "down"))
 				   return;
 			   this.RemoveSelf();
