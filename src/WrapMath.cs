@@ -181,10 +181,8 @@ namespace TowerFall
 				if (!level.CollideCheck(from, from + pos, GameTags.Solid))
 				{
 					Vector2 vecAfter = Vector2.Zero;
-					if (from.X + pos.X < 0 || from.X + pos.X >= WIDTH)
-						vecAfter.X = to.X - pos.X;
-					if (from.Y + pos.Y < 0 || from.Y + pos.Y >= HEIGHT)
-						vecAfter.Y = to.Y - pos.Y;
+					if (from.X + pos.X < 0 || from.X + pos.X >= WIDTH || from.Y + pos.Y < 0 || from.Y + pos.Y >= HEIGHT)
+						vecAfter = -pos;
 
 					if (vecAfter != Vector2.Zero && level.CollideCheck(to, to + vecAfter, GameTags.Solid))
 					{
