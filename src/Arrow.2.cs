@@ -549,6 +549,7 @@ namespace TowerFall
 					if (other != null && other.State == ArrowStates.Drilling && Vector2.Dot(Speed, other.Speed) < 0.5f)
 					{
 						Sounds.sfx_drillCollide.Play(X);
+						Collider = normalCollider;
 						RemoveSelf();
 						other.RemoveSelf();
 						break;
@@ -560,6 +561,7 @@ namespace TowerFall
 						{
 							enemy.Hurt((Entity)this);
 							Sounds.sfx_drillCollide.Play(X);
+							Collider = normalCollider;
 							RemoveSelf();
 							return;
 						}
