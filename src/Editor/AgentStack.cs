@@ -21,6 +21,7 @@ namespace TowerFall.Editor
 
         public AgentStack(Level level)
         {
+            Level = level;
             this.undo = new List<Agent>();
             this.redo = new Stack<Agent>();
         }
