@@ -52,7 +52,8 @@ namespace TowerFall
 					{
 						this.Extinguish((entity as Player).PlayerIndex);
 					}
-					this.partDir = Calc.Angle((entity as Player).Speed);
+					if ((entity as Player).Speed != Vector2.Zero)
+						this.partDir = Calc.Angle((entity as Player).Speed);
 				}
 				entity = this.CollideFirst(GameTags.Arrow);
 				if (entity != null && (entity as Arrow).CanCatchFire)
