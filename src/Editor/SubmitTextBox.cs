@@ -59,7 +59,7 @@ namespace TowerFall.Editor
             if (Scene.OnInterval(15))
                 interval = !interval;
 
-            if (!EditorBase.Ctrl)
+            if (!EditorBase.Ctrl && editing)
             {
                 // Repeat Key
                 if (repeatKey != null)
