@@ -223,7 +223,7 @@ namespace TowerFall
 			{
 				if (enemy != this && CollideCheck(enemy))
 				{
-					Vector2 shortest = WrapMath.Shortest(Position, enemy.Position);
+					Vector2 shortest = WrapMath.Shortest(enemy.Position, Position);
 					shortest = Calc.SafeNormalize(shortest, 0.1f * Engine.TimeMult);
 					Speed += shortest;
 				}
