@@ -14,6 +14,7 @@ namespace TowerFall
 		public static void Update()
 		{
 			SkipReplay = null;
+			StartGame = null;
 			Alt = null;
 			Back = null;
 			Confirm = null;
