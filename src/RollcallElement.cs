@@ -244,7 +244,7 @@ namespace TowerFall
             if (this.rightArrow.Visible)
             {
                 this.rightArrow.X = 20f + this.arrowSine.Value * 3f + 6f * (this.rightArrowWiggle ? this.arrowWiggle.Value : 0f);
-                this.leftArrow.X = -19f - this.arrowSine.Value * 3f + 6f * (!this.rightArrowWiggle ? this.arrowWiggle.Value : 0f);
+                this.leftArrow.X = -19f - this.arrowSine.Value * 3f - 6f * (!this.rightArrowWiggle ? this.arrowWiggle.Value : 0f);
             }
             if (this.input != null)
             {
