@@ -144,10 +144,8 @@ namespace TowerFall
                 if (!level.CollideCheck(from, from + vector2, GameTags.Solid))
                 {
                     Vector2 zero = Vector2.Zero;
-                    if ((double)from.X + (double)vector2.X < 0.0 || (double)from.X + (double)vector2.X >= 320.0)
-                        zero.X = to.X - vector2.X;
-                    if ((double)from.Y + (double)vector2.Y < 0.0 || (double)from.Y + (double)vector2.Y >= 240.0)
-                        zero.Y = to.Y - vector2.Y;
+                    if ((double)from.X + (double)vector2.X < 0.0 || (double)from.X + (double)vector2.X >= 320.0 || (double)from.Y + (double)vector2.Y < 0.0 || (double)from.Y + (double)vector2.Y >= 240.0)
+                        zero = -vector2;
                     if (!(zero != Vector2.Zero) || !level.CollideCheck(to, to + zero, GameTags.Solid))
                     {
                         shortest = vector2;
