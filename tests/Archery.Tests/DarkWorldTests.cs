@@ -117,6 +117,28 @@ namespace Archery.Tests
 			});
 		}
 
+		// Two archers in any slots take the two spawns sorted first for two (the level's spawns share one height:
+		// those farthest from the middle).
+		[Fact]
+		public void ArchersInAnySlotsTakeTheSpawnsSortedForTheirNumber()
+		{
+			OnTower(0, (settings, system) =>
+			{
+				TFGame.Players[2] = true;
+				try
+				{
+					new Session(settings).StartGame();
+					StartedRound(0);
+					float[] farthest = Level.GetXMLPositions("PlayerSpawn").Select(p => p.X).OrderByDescending(x => Math.Abs(x - 161)).Take(2).OrderBy(x => x).ToArray();
+					Assert.Equal(farthest, new[] { Level.GetPlayer(0).X, Level.GetPlayer(2).X }.OrderBy(x => x));
+				}
+				finally
+				{
+					TFGame.Players[2] = false;
+				}
+			});
+		}
+
 		[Fact]
 		public void LevelsLeadThroughTheExitPortalToTheBossAndAContinueReplaysIt()
 		{

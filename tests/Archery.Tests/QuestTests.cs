@@ -122,6 +122,31 @@ namespace Archery.Tests
 		}
 
 		[Fact]
+		public void ASkeletonFallsAndOnlyFlamingGhostsSetTheArrowsThatHitThemOnFire()
+		{
+			StartQuest(quest =>
+			{
+				// A skeleton without wings, let go over an open drop, falls.
+				int x = Enumerable.Range(2, 28).Select(i => i * 10).First(i => !Level.CollideCheck(new Vector2(i, 20f), new Vector2(i, 100f), GameTags.Solid));
+				Skeleton skeleton = new Skeleton(new Vector2(x, 20f), Facing.Right);
+				Level.Add(skeleton);
+				fixture.Frames(30);
+				Assert.True(skeleton.Y > 40f);
+
+				foreach (Ghost.GhostTypes type in new[] { Ghost.GhostTypes.Blue, Ghost.GhostTypes.Fire })
+				{
+					Ghost ghost = new Ghost(new Vector2(x, 60f), Facing.Right, new Vector2[0], type);
+					Arrow arrow = Arrow.Create(ArrowTypes.Normal, Level.GetPlayer(0), new Vector2(x, 20f), MathHelper.PiOver2);
+					Level.Add(ghost);
+					Level.Add(arrow);
+					fixture.Frames(1);
+					ghost.OnArrowHit(arrow);
+					Assert.Equal(type == Ghost.GhostTypes.Fire, arrow.Fire.OnFire);
+				}
+			});
+		}
+
+		[Fact]
 		public void EachDeathCostsALifeAndTheLastDeathEndsTheQuest()
 		{
 			StartQuest(quest =>
