@@ -59,7 +59,7 @@ namespace TowerFall.Editor
             if (Scene.OnInterval(15))
                 interval = !interval;
 
-            if (!EditorBase.Ctrl)
+            if (!EditorBase.Ctrl && editing)
             {
                 // Repeat Key
                 if (repeatKey != null)
@@ -108,7 +108,7 @@ namespace TowerFall.Editor
                     if (data.Length > 0)
                     {
                         Sounds.ed_blockErase.Play(160, 1);
-                        if (data[data.Length - 1] == '\n')
+                        if (data.EndsWith("\r\n"))
                             SetData(data.Substring(0, data.Length - 2));
                         else
                             SetData(data.Substring(0, data.Length - 1));
