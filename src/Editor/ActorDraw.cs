@@ -79,162 +79,162 @@ namespace TowerFall.Editor {
         }
 
         public static void SimpleTiles(Actor actor, Vector2 at, float alpha, Subtexture tiles) {
-            Vector2 vector = at + new Vector2(-actor.Width / 2, -actor.Height / 2);
-            Draw.Texture(tiles, new Rectangle(0, 0, 10, 10), vector, Color.White * alpha);
-            Draw.Texture(tiles, new Rectangle(20, 0, 10, 10), vector + Vector2.UnitX * (actor.Width - 10), Color.White * alpha);
-            Draw.Texture(tiles, new Rectangle(0, 20, 10, 10), vector + Vector2.UnitY * (actor.Height - 10), Color.White * alpha);
-            Draw.Texture(tiles, new Rectangle(20, 20, 10, 10), vector + new Vector2(actor.Width - 10, actor.Height - 10), Color.White * alpha);
+            Vector2 topLeft = at + new Vector2(-actor.Width / 2, -actor.Height / 2);
+            Draw.Texture(tiles, new Rectangle(0, 0, 10, 10), topLeft, Color.White * alpha);
+            Draw.Texture(tiles, new Rectangle(20, 0, 10, 10), topLeft + Vector2.UnitX * (actor.Width - 10), Color.White * alpha);
+            Draw.Texture(tiles, new Rectangle(0, 20, 10, 10), topLeft + Vector2.UnitY * (actor.Height - 10), Color.White * alpha);
+            Draw.Texture(tiles, new Rectangle(20, 20, 10, 10), topLeft + new Vector2(actor.Width - 10, actor.Height - 10), Color.White * alpha);
             int i = 0;
             for (; i < (actor.Width - 20) / 10; i++) {
-                Draw.Texture(tiles, new Rectangle(10, 0, 10, 10), vector + Vector2.UnitX * (10 + i * 10), Color.White * alpha);
-                Draw.Texture(tiles, new Rectangle(10, 20, 10, 10), vector + new Vector2(10 + i * 10, actor.Height - 10), Color.White * alpha);
+                Draw.Texture(tiles, new Rectangle(10, 0, 10, 10), topLeft + Vector2.UnitX * (10 + i * 10), Color.White * alpha);
+                Draw.Texture(tiles, new Rectangle(10, 20, 10, 10), topLeft + new Vector2(10 + i * 10, actor.Height - 10), Color.White * alpha);
             }
             i = 0;
             for (; i < (actor.Height - 20) / 10; i++) {
-                Draw.Texture(tiles, new Rectangle(0, 10, 10, 10), vector + Vector2.UnitY * (10 + i * 10), Color.White * alpha);
-                Draw.Texture(tiles, new Rectangle(20, 10, 10, 10), vector + new Vector2(actor.Width - 10, 10 + i * 10), Color.White * alpha);
+                Draw.Texture(tiles, new Rectangle(0, 10, 10, 10), topLeft + Vector2.UnitY * (10 + i * 10), Color.White * alpha);
+                Draw.Texture(tiles, new Rectangle(20, 10, 10, 10), topLeft + new Vector2(actor.Width - 10, 10 + i * 10), Color.White * alpha);
             }
             i = 0;
             for (; i < (actor.Width - 20) / 10; i++) {
                 for (int j = 0; j < (actor.Height - 20) / 10; j++) {
-                    Draw.Texture(tiles, new Rectangle(10, 10, 10, 10), vector + new Vector2(10 + i * 10, 10 + j * 10), Color.White * alpha);
+                    Draw.Texture(tiles, new Rectangle(10, 10, 10, 10), topLeft + new Vector2(10 + i * 10, 10 + j * 10), Color.White * alpha);
                 }
             }
         }
 
         public static void JumpPad(Actor actor, Vector2 at, float alpha) {
             Subtexture texture = TFGame.Atlas["jumpPadOn"];
-            Vector2 vector = at + new Vector2(-actor.Width / 2, -actor.Height / 2);
-            Draw.Texture(texture, new Rectangle(0, 0, 10, 10), vector, Color.White * alpha);
-            Draw.Texture(texture, new Rectangle(20, 0, 10, 10), vector + Vector2.UnitX * (actor.Width - 10), Color.White * alpha);
-            for (int i = 0; i < actor.Width / 10 - 2; i++) Draw.Texture(texture, new Rectangle(10, 0, 10, 10), vector + Vector2.UnitX * (10 + i * 10), Color.White * alpha);
+            Vector2 topLeft = at + new Vector2(-actor.Width / 2, -actor.Height / 2);
+            Draw.Texture(texture, new Rectangle(0, 0, 10, 10), topLeft, Color.White * alpha);
+            Draw.Texture(texture, new Rectangle(20, 0, 10, 10), topLeft + Vector2.UnitX * (actor.Width - 10), Color.White * alpha);
+            for (int i = 0; i < actor.Width / 10 - 2; i++) Draw.Texture(texture, new Rectangle(10, 0, 10, 10), topLeft + Vector2.UnitX * (10 + i * 10), Color.White * alpha);
         }
 
         public static void ChalicePad(Actor actor, Vector2 at, float alpha) {
             Subtexture image = TFGame.Atlas["chalice"];
             Draw.OutlineTextureJustify(image, at + new Vector2(0, -actor.Height / 2), new Vector2(0.5f, 1f));
             Subtexture subtexture = TFGame.Atlas["chalicePadOff"];
-            Vector2 vector = at + new Vector2(-actor.Width / 2, -actor.Height / 2);
-            Draw.Texture(subtexture, new Rectangle(0, 0, 10, 10), vector, Color.White * alpha);
-            Draw.Texture(subtexture, new Rectangle(20, 0, 10, 10), vector + Vector2.UnitX * (actor.Width - 10), Color.White * alpha);
-            for (int i = 0; i < actor.Width / 10 - 2; i++) Draw.Texture(subtexture, new Rectangle(10, 0, 10, 10), vector + Vector2.UnitX * (10 + i * 10), Color.White * alpha);
+            Vector2 topLeft = at + new Vector2(-actor.Width / 2, -actor.Height / 2);
+            Draw.Texture(subtexture, new Rectangle(0, 0, 10, 10), topLeft, Color.White * alpha);
+            Draw.Texture(subtexture, new Rectangle(20, 0, 10, 10), topLeft + Vector2.UnitX * (actor.Width - 10), Color.White * alpha);
+            for (int i = 0; i < actor.Width / 10 - 2; i++) Draw.Texture(subtexture, new Rectangle(10, 0, 10, 10), topLeft + Vector2.UnitX * (10 + i * 10), Color.White * alpha);
         }
 
         public static void CrackedPlatform(Actor actor, Vector2 at, float alpha) {
             Subtexture tiles = TFGame.Atlas["crackedPlatform"];
-            Vector2 vector = at + new Vector2(-actor.Width / 2, -actor.Height / 2);
-            Draw.Texture(tiles, new Rectangle(0, 0, 10, 10), vector, Color.White * alpha);
-            Draw.Texture(tiles, new Rectangle(20, 0, 10, 10), vector + Vector2.UnitX * (actor.Width - 10), Color.White * alpha);
-            for (int i = 0; i < actor.Width / 10 - 2; i++) Draw.Texture(tiles, new Rectangle(10, 0, 10, 10), vector + Vector2.UnitX * (10 + i * 10), Color.White * alpha);
+            Vector2 topLeft = at + new Vector2(-actor.Width / 2, -actor.Height / 2);
+            Draw.Texture(tiles, new Rectangle(0, 0, 10, 10), topLeft, Color.White * alpha);
+            Draw.Texture(tiles, new Rectangle(20, 0, 10, 10), topLeft + Vector2.UnitX * (actor.Width - 10), Color.White * alpha);
+            for (int i = 0; i < actor.Width / 10 - 2; i++) Draw.Texture(tiles, new Rectangle(10, 0, 10, 10), topLeft + Vector2.UnitX * (10 + i * 10), Color.White * alpha);
         }
 
         public static void GhostPlatform(Actor actor, Vector2 at, float alpha) {
             Subtexture tiles = TFGame.Atlas["loopPlatformTiles"];
-            Vector2 vector = at + new Vector2(-actor.Width / 2, -8);
-            Draw.Texture(tiles, new Rectangle(0, 0, 10, 10), vector, Color.White * alpha);
-            Draw.Texture(tiles, new Rectangle(20, 0, 10, 10), vector + Vector2.UnitX * (actor.Width - 10), Color.White * alpha);
-            for (int i = 0; i < actor.Width / 10 - 2; i++) Draw.Texture(tiles, new Rectangle(10, 0, 10, 10), vector + Vector2.UnitX * (10 + i * 10), Color.White * alpha);
+            Vector2 topLeft = at + new Vector2(-actor.Width / 2, -8);
+            Draw.Texture(tiles, new Rectangle(0, 0, 10, 10), topLeft, Color.White * alpha);
+            Draw.Texture(tiles, new Rectangle(20, 0, 10, 10), topLeft + Vector2.UnitX * (actor.Width - 10), Color.White * alpha);
+            for (int i = 0; i < actor.Width / 10 - 2; i++) Draw.Texture(tiles, new Rectangle(10, 0, 10, 10), topLeft + Vector2.UnitX * (10 + i * 10), Color.White * alpha);
         }
 
         public static void Granite(Actor actor, Vector2 at, float alpha) {
             Subtexture tiles = TFGame.Atlas["graniteTiles"];
-            Vector2 vector = at + new Vector2(-actor.Width / 2, -actor.Height / 2);
-            int num = actor.Width / 10;
-            int num2 = actor.Height / 10;
-            if (num == 1 && num2 == 1) {
-                Draw.Texture(tiles, new Rectangle(30, 30, 10, 10), vector, Color.White * alpha);
+            Vector2 topLeft = at + new Vector2(-actor.Width / 2, -actor.Height / 2);
+            int columns = actor.Width / 10;
+            int rows = actor.Height / 10;
+            if (columns == 1 && rows == 1) {
+                Draw.Texture(tiles, new Rectangle(30, 30, 10, 10), topLeft, Color.White * alpha);
                 return;
             }
             int i;
-            if (num == 1) {
-                Draw.Texture(tiles, new Rectangle(30, 0, 10, 10), vector, Color.White * alpha);
-                Draw.Texture(tiles, new Rectangle(30, 20, 10, 10), vector + new Vector2(0, (num2 - 1) * 10), Color.White * alpha);
-                for (i = 1; i < num2 - 1; i++) {
-                    Draw.Texture(tiles, new Rectangle(30, 10, 10, 10), vector + new Vector2(0, i * 10), Color.White * alpha);
+            if (columns == 1) {
+                Draw.Texture(tiles, new Rectangle(30, 0, 10, 10), topLeft, Color.White * alpha);
+                Draw.Texture(tiles, new Rectangle(30, 20, 10, 10), topLeft + new Vector2(0, (rows - 1) * 10), Color.White * alpha);
+                for (i = 1; i < rows - 1; i++) {
+                    Draw.Texture(tiles, new Rectangle(30, 10, 10, 10), topLeft + new Vector2(0, i * 10), Color.White * alpha);
                 }
                 return;
             }
 
-            if (num2 == 1) {
-                Draw.Texture(tiles, new Rectangle(0, 30, 10, 10), vector, Color.White * alpha);
-                Draw.Texture(tiles, new Rectangle(20, 30, 10, 10), vector + new Vector2((num - 1) * 10, 0), Color.White * alpha);
-                for (i = 1; i < num - 1; i++) {
-                    Draw.Texture(tiles, new Rectangle(10, 30, 10, 10), vector + new Vector2(i * 10, 0), Color.White * alpha);
+            if (rows == 1) {
+                Draw.Texture(tiles, new Rectangle(0, 30, 10, 10), topLeft, Color.White * alpha);
+                Draw.Texture(tiles, new Rectangle(20, 30, 10, 10), topLeft + new Vector2((columns - 1) * 10, 0), Color.White * alpha);
+                for (i = 1; i < columns - 1; i++) {
+                    Draw.Texture(tiles, new Rectangle(10, 30, 10, 10), topLeft + new Vector2(i * 10, 0), Color.White * alpha);
                 }
                 return;
             }
-            Draw.Texture(tiles, new Rectangle(0, 0, 10, 10), vector, Color.White * alpha);
-            Draw.Texture(tiles, new Rectangle(20, 0, 10, 10), vector + new Vector2(10 * (num - 1), 0), Color.White * alpha);
-            Draw.Texture(tiles, new Rectangle(0, 20, 10, 10), vector + new Vector2(0, 10 * (num2 - 1)), Color.White * alpha);
-            Draw.Texture(tiles, new Rectangle(20, 20, 10, 10), vector + new Vector2(10 * (num - 1), 10 * (num2 - 1)), Color.White * alpha);
-            for (i = 1; i < num - 1; i++) {
-                Draw.Texture(tiles, new Rectangle(10, 0, 10, 10), vector + new Vector2(i * 10, 0), Color.White * alpha);
-                Draw.Texture(tiles, new Rectangle(10, 20, 10, 10), vector + new Vector2(i * 10, 10 * (num2 - 1)), Color.White * alpha);
+            Draw.Texture(tiles, new Rectangle(0, 0, 10, 10), topLeft, Color.White * alpha);
+            Draw.Texture(tiles, new Rectangle(20, 0, 10, 10), topLeft + new Vector2(10 * (columns - 1), 0), Color.White * alpha);
+            Draw.Texture(tiles, new Rectangle(0, 20, 10, 10), topLeft + new Vector2(0, 10 * (rows - 1)), Color.White * alpha);
+            Draw.Texture(tiles, new Rectangle(20, 20, 10, 10), topLeft + new Vector2(10 * (columns - 1), 10 * (rows - 1)), Color.White * alpha);
+            for (i = 1; i < columns - 1; i++) {
+                Draw.Texture(tiles, new Rectangle(10, 0, 10, 10), topLeft + new Vector2(i * 10, 0), Color.White * alpha);
+                Draw.Texture(tiles, new Rectangle(10, 20, 10, 10), topLeft + new Vector2(i * 10, 10 * (rows - 1)), Color.White * alpha);
             }
-            for (i = 1; i < num2 - 1; i++) {
-                Draw.Texture(tiles, new Rectangle(0, 10, 10, 10), vector + new Vector2(0, i * 10), Color.White * alpha);
-                Draw.Texture(tiles, new Rectangle(20, 10, 10, 10), vector + new Vector2(10 * (num - 1), i * 10), Color.White * alpha);
-                for (int j = 1; j < (num - 1); j++) {
-                    Draw.Texture(tiles, new Rectangle(10, 10, 10, 10), vector + new Vector2(j * 10, i * 10), Color.White * alpha);
+            for (i = 1; i < rows - 1; i++) {
+                Draw.Texture(tiles, new Rectangle(0, 10, 10, 10), topLeft + new Vector2(0, i * 10), Color.White * alpha);
+                Draw.Texture(tiles, new Rectangle(20, 10, 10, 10), topLeft + new Vector2(10 * (columns - 1), i * 10), Color.White * alpha);
+                for (int j = 1; j < (columns - 1); j++) {
+                    Draw.Texture(tiles, new Rectangle(10, 10, 10, 10), topLeft + new Vector2(j * 10, i * 10), Color.White * alpha);
                 }
             }
         }
 
         public static void Chain(Actor actor, Vector2 at, float alpha) {
             Subtexture image = TFGame.Atlas["chain"];
-            Vector2 vector = at + new Vector2(-5, -actor.Height / 2);
-            int num = actor.Height;
-            int num2 = 0;
-            while (num > 0) {
-                int num3 = Math.Min(num, 40);
-                Draw.Texture(image, new Rectangle(0, 0, 10, num3), vector + Vector2.UnitY * num2, Color.White * alpha);
-                num2 += num3;
-                num -= num3;
+            Vector2 topLeft = at + new Vector2(-5, -actor.Height / 2);
+            int remaining = actor.Height;
+            int offsetY = 0;
+            while (remaining > 0) {
+                int segmentHeight = Math.Min(remaining, 40);
+                Draw.Texture(image, new Rectangle(0, 0, 10, segmentHeight), topLeft + Vector2.UnitY * offsetY, Color.White * alpha);
+                offsetY += segmentHeight;
+                remaining -= segmentHeight;
             }
         }
 
         public static void Ice(Actor actor, Vector2 at, float alpha) {
             Subtexture subtexture = TFGame.Atlas["ice"];
-            Vector2 vector = at + new Vector2(-actor.Width / 2, -5);
+            Vector2 topLeft = at + new Vector2(-actor.Width / 2, -5);
             if (actor.Width == 10) {
-                Draw.Texture(subtexture, new Rectangle(60, 0, 10, 10), vector, Color.White * alpha);
+                Draw.Texture(subtexture, new Rectangle(60, 0, 10, 10), topLeft, Color.White * alpha);
                 return;
             }
-            if (vector.X == 0f) {
-                Draw.Texture(subtexture, new Rectangle(10, 0, 10, 10), vector, Color.White * alpha);
+            if (topLeft.X == 0f) {
+                Draw.Texture(subtexture, new Rectangle(10, 0, 10, 10), topLeft, Color.White * alpha);
             } else {
-                Draw.Texture(subtexture, new Rectangle(0, 0, 10, 10), vector, Color.White * alpha);
+                Draw.Texture(subtexture, new Rectangle(0, 0, 10, 10), topLeft, Color.White * alpha);
             }
-            if ((vector.X + actor.Width) == 320f) {
-                Draw.Texture(subtexture, new Rectangle(10, 0, 10, 10), vector + Vector2.UnitX * (actor.Width - 10), Color.White * alpha);
+            if ((topLeft.X + actor.Width) == 320f) {
+                Draw.Texture(subtexture, new Rectangle(10, 0, 10, 10), topLeft + Vector2.UnitX * (actor.Width - 10), Color.White * alpha);
             } else {
-                Draw.Texture(subtexture, new Rectangle(50, 0, 10, 10), vector + Vector2.UnitX * (actor.Width - 10), Color.White * alpha);
+                Draw.Texture(subtexture, new Rectangle(50, 0, 10, 10), topLeft + Vector2.UnitX * (actor.Width - 10), Color.White * alpha);
             }
             for (int i = 0; i < actor.Width / 10 - 2; i++) {
-                Draw.Texture(subtexture, new Rectangle(10 * (1 + i % 4), 0, 10, 10), vector + Vector2.UnitX * (i + 1) * 10f, Color.White * alpha);
+                Draw.Texture(subtexture, new Rectangle(10 * (1 + i % 4), 0, 10, 10), topLeft + Vector2.UnitX * (i + 1) * 10f, Color.White * alpha);
             }
         }
 
         public static void HotCoals(Actor actor, Vector2 at, float alpha) {
             Subtexture subtexture = TFGame.Atlas["hotCoals"];
-            Vector2 vector = at + new Vector2(-actor.Width / 2, -7);
+            Vector2 topLeft = at + new Vector2(-actor.Width / 2, -7);
             if (actor.Width == 10) {
-                Draw.Texture(subtexture, new Rectangle(60, 0, 10, 10), vector, Color.White * alpha);
+                Draw.Texture(subtexture, new Rectangle(60, 0, 10, 10), topLeft, Color.White * alpha);
                 return;
             }
 
-            if (vector.X == 0f) {
-                Draw.Texture(subtexture, new Rectangle(10, 0, 10, 10), vector, Color.White * alpha);
+            if (topLeft.X == 0f) {
+                Draw.Texture(subtexture, new Rectangle(10, 0, 10, 10), topLeft, Color.White * alpha);
             } else {
-                Draw.Texture(subtexture, new Rectangle(0, 0, 10, 10), vector, Color.White * alpha);
+                Draw.Texture(subtexture, new Rectangle(0, 0, 10, 10), topLeft, Color.White * alpha);
             }
-            if (vector.X + actor.Width == 320f) {
-                Draw.Texture(subtexture, new Rectangle(10, 0, 10, 10), vector + Vector2.UnitX * (actor.Width - 10), Color.White * alpha);
+            if (topLeft.X + actor.Width == 320f) {
+                Draw.Texture(subtexture, new Rectangle(10, 0, 10, 10), topLeft + Vector2.UnitX * (actor.Width - 10), Color.White * alpha);
             } else {
-                Draw.Texture(subtexture, new Rectangle(50, 0, 10, 10), vector + Vector2.UnitX * (actor.Width - 10), Color.White * alpha);
+                Draw.Texture(subtexture, new Rectangle(50, 0, 10, 10), topLeft + Vector2.UnitX * (actor.Width - 10), Color.White * alpha);
             }
             for (int i = 0; i < actor.Width / 10 - 2; i++) {
-                Draw.Texture(subtexture, new Rectangle(10 * (1 + i % 4), 0, 10, 10), vector + Vector2.UnitX * (i + 1) * 10f, Color.White * alpha);
+                Draw.Texture(subtexture, new Rectangle(10 * (1 + i % 4), 0, 10, 10), topLeft + Vector2.UnitX * (i + 1) * 10f, Color.White * alpha);
             }
         }
 
@@ -247,14 +247,14 @@ namespace TowerFall.Editor {
                 rect.Height = 10;
             }
             while (width > 0) {
-                int num2 = Math.Min(width, 30);
-                if (num2 < 30) {
-                    Draw.Texture(tiles, new Rectangle(0, 0, num2, rect.Height), at, Color.White * alpha);
+                int segmentWidth = Math.Min(width, 30);
+                if (segmentWidth < 30) {
+                    Draw.Texture(tiles, new Rectangle(0, 0, segmentWidth, rect.Height), at, Color.White * alpha);
                 } else {
                     Draw.Texture(tiles, rect, at, Color.White * alpha);
                 }
-                at += Vector2.UnitX * num2;
-                width -= num2;
+                at += Vector2.UnitX * segmentWidth;
+                width -= segmentWidth;
             }
         }
 
@@ -275,11 +275,11 @@ namespace TowerFall.Editor {
             Subtexture tiles = TFGame.Atlas["sensorBlock"];
             Subtexture image = TFGame.Atlas["sensorGem"];
 
-            Vector2 vector = at + new Vector2(-actor.Width / 2, -actor.Height / 2);
+            Vector2 topLeft = at + new Vector2(-actor.Width / 2, -actor.Height / 2);
 
-            Draw.Texture(tiles, new Rectangle(0, 0, 10, 30), vector, Color.White * alpha);
-            Draw.Texture(tiles, new Rectangle(20, 0, 10, 30), vector + Vector2.UnitX * (actor.Width - 10), Color.White * alpha);
-            for (int i = 0; i < actor.Width / 10 - 2; i++) Draw.Texture(tiles, new Rectangle(10, 0, 10, 30), vector + Vector2.UnitX * (10 + i * 10), Color.White * alpha);
+            Draw.Texture(tiles, new Rectangle(0, 0, 10, 30), topLeft, Color.White * alpha);
+            Draw.Texture(tiles, new Rectangle(20, 0, 10, 30), topLeft + Vector2.UnitX * (actor.Width - 10), Color.White * alpha);
+            for (int i = 0; i < actor.Width / 10 - 2; i++) Draw.Texture(tiles, new Rectangle(10, 0, 10, 30), topLeft + Vector2.UnitX * (10 + i * 10), Color.White * alpha);
 
             if (alpha >= 1) {
                 if (actor.Width <= 40) {
@@ -302,37 +302,37 @@ namespace TowerFall.Editor {
 
         public static void CrumbleTiles(Actor actor, Vector2 at, float alpha) {
             Subtexture tiles = TFGame.Atlas["crumbleBlockTiles"];
-            Vector2 vector = at + new Vector2(-actor.Width / 2, -actor.Height / 2);
+            Vector2 topLeft = at + new Vector2(-actor.Width / 2, -actor.Height / 2);
             if (actor.Width == 10 && actor.Height == 10) {
-                Draw.Texture(tiles, new Rectangle(40, 40, 10, 10), vector, Color.White * alpha);
+                Draw.Texture(tiles, new Rectangle(40, 40, 10, 10), topLeft, Color.White * alpha);
             } else if (actor.Height == 10) {
-                Draw.Texture(tiles, new Rectangle(0, 40, 10, 10), vector, Color.White * alpha);
-                Draw.Texture(tiles, new Rectangle(30, 40, 10, 10), vector + Vector2.UnitX * (actor.Width - 10), Color.White * alpha);
+                Draw.Texture(tiles, new Rectangle(0, 40, 10, 10), topLeft, Color.White * alpha);
+                Draw.Texture(tiles, new Rectangle(30, 40, 10, 10), topLeft + Vector2.UnitX * (actor.Width - 10), Color.White * alpha);
                 for (int i = 0; i < (actor.Width - 20) / 10; i++) {
-                    Draw.Texture(tiles, new Rectangle((1 + i % 2) * 10, 40, 10, 10), vector + Vector2.UnitX * (10 + i * 10), Color.White * alpha);
+                    Draw.Texture(tiles, new Rectangle((1 + i % 2) * 10, 40, 10, 10), topLeft + Vector2.UnitX * (10 + i * 10), Color.White * alpha);
                 }
             } else if (actor.Width == 10) {
-                Draw.Texture(tiles, new Rectangle(40, 0, 10, 10), vector, Color.White * alpha);
-                Draw.Texture(tiles, new Rectangle(40, 30, 10, 10), vector + Vector2.UnitY * (actor.Height - 10), Color.White * alpha);
+                Draw.Texture(tiles, new Rectangle(40, 0, 10, 10), topLeft, Color.White * alpha);
+                Draw.Texture(tiles, new Rectangle(40, 30, 10, 10), topLeft + Vector2.UnitY * (actor.Height - 10), Color.White * alpha);
                 for (int i = 0; i < (actor.Height - 20) / 10; i++) {
-                    Draw.Texture(tiles, new Rectangle(40, (1 + i % 2) * 10, 10, 10), vector + Vector2.UnitY * (10 + i * 10), Color.White * alpha);
+                    Draw.Texture(tiles, new Rectangle(40, (1 + i % 2) * 10, 10, 10), topLeft + Vector2.UnitY * (10 + i * 10), Color.White * alpha);
                 }
             } else {
-                Draw.Texture(tiles, new Rectangle(0, 0, 10, 10), vector, Color.White * alpha);
-                Draw.Texture(tiles, new Rectangle(30, 0, 10, 10), vector + Vector2.UnitX * (actor.Width - 10), Color.White * alpha);
-                Draw.Texture(tiles, new Rectangle(0, 30, 10, 10), vector + Vector2.UnitY * (actor.Height - 10), Color.White * alpha);
-                Draw.Texture(tiles, new Rectangle(30, 30, 10, 10), vector + new Vector2(actor.Width - 10, actor.Height - 10), Color.White * alpha);
+                Draw.Texture(tiles, new Rectangle(0, 0, 10, 10), topLeft, Color.White * alpha);
+                Draw.Texture(tiles, new Rectangle(30, 0, 10, 10), topLeft + Vector2.UnitX * (actor.Width - 10), Color.White * alpha);
+                Draw.Texture(tiles, new Rectangle(0, 30, 10, 10), topLeft + Vector2.UnitY * (actor.Height - 10), Color.White * alpha);
+                Draw.Texture(tiles, new Rectangle(30, 30, 10, 10), topLeft + new Vector2(actor.Width - 10, actor.Height - 10), Color.White * alpha);
                 for (int i = 0; i < (actor.Width - 20) / 10; i++) {
-                    Draw.Texture(tiles, new Rectangle((1 + i % 2) * 10, 0, 10, 10), vector + Vector2.UnitX * (10 + i * 10), Color.White * alpha);
-                    Draw.Texture(tiles, new Rectangle((1 + i % 2) * 10, 30, 10, 10), vector + new Vector2(10 + i * 10, actor.Height - 10), Color.White * alpha);
+                    Draw.Texture(tiles, new Rectangle((1 + i % 2) * 10, 0, 10, 10), topLeft + Vector2.UnitX * (10 + i * 10), Color.White * alpha);
+                    Draw.Texture(tiles, new Rectangle((1 + i % 2) * 10, 30, 10, 10), topLeft + new Vector2(10 + i * 10, actor.Height - 10), Color.White * alpha);
                 }
                 for (int i = 0; i < (actor.Height - 20) / 10; i++) {
-                    Draw.Texture(tiles, new Rectangle(0, (1 + i % 2) * 10, 10, 10), vector + Vector2.UnitY * (10 + i * 10), Color.White * alpha);
-                    Draw.Texture(tiles, new Rectangle(30, (1 + i % 2) * 10, 10, 10), vector + new Vector2(actor.Width - 10, 10 + i * 10), Color.White * alpha);
+                    Draw.Texture(tiles, new Rectangle(0, (1 + i % 2) * 10, 10, 10), topLeft + Vector2.UnitY * (10 + i * 10), Color.White * alpha);
+                    Draw.Texture(tiles, new Rectangle(30, (1 + i % 2) * 10, 10, 10), topLeft + new Vector2(actor.Width - 10, 10 + i * 10), Color.White * alpha);
                 }
                 for (int i = 0; i < (actor.Width - 20) / 10; i++) {
                     for (int j = 0; j < (actor.Height - 20) / 10; j++) {
-                        Draw.Texture(tiles, new Rectangle((1 + i % 2) * 10, (1 + j % 2) * 10, 10, 10), vector + new Vector2(10 + i * 10, 10 + j * 10), Color.White * alpha);
+                        Draw.Texture(tiles, new Rectangle((1 + i % 2) * 10, (1 + j % 2) * 10, 10, 10), topLeft + new Vector2(10 + i * 10, 10 + j * 10), Color.White * alpha);
                     }
                 }
             }
