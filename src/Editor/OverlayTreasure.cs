@@ -95,7 +95,7 @@ namespace TowerFall.Editor
 
 			for (int i = 0; i <= 20; i++)
 			{
-				Vector2 p = new Vector2(X - 340 + i * 0.05F * 680, Y - 5);
+				Vector2 p = new Vector2(X - 340 + i * 0.05F * TOTAL_WIDTH, Y - 5);
 				if (i % 10 == 0)
 					Draw.Line(p, p + new Vector2(0, -22), Color.Gray * 0.5F);
 				else if (i % 2 == 0)
@@ -164,38 +164,38 @@ namespace TowerFall.Editor
 
 		public float[] ApplyRates (int[] rates)
 		{
-			float[] array = (float[])TreasureSpawner.DefaultTreasureChances.Clone();
+			float[] chances = (float[])TreasureSpawner.DefaultTreasureChances.Clone();
 			for (int i = 0; i < rates.Length; i++)
 			{
-				array[i] *= (float)rates[i];
+				chances[i] *= (float)rates[i];
 			}
-			TreasureSpawner.AdjustTreasureRatesForSpecialArrows(array, Editor.Tower.TreasureArrowChance);
-			float num = array[2];
+			TreasureSpawner.AdjustTreasureRatesForSpecialArrows(chances, Editor.Tower.TreasureArrowChance);
+			float superBombChance = chances[2];
 			for (int j = 3; j <= 6; j++)
 			{
-				array[j - 1] = array[j];
+				chances[j - 1] = chances[j];
 			}
-			array[6] = num;
-			return ConvertToSizes(array);
+			chances[6] = superBombChance;
+			return ConvertToSizes(chances);
 		}
 
 		private float[] ConvertToSizes (float[] from)
 		{
-			float[] array = new float[from.Length];
-			float num = 0f;
+			float[] sizes = new float[from.Length];
+			float total = 0f;
 			for (int i = 0; i < from.Length; i++)
 			{
-				num += from[i];
+				total += from[i];
 			}
-			if (num == 0f)
+			if (total == 0f)
 			{
-				num = 1f;
+				total = 1f;
 			}
 			for (int i = 0; i < from.Length; i++)
 			{
-				array[i] = from[i] / num * TOTAL_WIDTH;
+				sizes[i] = from[i] / total * TOTAL_WIDTH;
 			}
-			return array;
+			return sizes;
 		}
 
 		public override void OnMouseClick (Vector2 localPosition)
@@ -246,15 +246,15 @@ namespace TowerFall.Editor
 			return index;
 		}
 
-		private int ConvertMouseIndex (int num)
+		private int ConvertMouseIndex (int index)
 		{
-			if (num == 18)
-				num--;
-			else if (num == 6)
-				num = 2;
-			else if (num >= 2 && num < 6)
-				num++;
-			return num;
+			if (index == 18)
+				index--;
+			else if (index == 6)
+				index = 2;
+			else if (index >= 2 && index < 6)
+				index++;
+			return index;
 		}
 	}
 
@@ -303,21 +303,21 @@ namespace TowerFall.Editor
 
 		public void OnChanged (bool silent = false)
 		{
-			bool flag = true;
+			bool matches = true;
 			for (int i = 0; i < Editor.Tower.TreasureMask.Length; i++)
 			{
 				if (Editor.Tower.TreasureMask[i] != GameData.VersusTowers[towerID].TreasureMask[i])
 				{
-					flag = false;
+					matches = false;
 					break;
 				}
 			}
 
-			flag = flag && Editor.Tower.TreasureArrowChance == GameData.VersusTowers[towerID].SpecialArrowRate;
+			matches = matches && Editor.Tower.TreasureArrowChance == GameData.VersusTowers[towerID].SpecialArrowRate;
 
-			if (flag != Selected)
+			if (matches != Selected)
 			{
-				Selected = flag;
+				Selected = matches;
 				if (!silent)
 					ScaleWiggle(false);
 			}
