@@ -26,11 +26,11 @@ namespace TowerFall.Editor
 
 		public TilesBrush(Point tileAt, int tilesAcross)
 		{
-			int num = tileAt.X + tileAt.Y * tilesAcross;
+			int tile = tileAt.X + tileAt.Y * tilesAcross;
 			this.Tiles = new int[,]
 			{
 				{
-					num
+					tile
 				}
 			};
 			this.Contiguous = true;
@@ -41,28 +41,28 @@ namespace TowerFall.Editor
 		{
 			if (tileStart == tileEnd)
 			{
-				int num = tileStart.X + tileStart.Y * tilesAcross;
+				int tile = tileStart.X + tileStart.Y * tilesAcross;
 				this.Tiles = new int[,]
 				{
 					{
-						num
+						tile
 					}
 				};
 			}
 			else
 			{
-				Point point = default(Point);
-				point.X = Math.Min(tileStart.X, tileEnd.X);
-				point.Y = Math.Min(tileStart.Y, tileEnd.Y);
-				Point point2 = default(Point);
-				point2.X = Math.Max(tileStart.X, tileEnd.X);
-				point2.Y = Math.Max(tileStart.Y, tileEnd.Y);
-				this.Tiles = new int[point2.X - point.X + 1, point2.Y - point.Y + 1];
+				Point topLeft = default(Point);
+				topLeft.X = Math.Min(tileStart.X, tileEnd.X);
+				topLeft.Y = Math.Min(tileStart.Y, tileEnd.Y);
+				Point bottomRight = default(Point);
+				bottomRight.X = Math.Max(tileStart.X, tileEnd.X);
+				bottomRight.Y = Math.Max(tileStart.Y, tileEnd.Y);
+				this.Tiles = new int[bottomRight.X - topLeft.X + 1, bottomRight.Y - topLeft.Y + 1];
 				for (int i = 0; i < this.Tiles.GetLength(0); i++)
 				{
 					for (int j = 0; j < this.Tiles.GetLength(1); j++)
 					{
-						this.Tiles[i, j] = point.X + i + (point.Y + j) * tilesAcross;
+						this.Tiles[i, j] = topLeft.X + i + (topLeft.Y + j) * tilesAcross;
 					}
 				}
 			}
@@ -167,12 +167,8 @@ namespace TowerFall.Editor
 			{
 				for (int i = 0; i < this.Width; i++)
 				{
-					int[,] tiles = this.Tiles;
-					int num = i;
-					tiles[num, 0] += tilesAcross;
-					int[,] tiles2 = this.Tiles;
-					int num2 = i;
-					tiles2[num2, 0] %= totalTiles;
+					this.Tiles[i, 0] += tilesAcross;
+					this.Tiles[i, 0] %= totalTiles;
 				}
 				return;
 			}
@@ -199,12 +195,8 @@ namespace TowerFall.Editor
 			{
 				for (int i = 0; i < this.Width; i++)
 				{
-					int[,] tiles = this.Tiles;
-					int num = i;
-					tiles[num, 0] += totalTiles - tilesAcross;
-					int[,] tiles2 = this.Tiles;
-					int num2 = i;
-					tiles2[num2, 0] %= totalTiles;
+					this.Tiles[i, 0] += totalTiles - tilesAcross;
+					this.Tiles[i, 0] %= totalTiles;
 				}
 				return;
 			}
@@ -272,10 +264,10 @@ namespace TowerFall.Editor
 			{
 				for (int j = 0; j < this.Height; j++)
 				{
-					Point at2 = new Point(at.X + i, at.Y + j);
-					at2.X %= 32;
-					at2.Y %= 24;
-					if (data[at2] != this.Tiles[i, j])
+					Point wrappedAt = new Point(at.X + i, at.Y + j);
+					wrappedAt.X %= 32;
+					wrappedAt.Y %= 24;
+					if (data[wrappedAt] != this.Tiles[i, j])
 					{
 						return true;
 					}
@@ -339,14 +331,14 @@ namespace TowerFall.Editor
 
 		public void RenderPreview(Subtexture tileset, Point at)
 		{
-			int num = tileset.Width / 10;
+			int tilesAcross = tileset.Width / 10;
 			for (int i = 0; i < this.Width; i++)
 			{
 				for (int j = 0; j < this.Height; j++)
 				{
 					if (this.Tiles[i, j] != -1)
 					{
-						Rectangle clippingRegion = new Rectangle(this.Tiles[i, j] % num * 10, this.Tiles[i, j] / num * 10, 10, 10);
+						Rectangle clippingRegion = new Rectangle(this.Tiles[i, j] % tilesAcross * 10, this.Tiles[i, j] / tilesAcross * 10, 10, 10);
 						Draw.Texture(tileset, clippingRegion, new Vector2((float)((at.X + i) % 32 * 10), (float)((at.Y + j) % 24 * 10)), Color.White * 0.666f);
 					}
 				}
@@ -362,14 +354,14 @@ namespace TowerFall.Editor
 
 		public void RenderPreview(Subtexture tileset, Rectangle rect)
 		{
-			int num = tileset.Width / 10;
+			int tilesAcross = tileset.Width / 10;
 			for (int i = 0; i < rect.Width; i++)
 			{
 				for (int j = 0; j < rect.Height; j++)
 				{
 					if (this.Tiles[i % this.Tiles.GetLength(0), j % this.Tiles.GetLength(1)] != -1)
 					{
-						Rectangle clippingRegion = new Rectangle(this.Tiles[i % this.Width, j % this.Height] % num * 10, this.Tiles[i % this.Width, j % this.Height] / num * 10, 10, 10);
+						Rectangle clippingRegion = new Rectangle(this.Tiles[i % this.Width, j % this.Height] % tilesAcross * 10, this.Tiles[i % this.Width, j % this.Height] / tilesAcross * 10, 10, 10);
 						Draw.Texture(tileset, clippingRegion, new Vector2((float)((rect.X + i) * 10), (float)((rect.Y + j) * 10)), Color.White * 0.666f);
 					}
 				}
