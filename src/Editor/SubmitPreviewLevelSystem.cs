@@ -12,7 +12,7 @@ namespace TowerFall.Editor
         private Texture2D customBGTileset;
         private Texture2D customBackground;
 
-        private int num = -1;
+        private int levelIndex = -1;
         public Tower Tower { get; private set; }
 
         public SubmitPreviewLevelSystem(Tower tower, int startAtLevel)
@@ -33,7 +33,7 @@ namespace TowerFall.Editor
             if (this.Theme.BackgroundID == "Custom")
                 this.customBackground = CustomData.StringToTexture(Tower.CustomBackground.Data);
             
-            num = (startAtLevel + Tower.Levels.Count - 1) % Tower.Levels.Count;
+            levelIndex = (startAtLevel + Tower.Levels.Count - 1) % Tower.Levels.Count;
         }
 
         public override TreasureSpawner GetTreasureSpawner(Session session)
@@ -73,11 +73,11 @@ namespace TowerFall.Editor
 
         public override XmlElement GetNextRoundLevel(MatchSettings matchSettings, int roundIndex, out int randomSeed)
         {
-            num++;
-            num = num % Tower.Levels.Count;
-            randomSeed = Tower.Levels[num].LoadSeed;
+            levelIndex++;
+            levelIndex = levelIndex % Tower.Levels.Count;
+            randomSeed = Tower.Levels[levelIndex].LoadSeed;
             XmlDocument doc = new XmlDocument();
-            return Tower.Levels[num].ToXML(doc);
+            return Tower.Levels[levelIndex].ToXML(doc);
         }
 
         public override void Dispose()
@@ -95,7 +95,7 @@ namespace TowerFall.Editor
         {
             get
             {
-                return num;
+                return levelIndex;
             }
         }
 
