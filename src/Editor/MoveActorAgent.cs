@@ -24,15 +24,13 @@ namespace TowerFall.Editor
 
 		public void UpdateChange(Vector2 moveTo)
 		{
-			MoveActorAgent moveActorAgent = this;
-			Vector2 vector2;
-			this.actor.Position = vector2 = this.actor.EnforceBounds(moveTo);
-			moveActorAgent.newPosition = vector2;
+			Vector2 bounded;
+			this.actor.Position = bounded = this.actor.EnforceBounds(moveTo);
+			this.newPosition = bounded;
 			if (!this.actor.Data.HasNode)
 				return;
-			Actor actor = this.actor;
-			this.newNode = vector2 = this.actor.EnforceBounds(this.oldNode + (this.newPosition - this.oldPosition));
-			actor.Node = vector2;
+			this.newNode = bounded = this.actor.EnforceBounds(this.oldNode + (this.newPosition - this.oldPosition));
+			this.actor.Node = bounded;
 		}
 
 		public override void Do()
