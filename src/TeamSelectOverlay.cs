@@ -50,7 +50,7 @@ namespace TowerFall
 			{
 				if (TFGame.Players[i])
 				{
-					int num = i;
+					int playerIndex = i;
 					int archer = TFGame.Characters[i];
 
 					playerDraws[i] = "P" + (i + 1);
@@ -61,7 +61,7 @@ namespace TowerFall
 
 					playerTweens[i] = Tween.Create(Tween.TweenMode.Persist, Ease.CubeOut, 12, false);
 					playerTweens[i].OnUpdate = delegate (Tween t) {
-						playerAts[num] = MathHelper.Lerp(playerFroms[num], playerTos[num], t.Eased);
+						playerAts[playerIndex] = MathHelper.Lerp(playerFroms[playerIndex], playerTos[playerIndex], t.Eased);
 					};
 					Add(playerTweens[i]);
 				}
@@ -70,9 +70,9 @@ namespace TowerFall
 			drawConfirm = MainMenu.VersusMatchSettings.Teams.ProperlyAssigned;
 		}
 		
-		private float GetPlayerX(int num)
+		private float GetPlayerX(int playerIndex)
 		{
-			switch (MainMenu.VersusMatchSettings.Teams[num])
+			switch (MainMenu.VersusMatchSettings.Teams[playerIndex])
 			{
 			case Allegiance.Blue:
 				return -80;
@@ -82,11 +82,11 @@ namespace TowerFall
 			return 0;
 		}
 
-		private void RefreshPlayer(int num)
+		private void RefreshPlayer(int playerIndex)
 		{
-			playerFroms[num] = playerAts[num];
-			playerTos[num] = GetPlayerX(num);
-			playerTweens[num].Start();
+			playerFroms[playerIndex] = playerAts[playerIndex];
+			playerTos[playerIndex] = GetPlayerX(playerIndex);
+			playerTweens[playerIndex].Start();
 
 			drawConfirm = MainMenu.VersusMatchSettings.Teams.ProperlyAssigned;
 		}
