@@ -29,10 +29,10 @@ namespace TowerFall
 			Other
 		}
 
-		public static bool[] Players = new bool[4];
-		public static int[] Characters = new int[4];
-		public static bool[] CoOpCrowns = new bool[4];
-		public static ArcherData.ArcherTypes[] AltSelect = new ArcherData.ArcherTypes[4];
+		public static bool[] Players = new bool[MaxPlayers];
+		public static int[] Characters = new int[MaxPlayers];
+		public static bool[] CoOpCrowns = new bool[MaxPlayers];
+		public static ArcherData.ArcherTypes[] AltSelect = new ArcherData.ArcherTypes[MaxPlayers];
 
 		public const int GameWidth = 320;
 		public const int GameHeight = 240;
@@ -168,7 +168,7 @@ namespace TowerFall
 			private set => lightingAlpha = value;
 		}
 
-		public TFGame(bool noIntro): base(320, 240, 3f, "TowerFall Ascension")
+		public TFGame(bool noIntro): base(GameWidth, GameHeight, 3f, "TowerFall Ascension")
 		{
 			Loaded = false;
 			this.noIntro = noIntro;
@@ -250,7 +250,7 @@ namespace TowerFall
 			MainMenu.LoadError = SaveData.Load();
 
 			// Init Players and Input
-			PlayerInputs = new PlayerInput[4];
+			PlayerInputs = new PlayerInput[MaxPlayers];
 
 			// Start at first Scene
 			if (noIntro)
@@ -361,7 +361,7 @@ namespace TowerFall
 		{
 			get
 			{
-				for (int i = 0; i < 4; i++)
+				for (int i = 0; i < MaxPlayers; i++)
 				{
 					if (TFGame.Players[i])
 						return i;
@@ -372,7 +372,7 @@ namespace TowerFall
 
 		public static bool CharacterTaken(int characterIndex)
 		{
-			for (int i = 0; i < 4; i++)
+			for (int i = 0; i < MaxPlayers; i++)
 			{
 				if (TFGame.Players[i] && TFGame.Characters[i] == characterIndex)
 					return true;
@@ -519,7 +519,7 @@ namespace TowerFall
 					WriteLineToLoadLog("Initializing Input...");
 					XGamepadInput.Init();
 					PlayerInput.AssignInputs();
-					for (int i = 0; i < 4; i++)
+					for (int i = 0; i < MaxPlayers; i++)
 						Characters[i] = i;
 
 					// Load Audio
