@@ -278,37 +278,33 @@ namespace TowerFall
 			base.Update(gameTime);
 		}
 
-		private void FreezePlayer(int num)
+		private void FreezePlayer(int playerIndex)
 		{
-			LevelEntity playerOrCorpse = (Scene as Level).GetPlayerOrCorpse(num);
+			LevelEntity playerOrCorpse = (Scene as Level).GetPlayerOrCorpse(playerIndex);
 			if (playerOrCorpse != null)
 			{
-				bool flag = !playerOrCorpse.Active;
-				playerOrCorpse.Active = flag;
-				playerOrCorpse.Collidable = flag;
+				bool active = !playerOrCorpse.Active;
+				playerOrCorpse.Active = active;
+				playerOrCorpse.Collidable = active;
 				foreach (Arrow arrow in Scene[GameTags.Arrow])
 				{
-					if (arrow.PlayerIndex == num)
+					if (arrow.PlayerIndex == playerIndex)
 					{
-						Arrow arrow2 = arrow;
-						bool flag5 = arrow.Collidable = flag;
-						arrow2.Active = flag5;
+						arrow.Active = arrow.Collidable = active;
 					}
 				}
 				foreach (Hat hat in Scene[GameTags.Hat])
 				{
-					if (hat.PlayerIndex == num)
+					if (hat.PlayerIndex == playerIndex)
 					{
-						Hat hat2 = hat;
-						bool flag5 = hat.Collidable = flag;
-						hat2.Active = flag5;
+						hat.Active = hat.Collidable = active;
 					}
 				}
 				foreach (Prism prism in Scene.Layers[0].GetList<Prism>())
 				{
-					if (prism.OnlyPlayerIndex == num)
+					if (prism.OnlyPlayerIndex == playerIndex)
 					{
-						prism.Active = flag;
+						prism.Active = active;
 					}
 				}
 			}
@@ -347,13 +343,13 @@ namespace TowerFall
 		{
 			get
 			{
-				int num = 0;
-				foreach (bool flag in TFGame.Players)
+				int count = 0;
+				foreach (bool playing in TFGame.Players)
 				{
-					if (flag)
-						num++;
+					if (playing)
+						count++;
 				}
-				return num;
+				return count;
 			}
 		}
 
