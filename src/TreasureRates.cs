@@ -64,14 +64,14 @@ namespace TowerFall
 		{
 			if (xml.HasAttribute("chance"))
 			{
-				string[] array = Calc.Attr(xml, "chance").Split(new char[]
+				string[] chances = Calc.Attr(xml, "chance").Split(new char[]
 				{
 					','
 				});
-				this.ChestChances = new float[array.Length];
-				for (int i = 0; i < array.Length; i++)
+				this.ChestChances = new float[chances.Length];
+				for (int i = 0; i < chances.Length; i++)
 				{
-					this.ChestChances[i] = Convert.ToSingle(array[i].Trim(), CultureInfo.InvariantCulture);
+					this.ChestChances[i] = Convert.ToSingle(chances[i].Trim(), CultureInfo.InvariantCulture);
 				}
 			}
 			else
@@ -79,24 +79,24 @@ namespace TowerFall
 				// Shares the default array itself rather than a copy.
 				this.ChestChances = TreasureRates.Default.ChestChances;
 			}
-			string[] array2 = xml.InnerText.Split(new char[]
+			string[] entries = xml.InnerText.Split(new char[]
 			{
 				','
 			});
-			for (int j = 0; j < array2.Length; j++)
+			for (int j = 0; j < entries.Length; j++)
 			{
-				array2[j] = array2[j].Trim();
+				entries[j] = entries[j].Trim();
 			}
-			this.Treasures = new Pickups[array2.Length];
-			this.Rates = new float[array2.Length];
-			for (int k = 0; k < array2.Length; k++)
+			this.Treasures = new Pickups[entries.Length];
+			this.Rates = new float[entries.Length];
+			for (int k = 0; k < entries.Length; k++)
 			{
-				string[] array3 = array2[k].Split(new char[]
+				string[] parts = entries[k].Split(new char[]
 				{
 					':'
 				});
-				this.Treasures[k] = Calc.StringToEnum<Pickups>(array3[0].Trim());
-				this.Rates[k] = Convert.ToSingle(array3[1].Trim(), CultureInfo.InvariantCulture);
+				this.Treasures[k] = Calc.StringToEnum<Pickups>(parts[0].Trim());
+				this.Rates[k] = Convert.ToSingle(parts[1].Trim(), CultureInfo.InvariantCulture);
 			}
 		}
 
@@ -106,17 +106,17 @@ namespace TowerFall
 		/// </summary>
 		public Pickups[] GetTreasureSpawns(int maxAmount, List<Pickups> exclusions)
 		{
-			int num = 0;
-			while (num < maxAmount && num < this.ChestChances.Length && Calc.Chance(Calc.Random, this.ChestChances[num]))
+			int count = 0;
+			while (count < maxAmount && count < this.ChestChances.Length && Calc.Chance(Calc.Random, this.ChestChances[count]))
 			{
-				num++;
+				count++;
 			}
-			Pickups[] array = new Pickups[num];
-			for (int i = 0; i < num; i++)
+			Pickups[] spawns = new Pickups[count];
+			for (int i = 0; i < count; i++)
 			{
-				array[i] = this.GetTreasureSpawn(exclusions);
+				spawns[i] = this.GetTreasureSpawn(exclusions);
 			}
-			return array;
+			return spawns;
 		}
 
 		/// <summary>
@@ -125,16 +125,16 @@ namespace TowerFall
 		/// </summary>
 		public Pickups GetTreasureSpawn(List<Pickups> exclusions)
 		{
-			float num = 0f;
+			float totalRate = 0f;
 			for (int i = 0; i < this.Rates.Length; i++)
 			{
 				if (!exclusions.Contains(this.Treasures[i]))
 				{
-					num += this.Rates[i];
+					totalRate += this.Rates[i];
 				}
 			}
-			float num2 = Calc.NextFloat(Calc.Random, num);
-			float num3 = 0f;
+			float roll = Calc.NextFloat(Calc.Random, totalRate);
+			float cumulative = 0f;
 			// The last entry is left out of the loop and returned as the fallback, so rounding in
 			// the float roll, or every earlier entry being excluded, still yields a result. The
 			// last entry is returned even if it is excluded.
@@ -142,8 +142,8 @@ namespace TowerFall
 			{
 				if (!exclusions.Contains(this.Treasures[j]))
 				{
-					num3 += this.Rates[j];
-					if (num2 < num3)
+					cumulative += this.Rates[j];
+					if (roll < cumulative)
 					{
 						return this.Treasures[j];
 					}
