@@ -19,13 +19,13 @@ namespace TowerFall
     {
       this.quest = quest;
       this.Depth = 10;
-      this.Add((Component) new Coroutine(this.Sequence()));
+      this.Add(new Coroutine(this.Sequence()));
       this.time = quest.Time;
     }
 
     public override void Render()
     {
-      if ((double) this.fadeAlpha > 0.0)
+      if (this.fadeAlpha > 0f)
         Draw.Rect(0.0f, 0.0f, 320f, 240f, Color.Black * this.fadeAlpha);
       if (this.top != null && this.bottom != null)
         Draw.Rect(this.top.X - 86f, this.top.Y, 172f, this.bottom.Y - this.top.Y, Color.Black);
@@ -60,34 +60,34 @@ namespace TowerFall
       this.top.CenterOrigin();
       this.top.X = 160f;
       this.top.Y = 400f;
-      this.Add((Component) this.top);
+      this.Add(this.top);
 
       this.bottom = new Image(TFGame.MenuAtlas["questResults/bottom"]);
       this.bottom.CenterOrigin();
       this.bottom.X = 160f;
       this.bottom.Y = 400f;
-      this.Add((Component) this.bottom);
+      this.Add(this.bottom);
 
       Image arrow = new Image(TFGame.MenuAtlas["questResults/arrow"]);
       arrow.CenterOrigin();
       arrow.X = 480f;
       arrow.Y = 40f;
-      this.Add((Component) arrow);
+      this.Add(arrow);
 
       Image complete = new Image(TFGame.MenuAtlas["questResults/complete"]);
       complete.CenterOrigin();
       complete.X = 160f;
       complete.Y = 400f;
-      this.Add((Component) complete);
+      this.Add(complete);
 
       Music.Stop();
-      yield return (object) 50;
+      yield return 50;
 
       if (players.Count > 1)
         ArcherData.Teams[0].PlayVictoryMusic();
       else
         ArcherData.Get(TFGame.Characters[players[0]], TFGame.AltSelect[players[0]]).PlayVictoryMusic();
-      yield return (object) 10;
+      yield return 10;
 
       Sounds.sfx_complete1flyin.Play(160f, 1f);
       Tween tween = Tween.Create(Tween.TweenMode.Oneshot, Ease.CubeOut, 30, true);
@@ -98,30 +98,30 @@ namespace TowerFall
         this.bottom.Y = MathHelper.Lerp(290f, 50f, t.Eased);
         this.fadeAlpha = MathHelper.Lerp(0.0f, 0.6f, t.Eased);
       };
-      this.Add((Component) tween);
-      yield return (object) 60;
+      this.Add(tween);
+      yield return 60;
 
       Sounds.sfx_complete2arrow.Play(160f, 1f);
       tween = Tween.Create(Tween.TweenMode.Oneshot, Ease.CubeOut, 10, true);
       tween.OnUpdate = t => arrow.X = MathHelper.Lerp(480f, 160f, t.Eased);
-      this.Add((Component) tween);
-      yield return (object) 5;
+      this.Add(tween);
+      yield return 5;
 
       (this.Scene as Level).Frozen = true;
       tween = Tween.Create(Tween.TweenMode.Oneshot, Ease.CubeOut, 20, true);
       tween.OnUpdate = t => complete.Scale = Vector2.One * (1f + 0.2f * Ease.UpDown(t.Eased));
-      this.Add((Component) tween);
-      yield return (object) 20;
+      this.Add(tween);
+      yield return 20;
 
       Sounds.sfx_complete3drop.Play(160f, 1f);
       tween = Tween.Create(Tween.TweenMode.Oneshot, Ease.BounceOut, 60, true);
       tween.OnUpdate = this.BottomDropUpdate;
-      this.Add((Component) tween);
-      yield return (object) 60;
+      this.Add(tween);
+      yield return 60;
 
       if (players.Count == 1)
       {
-        this.Add((Component) new Coroutine(this.ShowPlayerStats(new Vector2(160f, 80f), -1, players[0], true, true, false, false, false)));
+        this.Add(new Coroutine(this.ShowPlayerStats(new Vector2(160f, 80f), -1, players[0], true, true, false, false, false)));
       }
       else
       {
@@ -143,10 +143,10 @@ namespace TowerFall
           bool crown = mine >= theirs;
           TFGame.CoOpCrowns[players[i]] = crown;
           Vector2 statsPosition = new Vector2((float) (125 + 70 * i), 80f);
-          this.Add((Component) new Coroutine(this.ShowPlayerStats(statsPosition, i == 0 ? -1 : 1, players[i], i == 0, crown, killsWins[i], deathsWins[i], comboWins[i])));
+          this.Add(new Coroutine(this.ShowPlayerStats(statsPosition, i == 0 ? -1 : 1, players[i], i == 0, crown, killsWins[i], deathsWins[i], comboWins[i])));
         }
       }
-      yield return (object) 150;
+      yield return 150;
 
       float gemY = 140f;
       int gemCount = 0;
@@ -166,10 +166,10 @@ namespace TowerFall
           while (hud.HasGems)
           {
             hud.TweenNextGemTo(gemStart + gemStep * (float) tallied, false);
-            yield return (object) 10;
+            yield return 10;
             Sounds.sfx_complete5gemTally[Math.Min(tallied, Sounds.sfx_complete5gemTally.Length - 1)].Play(160f, 1f);
             tallied++;
-            yield return (object) 10;
+            yield return 10;
           }
         }
       }
@@ -183,7 +183,7 @@ namespace TowerFall
         skull.CenterOrigin();
         skull.Position = new Vector2(160f, gemY + 6f);
         skull.Color = Color.Transparent;
-        skullEntity.Add((Component) skull);
+        skullEntity.Add(skull);
         this.Scene.Add<Entity>(skullEntity);
         tween = Tween.Create(Tween.TweenMode.Oneshot, Ease.CubeOut, 60, true);
         tween.OnUpdate = t =>
@@ -191,11 +191,11 @@ namespace TowerFall
           skull.Color = Color.Lerp(Color.Transparent, Color.White, t.Eased);
           skull.Scale = Vector2.One * MathHelper.Lerp(2f, 1f, t.Eased);
         };
-        this.Add((Component) tween);
+        this.Add(tween);
         Sounds.sfx_complete5aGoldSkull.Play(160f, 1f);
-        yield return (object) 60;
+        yield return 60;
       }
-      yield return (object) 30;
+      yield return 30;
 
       QuestTowerStats towerStats = SaveData.Instance.Quest.Towers[this.quest.Session.MatchSettings.LevelSystem.ID.X];
       if (this.quest.Session.MatchSettings.QuestHardcoreMode)
@@ -211,7 +211,7 @@ namespace TowerFall
       timeText.Color = Color.Transparent;
       timeText.OutlineColor = Color.Transparent;
       timeText.Scale = Vector2.One * 1f;
-      this.Add((Component) timeText);
+      this.Add(timeText);
       Sounds.sfx_complete6timeTally.Play(160f, 1f);
       tween = Tween.Create(Tween.TweenMode.Oneshot, Ease.CubeOut, 60, true);
       tween.OnUpdate = t =>
@@ -220,13 +220,13 @@ namespace TowerFall
         timeText.Color = timeColor * t.Eased;
         timeText.OutlineColor = Color.Black * t.Eased * t.Eased;
       };
-      this.Add((Component) tween);
-      yield return (object) 60;
-      yield return (object) 120;
+      this.Add(tween);
+      yield return 60;
+      yield return 120;
 
       saver.CanHandleError = true;
       while (!saver.Finished)
-        yield return (object) 0;
+        yield return 0;
 
       this.Scene.Add<PauseMenu>(new PauseMenu(this.Scene as Level, new Vector2(160f, 210f), PauseMenu.MenuType.QuestComplete, -1));
     }
@@ -248,11 +248,11 @@ namespace TowerFall
       portrait.Position = position + new Vector2(0.0f, -4f);
       portrait.CenterOrigin();
       portrait.Color = Color.Transparent;
-      this.Add((Component) portrait);
+      this.Add(portrait);
       Tween tween = Tween.Create(Tween.TweenMode.Oneshot, Ease.CubeOut, 120, true);
       tween.OnUpdate = t => portrait.Color = Color.White * t.Eased * 0.6f;
-      this.Add((Component) tween);
-      yield return (object) 30;
+      this.Add(tween);
+      yield return 30;
 
       if (sounds)
         Sounds.sfx_statscreenKills.Play(160f, 1f);
@@ -263,7 +263,7 @@ namespace TowerFall
       OutlineText killsText = new OutlineText(TFGame.Font, "KILLS: " + kills, killsStart, Text.HorizontalAlign.Center, Text.VerticalAlign.Center);
       killsText.Color = Color.Transparent;
       killsText.OutlineColor = Color.Transparent;
-      this.Add((Component) killsText);
+      this.Add(killsText);
       tween = Tween.Create(Tween.TweenMode.Oneshot, Ease.CubeOut, 30, true);
       tween.OnUpdate = t =>
       {
@@ -271,8 +271,8 @@ namespace TowerFall
         killsText.Color = killsColor * t.Eased;
         killsText.OutlineColor = Color.Black * t.Eased * t.Eased;
       };
-      this.Add((Component) tween);
-      yield return (object) 30;
+      this.Add(tween);
+      yield return 30;
 
       if (sounds)
         Sounds.sfx_statscreenDeaths.Play(160f, 1f);
@@ -283,7 +283,7 @@ namespace TowerFall
       OutlineText deathsText = new OutlineText(TFGame.Font, "DEATHS: " + deaths, deathsStart, Text.HorizontalAlign.Center, Text.VerticalAlign.Center);
       deathsText.Color = Color.Transparent;
       deathsText.OutlineColor = Color.Transparent;
-      this.Add((Component) deathsText);
+      this.Add(deathsText);
       tween = Tween.Create(Tween.TweenMode.Oneshot, Ease.CubeOut, 30, true);
       tween.OnUpdate = t =>
       {
@@ -291,8 +291,8 @@ namespace TowerFall
         deathsText.Color = deathsColor * t.Eased;
         deathsText.OutlineColor = Color.Black * t.Eased * t.Eased;
       };
-      this.Add((Component) tween);
-      yield return (object) 30;
+      this.Add(tween);
+      yield return 30;
 
       if (sounds)
         Sounds.sfx_statscreenKills.Play(160f, 1f);
@@ -303,7 +303,7 @@ namespace TowerFall
       OutlineText comboText = new OutlineText(TFGame.Font, "COMBO: " + combo, comboStart, Text.HorizontalAlign.Center, Text.VerticalAlign.Center);
       comboText.Color = Color.Transparent;
       comboText.OutlineColor = Color.Transparent;
-      this.Add((Component) comboText);
+      this.Add(comboText);
       tween = Tween.Create(Tween.TweenMode.Oneshot, Ease.CubeOut, 30, true);
       tween.OnUpdate = t =>
       {
@@ -311,8 +311,8 @@ namespace TowerFall
         comboText.Color = comboColor * t.Eased;
         comboText.OutlineColor = Color.Black * t.Eased * t.Eased;
       };
-      this.Add((Component) tween);
-      yield return (object) 30;
+      this.Add(tween);
+      yield return 30;
     }
 
     private void BottomDropUpdate(Tween t)
