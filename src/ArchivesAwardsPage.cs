@@ -30,34 +30,34 @@ namespace TowerFall
 			Calc.PushRandom(0);
 			for (int i = 0; i < this.totals.Length; i++)
 			{
-				ulong num = 0UL;
-				ulong num2 = 0UL;
+				ulong total = 0UL;
+				ulong highest = 0UL;
 				// -1 means no archer has been picked yet, so the first entry is always taken as
 				// the leader.
-				int num3 = -1;
+				int leader = -1;
 				for (int j = 0; j < SaveData.Instance.Stats.Awards[i].Length; j++)
 				{
-					ulong num4 = SaveData.Instance.Stats.Awards[i][j];
-					if (num3 == -1 || num4 > num2)
+					ulong count = SaveData.Instance.Stats.Awards[i][j];
+					if (leader == -1 || count > highest)
 					{
-						num2 = num4;
-						num3 = j;
+						highest = count;
+						leader = j;
 					}
-					else if (num4 == num2)
+					else if (count == highest)
 					{
 						// On an equal count the leader is swapped at random, so archers tied for
 						// the top share the colour choice.
-						num3 = Calc.Choose<int>(Calc.Random, num3, j);
+						leader = Calc.Choose<int>(Calc.Random, leader, j);
 					}
-					num += num4;
+					total += count;
 				}
 				this.titles[i] = VersusAwards.Awards[i].Name.ToUpper(CultureInfo.InvariantCulture);
 				this.numbers[i] = (i + 1).ToString() + ".";
-				this.totals[i] = num.ToString();
-				this.colors[i] = ArcherData.Archers[num3].ColorA;
+				this.totals[i] = total.ToString();
+				this.colors[i] = ArcherData.Archers[leader].ColorA;
 				// The sprite variant is chosen by whether the award has never been earned by
 				// anyone.
-				this.sprites[i] = VersusAwards.Awards[i].GetSprite(num == 0UL);
+				this.sprites[i] = VersusAwards.Awards[i].GetSprite(total == 0UL);
 			}
 			// Rows are 24 apart but the limit uses 21.6 per award; for example, 10 awards allow
 			// scrolling to 216.
@@ -87,58 +87,58 @@ namespace TowerFall
 		{
 			for (int i = 0; i < VersusAwards.Awards.Length; i++)
 			{
-				Vector2 vector = this.Position + new Vector2(-35f, 5f);
-				vector.Y += (float)(i * 24) - this.scrollY;
+				Vector2 rowPosition = this.Position + new Vector2(-35f, 5f);
+				rowPosition.Y += (float)(i * 24) - this.scrollY;
 				// Rows above 62 are skipped, and the loop stops past 235 because every later row
 				// sits lower still.
-				if (vector.Y >= 62f)
+				if (rowPosition.Y >= 62f)
 				{
-					if (vector.Y > 235f)
+					if (rowPosition.Y > 235f)
 					{
 						break;
 					}
-					float num;
-					if (vector.Y < 120f)
+					float alpha;
+					if (rowPosition.Y < 120f)
 					{
 						// Fades in over the 8 units below 62, so a row at y 66 gets alpha 0.5.
-						num = (vector.Y - 62f) / 8f;
-						num = MathHelper.Clamp(num, 0f, 1f) * this.masterAlpha;
+						alpha = (rowPosition.Y - 62f) / 8f;
+						alpha = MathHelper.Clamp(alpha, 0f, 1f) * this.masterAlpha;
 					}
 					else
 					{
 						// Fades out between 220 and 235; y 227.5 gives 0.5, and y 200 clamps to 1.
-						num = 1f - (vector.Y - 220f) / 15f;
-						num = MathHelper.Clamp(num, 0f, 1f) * this.masterAlpha;
+						alpha = 1f - (rowPosition.Y - 220f) / 15f;
+						alpha = MathHelper.Clamp(alpha, 0f, 1f) * this.masterAlpha;
 					}
 					// The total is stored as text, so "0" marks an award nobody has earned, which
 					// is drawn as the locked icon without title or banner.
 					if (this.totals[i] != "0")
 					{
-						Draw.TextJustify(TFGame.Font, this.titles[i], vector + new Vector2(-6f, 0f), Color.White * num, new Vector2(0f, 0.5f));
-						Draw.TextureCentered(TFGame.MenuAtlas["awardBanner"], vector + new Vector2(145f, 0f), this.colors[i] * num);
-						Draw.OutlineTextCentered(TFGame.Font, this.totals[i], vector + new Vector2(145f, -2f), Color.White * num, Color.Black * num);
-						this.sprites[i].Position = vector + new Vector2(-40f, 0f);
-						this.sprites[i].Color = Color.White * num;
+						Draw.TextJustify(TFGame.Font, this.titles[i], rowPosition + new Vector2(-6f, 0f), Color.White * alpha, new Vector2(0f, 0.5f));
+						Draw.TextureCentered(TFGame.MenuAtlas["awardBanner"], rowPosition + new Vector2(145f, 0f), this.colors[i] * alpha);
+						Draw.OutlineTextCentered(TFGame.Font, this.totals[i], rowPosition + new Vector2(145f, -2f), Color.White * alpha, Color.Black * alpha);
+						this.sprites[i].Position = rowPosition + new Vector2(-40f, 0f);
+						this.sprites[i].Color = Color.White * alpha;
 						this.sprites[i].Render();
 					}
 					else
 					{
-						Draw.TextureCentered(this.locked, vector + new Vector2(-40f, 0f), Color.White * num);
+						Draw.TextureCentered(this.locked, rowPosition + new Vector2(-40f, 0f), Color.White * alpha);
 					}
-					Draw.TextCentered(TFGame.Font, this.numbers[i], vector + new Vector2(-78f, 0f), Color.White * num);
+					Draw.TextCentered(TFGame.Font, this.numbers[i], rowPosition + new Vector2(-78f, 0f), Color.White * alpha);
 				}
 			}
-			Subtexture subtexture = TFGame.MenuAtlas["portraits/arrow"];
+			Subtexture arrow = TFGame.MenuAtlas["portraits/arrow"];
 			if (this.scrollY > 0f)
 			{
 				// The arrow is rotated by -pi/2 to point up while the list is scrolled down, and
 				// it bobs with the sine wave.
-				Draw.TextureCentered(subtexture, this.Position + new Vector2(-130f, 0f + this.arrowSine.Value * 4f), Color.White * this.masterAlpha, 1f, -1.57079637f);
+				Draw.TextureCentered(arrow, this.Position + new Vector2(-130f, 0f + this.arrowSine.Value * 4f), Color.White * this.masterAlpha, 1f, -1.57079637f);
 			}
 			if (this.scrollY < this.maxScrollY)
 			{
 				// The downward arrow shows until scrollY reaches maxScrollY.
-				Draw.TextureCentered(subtexture, this.Position + new Vector2(-130f, 148f + this.arrowSine.Value * 4f), Color.White * this.masterAlpha, 1f, 1.57079637f);
+				Draw.TextureCentered(arrow, this.Position + new Vector2(-130f, 148f + this.arrowSine.Value * 4f), Color.White * this.masterAlpha, 1f, 1.57079637f);
 			}
 		}
 		public override void TweeningIn(float percent)
