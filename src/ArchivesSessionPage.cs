@@ -20,7 +20,7 @@ namespace TowerFall
 			this.AddStat("MATCHES PLAYED:", SessionStats.MatchesPlayed.ToString());
 			this.AddStat("ROUNDS PLAYED:", SessionStats.RoundsPlayed.ToString());
 			this.AddStat("VERSUS KILLS:", SessionStats.TotalVersusKills.ToString());
-			string[] array = new string[]
+			string[] headers = new string[]
 			{
 				"WINS",
 				"RATE",
@@ -29,15 +29,15 @@ namespace TowerFall
 				"SELF",
 				"K/D"
 			};
-			for (int i = 0; i < array.Length; i++)
+			for (int i = 0; i < headers.Length; i++)
 			{
 				// Column centres run from -125 to 125 in steps of 50; the archer rows reuse the
 				// same x values.
-				base.Add(new OutlineText(TFGame.Font, array[i], new Vector2(-125f + 50f * (float)i, 48f), Text.HorizontalAlign.Center, Text.VerticalAlign.Center));
+				base.Add(new OutlineText(TFGame.Font, headers[i], new Vector2(-125f + 50f * (float)i, 48f), Text.HorizontalAlign.Center, Text.VerticalAlign.Center));
 			}
 			// Archer rows start at y 60. The step of 10 is applied only for rows actually added,
 			// so skipped archers leave no gaps.
-			float num = 60f;
+			float rowY = 60f;
 			for (int j = 0; j < ArcherData.Amount; j++)
 			{
 				// Archer index 8 is listed only when GameData.DarkWorldDLC is true.
@@ -49,31 +49,31 @@ namespace TowerFall
 						Color color = ArcherData.Archers[j].ColorB;
 						if (SessionStats.ArcherPlays[j] > 0)
 						{
-							float num2 = -125f;
-							OutlineText outlineText = new OutlineText(TFGame.Font, SessionStats.ArcherWins[j].ToString(), new Vector2(num2, num), Text.HorizontalAlign.Center, Text.VerticalAlign.Center);
+							float columnX = -125f;
+							OutlineText outlineText = new OutlineText(TFGame.Font, SessionStats.ArcherWins[j].ToString(), new Vector2(columnX, rowY), Text.HorizontalAlign.Center, Text.VerticalAlign.Center);
 							outlineText.Color = color;
 							base.Add(outlineText);
-							num2 += 50f;
-							outlineText = new OutlineText(TFGame.Font, SessionStats.GetWinRatio(j), new Vector2(num2, num), Text.HorizontalAlign.Center, Text.VerticalAlign.Center);
+							columnX += 50f;
+							outlineText = new OutlineText(TFGame.Font, SessionStats.GetWinRatio(j), new Vector2(columnX, rowY), Text.HorizontalAlign.Center, Text.VerticalAlign.Center);
 							outlineText.Color = color;
 							base.Add(outlineText);
-							num2 += 50f;
-							outlineText = new OutlineText(TFGame.Font, SessionStats.ArcherKills[j].ToString(), new Vector2(num2, num), Text.HorizontalAlign.Center, Text.VerticalAlign.Center);
+							columnX += 50f;
+							outlineText = new OutlineText(TFGame.Font, SessionStats.ArcherKills[j].ToString(), new Vector2(columnX, rowY), Text.HorizontalAlign.Center, Text.VerticalAlign.Center);
 							outlineText.Color = color;
 							base.Add(outlineText);
-							num2 += 50f;
-							outlineText = new OutlineText(TFGame.Font, SessionStats.ArcherDeaths[j].ToString(), new Vector2(num2, num), Text.HorizontalAlign.Center, Text.VerticalAlign.Center);
+							columnX += 50f;
+							outlineText = new OutlineText(TFGame.Font, SessionStats.ArcherDeaths[j].ToString(), new Vector2(columnX, rowY), Text.HorizontalAlign.Center, Text.VerticalAlign.Center);
 							outlineText.Color = color;
 							base.Add(outlineText);
-							num2 += 50f;
-							outlineText = new OutlineText(TFGame.Font, SessionStats.ArcherSelfKills[j].ToString(), new Vector2(num2, num), Text.HorizontalAlign.Center, Text.VerticalAlign.Center);
+							columnX += 50f;
+							outlineText = new OutlineText(TFGame.Font, SessionStats.ArcherSelfKills[j].ToString(), new Vector2(columnX, rowY), Text.HorizontalAlign.Center, Text.VerticalAlign.Center);
 							outlineText.Color = color;
 							base.Add(outlineText);
-							num2 += 50f;
-							outlineText = new OutlineText(TFGame.Font, SessionStats.GetKillDeathRatio(j), new Vector2(num2, num), Text.HorizontalAlign.Center, Text.VerticalAlign.Center);
+							columnX += 50f;
+							outlineText = new OutlineText(TFGame.Font, SessionStats.GetKillDeathRatio(j), new Vector2(columnX, rowY), Text.HorizontalAlign.Center, Text.VerticalAlign.Center);
 							outlineText.Color = color;
 							base.Add(outlineText);
-							num2 += 50f;
+							columnX += 50f;
 						}
 						else
 						{
@@ -81,18 +81,18 @@ namespace TowerFall
 							// six columns instead of numbers.
 							for (int k = 0; (float)k < 6f; k++)
 							{
-								OutlineText outlineText = new OutlineText(TFGame.Font, "-", new Vector2(-125f + 50f * (float)k, num), Text.HorizontalAlign.Center, Text.VerticalAlign.Center);
+								OutlineText outlineText = new OutlineText(TFGame.Font, "-", new Vector2(-125f + 50f * (float)k, rowY), Text.HorizontalAlign.Center, Text.VerticalAlign.Center);
 								outlineText.Color = color;
 								base.Add(outlineText);
 							}
 						}
-						num += 10f;
+						rowY += 10f;
 					}
 				}
 			}
-			OutlineText outlineText2 = new OutlineText(TFGame.Font, "SESSION STATS RESET WHEN YOU EXIT THE GAME", new Vector2(0f, 154f), Text.HorizontalAlign.Center, Text.VerticalAlign.Center);
-			outlineText2.Color = Calc.HexToColor("53DBCF");
-			base.Add(outlineText2);
+			OutlineText resetNote = new OutlineText(TFGame.Font, "SESSION STATS RESET WHEN YOU EXIT THE GAME", new Vector2(0f, 154f), Text.HorizontalAlign.Center, Text.VerticalAlign.Center);
+			resetNote.Color = Calc.HexToColor("53DBCF");
+			base.Add(resetNote);
 		}
 		private void AddStat(string title, string value)
 		{
