@@ -89,11 +89,11 @@ namespace TowerFall
 		{
 			get
 			{
-				int num = 0;
+				int count = 0;
 				foreach (QuestTowerStats stats in Towers)
 					if (stats.CompletedNormal)
-						num++;
-				return num;
+						count++;
+				return count;
 			}
 		}
 
@@ -101,11 +101,11 @@ namespace TowerFall
 		{
 			get
 			{
-				int num = 0;
+				int count = 0;
 				foreach (QuestTowerStats stats in Towers)
 					if (stats.CompletedHardcore)
-						num++;
-				return num;
+						count++;
+				return count;
 			}
 		}
 
@@ -113,11 +113,11 @@ namespace TowerFall
 		{
 			get
 			{
-				int num = 0;
+				int count = 0;
 				foreach (QuestTowerStats stats in Towers)
 					if (stats.CompletedNoDeaths)
-						num++;
-				return num;
+						count++;
+				return count;
 			}
 		}
 
