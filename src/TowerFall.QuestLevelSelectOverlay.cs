@@ -21,16 +21,16 @@ namespace TowerFall
 			Depth = -100000;
 			drawStatsLerp = 0f;
 			statsID = map.Selection.Data.ID.X;
-			long value;
+			long totalTime;
 			if (TFGame.PlayerAmount == 1)
 			{
-				value = SaveData.Instance.Quest.TotalSoloTime;
+				totalTime = SaveData.Instance.Quest.TotalSoloTime;
 			}
 			else
 			{
-				value = SaveData.Instance.Quest.TotalCoopTime;
+				totalTime = SaveData.Instance.Quest.TotalCoopTime;
 			}
-			totalTimeString = ((value > 0) ? TrialsResults.GetTimeString(value) : "");
+			totalTimeString = ((totalTime > 0) ? TrialsResults.GetTimeString(totalTime) : "");
 			RefreshLevelStats();
 		}
 
@@ -57,16 +57,16 @@ namespace TowerFall
 			QuestTowerStats questTowerStats = SaveData.Instance.Quest.Towers[statsID];
 			levelDeathsString = ((questTowerStats.TotalDeaths != 0) ? questTowerStats.TotalDeaths.ToString() : "");
 			levelAttemptsString = ((questTowerStats.TotalAttempts != 0) ? questTowerStats.TotalAttempts.ToString() : "");
-			long value;
+			long bestTime;
 			if (TFGame.PlayerAmount == 1)
 			{
-				value = questTowerStats.Best1PTime;
+				bestTime = questTowerStats.Best1PTime;
 			}
 			else
 			{
-				value = questTowerStats.Best2PTime;
+				bestTime = questTowerStats.Best2PTime;
 			}
-			levelTimeString = ((value != 0) ? TrialsResults.GetTimeString(value) : "");
+			levelTimeString = ((bestTime != 0) ? TrialsResults.GetTimeString(bestTime) : "");
 			levelRed = questTowerStats.CompletedHardcore;
 			levelGold = questTowerStats.CompletedNoDeaths;
 		}
@@ -87,21 +87,21 @@ namespace TowerFall
 				}
 				Draw.OutlineTextJustify(TFGame.Font, totalTimeString, new Vector2(12f, 22f), Color.White, Color.Black, new Vector2(0f, 0.5f));
 			}
-			float num = MathHelper.Lerp(320f, 400f, Ease.CubeInOut(drawStatsLerp));
+			float rightX = MathHelper.Lerp(320f, 400f, Ease.CubeInOut(drawStatsLerp));
 			if (levelAttemptsString != "")
 			{
-				Draw.OutlineTextJustify(TFGame.Font, "ATTEMPTS:", new Vector2(num - 8f, 14f), Color.LightGray, Color.Black, new Vector2(1f, 0.5f));
-				Draw.OutlineTextJustify(TFGame.Font, levelAttemptsString, new Vector2(num - 12f, 22f), Color.White, Color.Black, new Vector2(1f, 0.5f));
+				Draw.OutlineTextJustify(TFGame.Font, "ATTEMPTS:", new Vector2(rightX - 8f, 14f), Color.LightGray, Color.Black, new Vector2(1f, 0.5f));
+				Draw.OutlineTextJustify(TFGame.Font, levelAttemptsString, new Vector2(rightX - 12f, 22f), Color.White, Color.Black, new Vector2(1f, 0.5f));
 			}
 			if (levelDeathsString != "")
 			{
-				Draw.OutlineTextJustify(TFGame.Font, "DEATHS:", new Vector2(num - 8f, 32f), Color.LightGray, Color.Black, new Vector2(1f, 0.5f));
-				Draw.OutlineTextJustify(TFGame.Font, levelDeathsString, new Vector2(num - 12f, 40f), Color.White, Color.Black, new Vector2(1f, 0.5f));
+				Draw.OutlineTextJustify(TFGame.Font, "DEATHS:", new Vector2(rightX - 8f, 32f), Color.LightGray, Color.Black, new Vector2(1f, 0.5f));
+				Draw.OutlineTextJustify(TFGame.Font, levelDeathsString, new Vector2(rightX - 12f, 40f), Color.White, Color.Black, new Vector2(1f, 0.5f));
 			}
 			if (levelTimeString != "")
 			{
-				Draw.TextureCentered(TFGame.MenuAtlas["questResults/redSkull"], new Vector2(num - 10f, 50f), Color.White);
-				Draw.OutlineTextJustify(TFGame.Font, levelTimeString, new Vector2(num - 16f, 50f), Color.White, Color.Black, new Vector2(1f, 0.5f));
+				Draw.TextureCentered(TFGame.MenuAtlas["questResults/redSkull"], new Vector2(rightX - 10f, 50f), Color.White);
+				Draw.OutlineTextJustify(TFGame.Font, levelTimeString, new Vector2(rightX - 16f, 50f), Color.White, Color.Black, new Vector2(1f, 0.5f));
 			}
 		}
 	}
