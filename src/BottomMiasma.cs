@@ -37,11 +37,11 @@ namespace TowerFall
 			Collidable = false;
 			Add(coroutine = new Coroutine(DreadwoodBossSequence()));
 			Sprite<int> spriteInt = TFGame.SpriteData.GetSpriteInt("MiasmaSurface");
-			var num = (int)Math.Ceiling(320f / spriteInt.Width);
-			sprites = new Sprite<int>[num];
-			for (var i = 0; i < num; i++)
+			var spriteCount = (int)Math.Ceiling(320f / spriteInt.Width);
+			sprites = new Sprite<int>[spriteCount];
+			for (var i = 0; i < spriteCount; i++)
 			{
-				Add((Component)(sprites[i] = TFGame.SpriteData.GetSpriteInt("MiasmaSurface")));
+				Add(sprites[i] = TFGame.SpriteData.GetSpriteInt("MiasmaSurface"));
 				sprites[i].Play(0);
 				sprites[i].X = i * spriteInt.Width;
 				sprites[i].X += spriteInt.Width;
@@ -98,23 +98,23 @@ namespace TowerFall
 			hitbox.Bottom = 240f;
 			for (var i = 0; i < sprites.Length; i++)
 			{
-				var num = sine.ValueOffset(i * 0.7853982f) * 3f;
-				sprites[i].Y = 240f - (Percent * 120f - 12f + num);
+				var bob = sine.ValueOffset(i * 0.7853982f) * 3f;
+				sprites[i].Y = 240f - (Percent * 120f - 12f + bob);
 			}
 		}
 
 		public override void Render()
 		{
 			base.Render();
-			var num = sprites[0].Origin.Y;
-			var num2 = sprites[0].Width;
+			var originY = sprites[0].Origin.Y;
+			var spriteWidth = sprites[0].Width;
 			for (var i = 0; i < sprites.Length; i++)
 			{
-				Draw.Rect(i * num2, sprites[i].Y + num, num2, 240f, Color);
+				Draw.Rect(i * spriteWidth, sprites[i].Y + originY, spriteWidth, 240f, Color);
 			}
-			var num3 = MathHelper.Clamp((Percent + 0.1f) / 0.3f, 0f, 1f) * (0.5f + 0.2f * tentaclesSine.Value);
+			var tentaclesAlpha = MathHelper.Clamp((Percent + 0.1f) / 0.3f, 0f, 1f) * (0.5f + 0.2f * tentaclesSine.Value);
 			var x = 160 - tentaclesSub.Width / 2;
-			Draw.SineTextureV(tentaclesSub, new Vector2(x, 244 - tentaclesSub.Height), Vector2.Zero, Vector2.One, 0f, Color.White * num3, SpriteEffects.None, sine.Value, 4f, 4, 0.7853982f);
+			Draw.SineTextureV(tentaclesSub, new Vector2(x, 244 - tentaclesSub.Height), Vector2.Zero, Vector2.One, 0f, Color.White * tentaclesAlpha, SpriteEffects.None, sine.Value, 4f, 4, 0.7853982f);
 		}
 
 		private IEnumerator DissipateSequence()
@@ -151,15 +151,14 @@ namespace TowerFall
 
 		public override void DrawLight(LightingLayer layer)
 		{
-			var percent = Percent;
-			var num = MathHelper.Clamp((percent + 0.1f) / 0.1f, 0f, 1f);
-			var num2 = 6 + (int)(layer.Sine * 1f);
-			var num3 = (int)(hitbox.Top - 2f) - num2;
-			Draw.Rect(0f, num3, 320f, 140f, Light * num);
-			for (var num4 = 0.8f; num4 > 0.05f; num4 -= 0.1f)
+			var alpha = MathHelper.Clamp((Percent + 0.1f) / 0.1f, 0f, 1f);
+			var bandHeight = 6 + (int)(layer.Sine * 1f);
+			var bandY = (int)(hitbox.Top - 2f) - bandHeight;
+			Draw.Rect(0f, bandY, 320f, 140f, Light * alpha);
+			for (var fade = 0.8f; fade > 0.05f; fade -= 0.1f)
 			{
-				num3 -= num2;
-				Draw.Rect(0f, num3, 320f, num2, Light * num4 * num);
+				bandY -= bandHeight;
+				Draw.Rect(0f, bandY, 320f, bandHeight, Light * fade * alpha);
 			}
 		}
 	}
