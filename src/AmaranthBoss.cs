@@ -160,8 +160,8 @@ namespace TowerFall
 			{
 				if ((player.Position - this.Position).LengthSquared() <= 1296f)
 				{
-					float num = Calc.Angle(player.Position - this.Position);
-					if (Calc.AbsAngleDiff(num, this.shield.Rotation) < 1.50098324f)
+					float angle = Calc.Angle(player.Position - this.Position);
+					if (Calc.AbsAngleDiff(angle, this.shield.Rotation) < 1.50098324f)
 					{
 						this.HurtPlayerWithShield(player);
 					}
@@ -171,15 +171,15 @@ namespace TowerFall
 			{
 				if (arrow.Dangerous && (arrow.Position - this.Position).LengthSquared() <= 1296f)
 				{
-					float num = Calc.Angle(arrow.Position - this.Position);
-					if (Calc.AbsAngleDiff(num, this.shield.Rotation) < 1.50098324f)
+					float angle = Calc.Angle(arrow.Position - this.Position);
+					if (Calc.AbsAngleDiff(angle, this.shield.Rotation) < 1.50098324f)
 					{
 						this.ArrowHitShield(arrow);
 					}
 				}
 			}
 			this.spriteBody.Rotation += -this.shieldRotateSpeed * this.shieldRotateDir * Engine.TimeMult;
-			float num2 = 1f;
+			float rotateSpeedMult = 1f;
 			if (this.beams.Count > 0)
 			{
 				this.spriteShakeCounter = Math.Max(this.spriteShakeCounter, 10f);
@@ -187,13 +187,13 @@ namespace TowerFall
 				{
 				case 0:
 				default:
-					num2 = -1f;
+					rotateSpeedMult = -1f;
 					break;
 				case 1:
-					num2 = -1.5f;
+					rotateSpeedMult = -1.5f;
 					break;
 				case 2:
-					num2 = -2f;
+					rotateSpeedMult = -2f;
 					break;
 				}
 			}
@@ -203,7 +203,7 @@ namespace TowerFall
 			}
 			else
 			{
-				this.shieldRotateSpeed = Calc.Approach(this.shieldRotateSpeed, this.shieldRotateSpeedTarget * num2, 0.00174532924f * Engine.TimeMult);
+				this.shieldRotateSpeed = Calc.Approach(this.shieldRotateSpeed, this.shieldRotateSpeedTarget * rotateSpeedMult, 0.00174532924f * Engine.TimeMult);
 			}
 			this.shield.Rotation += this.shieldRotateSpeed * this.shieldRotateDir * Engine.TimeMult;
 			if (this.Speed.LengthSquared() >= 0.25f)
@@ -266,9 +266,9 @@ namespace TowerFall
 			Tween rotatePlatTween = Tween.Create(Tween.TweenMode.Oneshot, Ease.CubeOut, 120, true);
 			rotatePlatTween.OnUpdate = delegate (Tween t)
 			{
-				foreach (RotatePlatform obj in rotatePlats)
+				foreach (RotatePlatform platform in rotatePlats)
 				{
-					obj.SpeedMult = MathHelper.Lerp(rotatePlatStart, 0f, t.Eased);
+					platform.SpeedMult = MathHelper.Lerp(rotatePlatStart, 0f, t.Eased);
 				}
 			};
 			this.Add(rotatePlatTween);
@@ -315,8 +315,8 @@ namespace TowerFall
 			while (counter > 0f)
 			{
 				counter -= Engine.TimeMult;
-				Vector2 vector = Calc.Range(Calc.Random, -Vector2.One * 2f, Vector2.One * 4f);
-				this.spriteDead.Position = (fade.Position = vector);
+				Vector2 shake = Calc.Range(Calc.Random, -Vector2.One * 2f, Vector2.One * 4f);
+				this.spriteDead.Position = (fade.Position = shake);
 				yield return null;
 			}
 			this.spriteDead.Position = (fade.Position = Vector2.Zero);
@@ -439,21 +439,21 @@ namespace TowerFall
 			yield return 60;
 			for (; ; )
 			{
-				Vector2 value = default(Vector2);
-				foreach (Vector2 vector3 in positions)
+				Vector2 previousTarget = default(Vector2);
+				foreach (Vector2 position in positions)
 				{
-					if (vector3 == this.targetPosition)
+					if (position == this.targetPosition)
 					{
-						value = vector3;
-						positions.Remove(vector3);
+						previousTarget = position;
+						positions.Remove(position);
 						break;
 					}
 				}
 				Calc.Shuffle<Vector2>(positions);
 				this.targetPosition = positions[0];
-				if (value != default(Vector2))
+				if (previousTarget != default(Vector2))
 				{
-					positions.Add(value);
+					positions.Add(previousTarget);
 				}
 				this.lookTarget = Calc.SafeNormalize(this.targetPosition - this.Position);
 				while ((this.Position - this.targetPosition).LengthSquared() > 100f)
@@ -508,7 +508,7 @@ namespace TowerFall
 				{
 					shotMode = 1;
 				}
-				int num = this.shieldRotateDir;
+				int spreadSign = this.shieldRotateDir;
 				Entity target = this.GetShotTarget();
 				int i = 0;
 				while (i < 2 + this.Difficulty + shotMode)
@@ -524,10 +524,10 @@ namespace TowerFall
 						angle = Calc.NextAngle(Calc.Random);
 					}
 					AmaranthShot shot = Cache.Create<AmaranthShot>();
-					shot.Init(this.Position, angle + Calc.Range(Calc.Random, -45 * num * 0.0174532924f, 45 * num * 0.0174532924f));
+					shot.Init(this.Position, angle + Calc.Range(Calc.Random, -45 * spreadSign * 0.0174532924f, 45 * spreadSign * 0.0174532924f));
 					this.Level.Add<AmaranthShot>(shot);
 					this.bodyWiggler.Start();
-					num *= -1;
+					spreadSign *= -1;
 					yield return 40;
 					i++;
 				}
@@ -698,8 +698,8 @@ namespace TowerFall
 		protected override void OnPlayerTouch(Player player)
 		{
 			this.Speed = Calc.SafeNormalize(this.Position - player.Position, 2f);
-			float num = Calc.Angle(player.Position - this.Position);
-			if (Calc.AbsAngleDiff(num, this.shield.Rotation) < 1.50098324f)
+			float angle = Calc.Angle(player.Position - this.Position);
+			if (Calc.AbsAngleDiff(angle, this.shield.Rotation) < 1.50098324f)
 			{
 				this.HurtPlayerWithShield(player);
 				return;
@@ -715,10 +715,10 @@ namespace TowerFall
 			this.spriteShakeCounter = 30f;
 			this.shieldRotateSpeed = 0.05235988f;
 			this.shieldCannotChangeSpeedCounter = 10f;
-			int num = Math.Sign(Calc.AngleDiff(this.shield.Rotation, this.hurtAngle));
-			if (num != 0)
+			int turnDir = Math.Sign(Calc.AngleDiff(this.shield.Rotation, this.hurtAngle));
+			if (turnDir != 0)
 			{
-				this.shieldRotateDir = num;
+				this.shieldRotateDir = turnDir;
 			}
 			this.bodyWiggler.Start();
 			this.Level.ScreenShake(20);
