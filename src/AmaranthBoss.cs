@@ -29,9 +29,9 @@ namespace TowerFall
 				new Vector2(-7f, 7f),
 				new Vector2(7f, 7f)
 			};
-			base.DefineState(0, "Intro");
-			base.DefineState(1, "Normal");
-			base.DefineState(2, "Dead");
+			base.DefineState(ST_INTRO, "Intro");
+			base.DefineState(ST_NORMAL, "Normal");
+			base.DefineState(ST_DEAD, "Dead");
 			this.spriteBg = TFGame.BossSpriteData.GetSpriteString("AmaranthBg");
 			this.spriteBg.Play("idle", false);
 			base.Add(this.spriteBg);
@@ -119,7 +119,7 @@ namespace TowerFall
 			}
 			this.Remove(this.spriteIntro);
 			this.spriteIntro = null;
-			this.State = 1;
+			this.State = ST_NORMAL;
 			yield break;
 		}
 
@@ -161,7 +161,7 @@ namespace TowerFall
 				if ((player.Position - this.Position).LengthSquared() <= 1296f)
 				{
 					float angle = Calc.Angle(player.Position - this.Position);
-					if (Calc.AbsAngleDiff(angle, this.shield.Rotation) < 1.50098324f)
+					if (Calc.AbsAngleDiff(angle, this.shield.Rotation) < SHIELD_BLOCK_RANGE)
 					{
 						this.HurtPlayerWithShield(player);
 					}
@@ -172,7 +172,7 @@ namespace TowerFall
 				if (arrow.Dangerous && (arrow.Position - this.Position).LengthSquared() <= 1296f)
 				{
 					float angle = Calc.Angle(arrow.Position - this.Position);
-					if (Calc.AbsAngleDiff(angle, this.shield.Rotation) < 1.50098324f)
+					if (Calc.AbsAngleDiff(angle, this.shield.Rotation) < SHIELD_BLOCK_RANGE)
 					{
 						this.ArrowHitShield(arrow);
 					}
@@ -206,17 +206,17 @@ namespace TowerFall
 				this.shieldRotateSpeed = Calc.Approach(this.shieldRotateSpeed, this.shieldRotateSpeedTarget * rotateSpeedMult, 0.00174532924f * Engine.TimeMult);
 			}
 			this.shield.Rotation += this.shieldRotateSpeed * this.shieldRotateDir * Engine.TimeMult;
-			if (this.Speed.LengthSquared() >= 0.25f)
+			if (this.Speed.LengthSquared() >= DECCEL_THRESH_SQ)
 			{
-				this.Speed = Calc.Approach(this.Speed, Vector2.Zero, 0.2f * Engine.TimeMult);
+				this.Speed = Calc.Approach(this.Speed, Vector2.Zero, DECCEL * Engine.TimeMult);
 			}
-			else if ((this.Position - this.targetPosition).LengthSquared() > 100f)
+			else if ((this.Position - this.targetPosition).LengthSquared() > MOVE_TARGET_RADIUS_SQ)
 			{
-				this.Speed = Calc.Approach(this.Speed, Calc.SafeNormalize(this.targetPosition - this.Position, 0.5f), 0.03f * Engine.TimeMult);
+				this.Speed = Calc.Approach(this.Speed, Calc.SafeNormalize(this.targetPosition - this.Position, MOVE_SPEED), MOVE_ACCEL * Engine.TimeMult);
 			}
 			else
 			{
-				this.Speed = Calc.Approach(this.Speed, Vector2.Zero, 0.03f * Engine.TimeMult);
+				this.Speed = Calc.Approach(this.Speed, Vector2.Zero, MOVE_ACCEL * Engine.TimeMult);
 			}
 			foreach (KingReaper.ReaperBeam reaperBeam in this.beams)
 			{
@@ -227,7 +227,7 @@ namespace TowerFall
 				this.canCreateMiasma = false;
 				this.Level.Add<Miasma>(new Miasma(Miasma.Modes.TheAmaranthBoss));
 			}
-			return 1;
+			return ST_NORMAL;
 		}
 
 		private IEnumerator NormalCoroutine()
@@ -332,7 +332,7 @@ namespace TowerFall
 		private int DeadUpdate()
 		{
 			this.Speed = Calc.Approach(this.Speed, Vector2.Zero, 0.3f * Engine.TimeMult);
-			return 2;
+			return ST_DEAD;
 		}
 
 		public override void Update()
@@ -360,7 +360,7 @@ namespace TowerFall
 
 		public override void Render()
 		{
-			if (this.State == 0)
+			if (this.State == ST_INTRO)
 			{
 				if (this.spriteIntro != null)
 				{
@@ -368,7 +368,7 @@ namespace TowerFall
 				}
 				this.shield.DrawOutline(1);
 			}
-			else if (this.State == 1)
+			else if (this.State == ST_NORMAL)
 			{
 				this.spriteBg.Position = -this.look * 2f;
 				this.spriteEye.Position = this.look * 5f;
@@ -376,7 +376,7 @@ namespace TowerFall
 				this.spriteBg.DrawOutline(1);
 				this.shield.DrawOutline(1);
 			}
-			else if (this.State == 2)
+			else if (this.State == ST_DEAD)
 			{
 				this.shield.DrawOutline(1);
 				this.spriteBg.DrawOutline(1);
@@ -456,7 +456,7 @@ namespace TowerFall
 					positions.Add(previousTarget);
 				}
 				this.lookTarget = Calc.SafeNormalize(this.targetPosition - this.Position);
-				while ((this.Position - this.targetPosition).LengthSquared() > 100f)
+				while ((this.Position - this.targetPosition).LengthSquared() > MOVE_TARGET_RADIUS_SQ)
 				{
 					yield return null;
 				}
@@ -645,12 +645,12 @@ namespace TowerFall
 
 		public override bool OnArrowHit(Arrow arrow)
 		{
-			if (this.State != 1)
+			if (this.State != ST_NORMAL)
 			{
 				return false;
 			}
 			this.hurtAngle = Calc.Angle(arrow.Position - this.Position);
-			if (Calc.AbsAngleDiff(this.hurtAngle, this.shield.Rotation) < 1.50098324f)
+			if (Calc.AbsAngleDiff(this.hurtAngle, this.shield.Rotation) < SHIELD_BLOCK_RANGE)
 			{
 				this.ArrowHitShield(arrow);
 				return false;
@@ -666,24 +666,24 @@ namespace TowerFall
 		protected override void OnPlayerBounce(Player player)
 		{
 			this.Speed = Enemy.BouncedOnForce;
-			if (player.X <= this.X - 8f)
+			if (player.X <= this.X - BOUNCE_PUSH_THRESH_A)
 			{
 				player.Speed.X = -3f;
 			}
-			else if (player.X <= this.X - 3f)
+			else if (player.X <= this.X - BOUNCE_PUSH_THRESH_B)
 			{
 				player.Speed.X = -2f;
 			}
-			else if (player.X >= this.X + 8f)
+			else if (player.X >= this.X + BOUNCE_PUSH_THRESH_A)
 			{
 				player.Speed.X = 3f;
 			}
-			else if (player.X >= this.X + 3f)
+			else if (player.X >= this.X + BOUNCE_PUSH_THRESH_B)
 			{
 				player.Speed.X = 2f;
 			}
 			this.hurtAngle = Calc.Angle(player.Position - this.Position);
-			if (Calc.AbsAngleDiff(this.hurtAngle, this.shield.Rotation) < 1.50098324f)
+			if (Calc.AbsAngleDiff(this.hurtAngle, this.shield.Rotation) < SHIELD_BLOCK_RANGE)
 			{
 				player.Hurt(DeathCause.Enemy, this.Position, -1, null);
 				this.shieldRotateSpeed = 0f;
@@ -697,9 +697,9 @@ namespace TowerFall
 
 		protected override void OnPlayerTouch(Player player)
 		{
-			this.Speed = Calc.SafeNormalize(this.Position - player.Position, 2f);
+			this.Speed = Calc.SafeNormalize(this.Position - player.Position, SHOVE_SPEED);
 			float angle = Calc.Angle(player.Position - this.Position);
-			if (Calc.AbsAngleDiff(angle, this.shield.Rotation) < 1.50098324f)
+			if (Calc.AbsAngleDiff(angle, this.shield.Rotation) < SHIELD_BLOCK_RANGE)
 			{
 				this.HurtPlayerWithShield(player);
 				return;
@@ -728,7 +728,7 @@ namespace TowerFall
 		public override void Die(int killerIndex, Arrow arrow = null, Explosion explosion = null, ShockCircle shock = null)
 		{
 			base.Die(killerIndex, arrow, explosion, shock);
-			this.State = 2;
+			this.State = ST_DEAD;
 		}
 
 		private void ArrowHitShield(Arrow arrow)
