@@ -35,11 +35,11 @@ namespace TowerFall
             {
                 // 0.03 per frame, so the SineIn growth takes about 34 frames to reach full height.
                 this.counter = Math.Min(this.counter + 0.03f, 1f);
-                int num = (int)Math.Floor((double)(Ease.SineIn.Invoke(this.counter) * (float)this.targetHeight));
+                int newHeight = (int)Math.Floor((double)(Ease.SineIn.Invoke(this.counter) * (float)this.targetHeight));
                 // Only redraws when the whole-pixel height increases.
-                if (num > this.currentVisualHeight)
+                if (newHeight > this.currentVisualHeight)
                 {
-                    this.UpdateImage(num);
+                    this.UpdateImage(newHeight);
                 }
             }
         }
@@ -50,20 +50,20 @@ namespace TowerFall
             (this.Collider as Hitbox).Height = Math.Max(0f, (float)(this.currentVisualHeight - 5));
             if (height > 0)
             {
-                int num;
+                int tileY;
                 // Steps down in tile heights until at or below zero, so tiles drawn from there up
                 // cover the height exactly with the bottom aligned. For a height of 20 and a tile
                 // of 8, the start is -4, giving tiles at -4, 4 and 12.
-                for (num = height; num > 0; num -= this.chainTex.Height)
+                for (tileY = height; tileY > 0; tileY -= this.chainTex.Height)
                 {
                 }
                 Draw.SetTarget(this.canvas);
                 Draw.Clear(Color.Transparent);
                 Draw.SpriteBatch.Begin();
-                while (num < height)
+                while (tileY < height)
                 {
-                    Draw.Texture(this.chainTex, Vector2.UnitY * (float)num, Color.White);
-                    num += this.chainTex.Height;
+                    Draw.Texture(this.chainTex, Vector2.UnitY * (float)tileY, Color.White);
+                    tileY += this.chainTex.Height;
                 }
                 Draw.SpriteBatch.End();
                 Draw.ResetTarget();
