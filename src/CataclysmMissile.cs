@@ -45,30 +45,30 @@ namespace TowerFall
 			{
 				this.target = null;
 			}
-			float num = 0f;
+			float bestAngleDiff = 0f;
 			if (this.target != null)
 			{
-				num = Calc.AbsAngleDiff(Calc.Angle(this.Position, this.target.Position), this.normalAngle);
+				bestAngleDiff = Calc.AbsAngleDiff(Calc.Angle(this.Position, this.target.Position), this.normalAngle);
 			}
 			foreach (Player player in this.Level.Players)
 			{
 				if (player != this.target)
 				{
-					float num2 = Calc.AbsAngleDiff(Calc.Angle(this.Position, player.Position), this.normalAngle);
-					if (this.target == null || num2 < num)
+					float angleDiff = Calc.AbsAngleDiff(Calc.Angle(this.Position, player.Position), this.normalAngle);
+					if (this.target == null || angleDiff < bestAngleDiff)
 					{
 						this.target = player;
-						num = num2;
+						bestAngleDiff = angleDiff;
 					}
 				}
 			}
 			if (this.target != null)
 			{
-				float num3 = Calc.Angle(this.Position, this.target.Position);
-				float num4 = Calc.AngleDiff(this.normalAngle, num3);
-				float num5 = MathHelper.Clamp(num4, -0.013962635f * Engine.TimeMult, 0.013962635f * Engine.TimeMult);
-				this.normal = Calc.Rotate(this.normal, num5);
-				this.normalAngle += num5;
+				float targetAngle = Calc.Angle(this.Position, this.target.Position);
+				float fullTurn = Calc.AngleDiff(this.normalAngle, targetAngle);
+				float turn = MathHelper.Clamp(fullTurn, -0.013962635f * Engine.TimeMult, 0.013962635f * Engine.TimeMult);
+				this.normal = Calc.Rotate(this.normal, turn);
+				this.normalAngle += turn;
 				this.image.Rotation = this.normalAngle;
 			}
 			this.speed = Calc.Approach(this.speed, 2.5f, 0.05f * Engine.TimeMult);
