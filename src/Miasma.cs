@@ -144,7 +144,7 @@ namespace TowerFall
 
 			for (int i = 0; i < leftSprites.Length; i++)
 			{
-				float sin = (float)sine.ValueOffset((float)i * ((float)Math.PI / 4f)) * 3f;
+				float sin = sine.ValueOffset((float)i * ((float)Math.PI / 4f)) * 3f;
 				leftSprites[i].X = (Percent + SideWeight) * 160f - 12f + sin;
 				rightSprites[i].X = 332f - ((Percent - SideWeight) * 160f) - sin;
 			}
