@@ -61,10 +61,10 @@ namespace TowerFall
 			coroutine.RemoveOnComplete = false;
 
 			Sprite<int> spr = TFGame.SpriteData.GetSpriteInt("MiasmaSurface");
-			int num = (int)Math.Ceiling(240f / spr.Width);
-			leftSprites = new Sprite<int>[num];
-			rightSprites = new Sprite<int>[num];
-			for (int i = 0; i < num; i++)
+			int spriteCount = (int)Math.Ceiling(240f / spr.Width);
+			leftSprites = new Sprite<int>[spriteCount];
+			rightSprites = new Sprite<int>[spriteCount];
+			for (int i = 0; i < spriteCount; i++)
 			{
 				Sprite<int> sprite;
 				leftSprites[i] = sprite = TFGame.SpriteData.GetSpriteInt("MiasmaSurface");
@@ -153,12 +153,12 @@ namespace TowerFall
 		public override void Render()
 		{
 			base.Render();
-			float num = leftSprites[0].Origin.Y;
-			float num2 = leftSprites[0].Width;
+			float surfaceOrigin = leftSprites[0].Origin.Y;
+			float spriteWidth = leftSprites[0].Width;
 			for (int i = 0; i < leftSprites.Length; i++)
 			{
-                Draw.Rect(0, i * num2, leftSprites[i].X - num, num2, Color);
-                Draw.Rect(rightSprites[i].X + num, i * num2, 180, num2, Color);
+                Draw.Rect(0, i * spriteWidth, leftSprites[i].X - surfaceOrigin, spriteWidth, Color);
+                Draw.Rect(rightSprites[i].X + surfaceOrigin, i * spriteWidth, 180, spriteWidth, Color);
 			}
 			
 			float tentacleAlpha = MathHelper.Clamp((Percent + SideWeight + 0.1f) / 0.3f, 0f, 1f) * (0.5f + (0.2f * tentaclesSine.Value));
