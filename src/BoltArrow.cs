@@ -76,7 +76,7 @@ namespace TowerFall
         {
             base.Init(owner, position, direction);
             LightVisible = true;
-            canTurnCounter.Set(6);
+            canTurnCounter.Set(TURN_START_COOLDOWN);
             LightColor = Calc.Invert(BoltLightColor);
         }
 
@@ -137,7 +137,7 @@ namespace TowerFall
                 Sounds.sfx_boltArrowTurn.Play(base.X, 1f);
                 Direction = WrapMath.WrapAngle(Position, levelEntity.Position + levelEntity.SeekOffset);
                 Speed = Calc.AngleToVector(Direction, StartSpeed);
-                canTurnCounter.Set(5);
+                canTurnCounter.Set(TURN_COOLDOWN);
                 Turns++;
                 return true;
             }
