@@ -84,25 +84,25 @@ namespace TowerFall
         {
             // Gentle seeking takes priority: while a target is in range the cooldown is not
             // advanced and no sharp turn is tried.
-            LevelEntity levelEntity = FindSeekTarget();
-            if ((bool)levelEntity)
+            LevelEntity seekTarget = FindSeekTarget();
+            if ((bool)seekTarget)
             {
                 // Under the no-seeking variant the heading stays fixed, but the target is still
                 // notified through OnArrowSeeking.
                 if (!Level.Session.MatchSettings.Variants.NoSeekingArrows[PlayerIndex])
                 {
-                    float num = SEEK_TURN * Engine.TimeMult;
+                    float maxTurn = SEEK_TURN * Engine.TimeMult;
                     if (Level.Session.MatchSettings.Variants.SuperSeekingArrows[PlayerIndex])
                     {
-                        num *= 2f;
+                        maxTurn *= 2f;
                     }
                     // AngleDiff gives the signed shortest turn to the target point, and clamping
-                    // it to plus or minus num caps each update's bend. Speed is rebuilt from
+                    // it to plus or minus maxTurn caps each update's bend. Speed is rebuilt from
                     // StartSpeed, so the bend never changes the arrow's speed.
-                    Direction += MathHelper.Clamp(Calc.AngleDiff(Direction, Calc.Angle(Position, levelEntity.Position + levelEntity.SeekOffset)), -num, num);
+                    Direction += MathHelper.Clamp(Calc.AngleDiff(Direction, Calc.Angle(Position, seekTarget.Position + seekTarget.SeekOffset)), -maxTurn, maxTurn);
                     Speed = Calc.AngleToVector(Direction, StartSpeed);
                 }
-                levelEntity.OnArrowSeeking(this);
+                seekTarget.OnArrowSeeking(this);
             }
             else if ((bool)canTurnCounter)
             {
@@ -127,15 +127,15 @@ namespace TowerFall
             // The flag must be set only during this search, so that the wider radius, the minimum
             // distance and the stepped sight check apply to turns and not to gentle seeking.
             turning = true;
-            LevelEntity levelEntity = FindSeekTarget(1);
+            LevelEntity seekTarget = FindSeekTarget(1);
             turning = false;
-            if ((bool)levelEntity)
+            if ((bool)seekTarget)
             {
                 SmallShock smallShock = Cache.Create<SmallShock>();
                 smallShock.Init(Position);
                 Level.Add(smallShock);
                 Sounds.sfx_boltArrowTurn.Play(base.X, 1f);
-                Direction = WrapMath.WrapAngle(Position, levelEntity.Position + levelEntity.SeekOffset);
+                Direction = WrapMath.WrapAngle(Position, seekTarget.Position + seekTarget.SeekOffset);
                 Speed = Calc.AngleToVector(Direction, StartSpeed);
                 canTurnCounter.Set(TURN_COOLDOWN);
                 Turns++;
@@ -246,12 +246,12 @@ namespace TowerFall
                     return false;
                 }
                 Collider = turnHitbox;
-                Vector2 vector = WrapMath.Shortest(Position, seekTo);
-                vector.Normalize();
-                vector *= 3f;
+                Vector2 step = WrapMath.Shortest(Position, seekTo);
+                step.Normalize();
+                step *= 3f;
                 for (int i = (int)(WrapMath.WrapDistance(Position, seekTo) / 3f), j = 2; j < i - 1; j++)
                 {
-                    if (CollideCheck(GameTags.Solid, Position + vector * (float)j))
+                    if (CollideCheck(GameTags.Solid, Position + step * (float)j))
                     {
                         Collider = NormalHitbox;
                         return false;
