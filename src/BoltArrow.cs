@@ -47,7 +47,7 @@ namespace TowerFall
 
         private Sprite<int> buriedSprite;
 
-        private int tw;
+        private int turns;
 
         /// <summary>
         /// Number of successful sharp turns; incremented in TryTurn and not reset by Init.
@@ -56,12 +56,12 @@ namespace TowerFall
         {
             get
             {
-                return tw;
+                return turns;
             }
 
             private set
             {
-                tw = value;
+                turns = value;
             }
         }
 
