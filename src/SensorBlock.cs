@@ -44,26 +44,26 @@ namespace TowerFall
 			this.lights = new List<Image>();
 			for (int i = 0; i < this.Width; i += 10)
 			{
-				Rectangle value;
+				Rectangle tileSource;
 				if (i == 0)
 				{
-					value = new Rectangle(0, 0, 10, 30);
+					tileSource = new Rectangle(0, 0, 10, 30);
 				}
 				else if ((float)i == this.Width - 10f)
 				{
-					value = new Rectangle(20, 0, 10, 30);
+					tileSource = new Rectangle(20, 0, 10, 30);
 				}
 				else
 				{
-					value = new Rectangle(10, 0, 10, 30);
+					tileSource = new Rectangle(10, 0, 10, 30);
 				}
-				Image image = new Image(subtexture, new Rectangle?(value))
+				Image image = new Image(subtexture, new Rectangle?(tileSource))
 				{
 					X = (float)i
 				};
 				this.images.Add(image);
 				base.Add(image);
-				image = new Image(TFGame.Atlas["sensorLights"], new Rectangle?(value))
+				image = new Image(TFGame.Atlas["sensorLights"], new Rectangle?(tileSource))
 				{
 					X = (float)i,
 					Color = Color.Transparent
@@ -83,12 +83,12 @@ namespace TowerFall
 			}
 			else if (width <= 80)
 			{
-				float num = (float)width / 3f;
+				float gemSpacing = (float)width / 3f;
 				for (int j = 0; j < 2; j++)
 				{
 					Image image = new Image(TFGame.Atlas["sensorGem"], null);
 					image.CenterOrigin();
-					image.Origin += Vector2.UnitX * (-num / 2f + num * (float)j);
+					image.Origin += Vector2.UnitX * (-gemSpacing / 2f + gemSpacing * (float)j);
 					image.Position = this.Collider.Center;
 					image.Color = SensorBlock.GemStartColor;
 					base.Add(image);
@@ -97,12 +97,12 @@ namespace TowerFall
 			}
 			else
 			{
-				float num2 = (float)width / 4f;
+				float gemSpacing = (float)width / 4f;
 				for (int k = 0; k < 3; k++)
 				{
 					Image image = new Image(TFGame.Atlas["sensorGem"], null);
 					image.CenterOrigin();
-					image.Origin += Vector2.UnitX * (-num2 + num2 * (float)k);
+					image.Origin += Vector2.UnitX * (-gemSpacing + gemSpacing * (float)k);
 					image.Position = this.Collider.Center;
 					image.Color = SensorBlock.GemStartColor;
 					base.Add(image);
@@ -132,18 +132,18 @@ namespace TowerFall
 			}
 			this.detector = new Rectangle((int)this.X + 4, (int)this.Bottom, (int)this.Width - 8, (int)(this.moveTo.Y - this.Y));
 			this.particlePos = new List<Vector2>();
-			for (float num = -2f; num < this.Width + 4f; num += 3f)
+			for (float offsetX = -2f; offsetX < this.Width + 4f; offsetX += 3f)
 			{
-				Vector2 vector = new Vector2(this.X + num, (float)this.detector.Bottom);
-				if (this.Level.CollideCheck(vector + Vector2.UnitY * 2f, GameTags.Solid))
+				Vector2 point = new Vector2(this.X + offsetX, (float)this.detector.Bottom);
+				if (this.Level.CollideCheck(point + Vector2.UnitY * 2f, GameTags.Solid))
 				{
-					this.particlePos.Add(vector);
+					this.particlePos.Add(point);
 				}
 			}
 			this.hasUnderParticles = false;
-			foreach (Vector2 current in this.particlePos)
+			foreach (Vector2 point in this.particlePos)
 			{
-				if (current.X >= this.X && current.X < this.Right)
+				if (point.X >= this.X && point.X < this.Right)
 				{
 					this.hasUnderParticles = true;
 					break;
@@ -159,31 +159,31 @@ namespace TowerFall
 				this.shakeCounter.Update();
 				if (this.shakeCounter)
 				{
-					Vector2 vector = Calc.Range(Calc.Random, Vector2.One * -1f, Vector2.One * 2f);
+					Vector2 shake = Calc.Range(Calc.Random, Vector2.One * -1f, Vector2.One * 2f);
 					for (int i = 0; i < this.images.Count; i++)
 					{
-						Image image = this.lights[i];
+						Image light = this.lights[i];
 						Vector2 position;
-						this.images[i].Position = (position = vector + Vector2.UnitX * (float)i * 10f);
-						image.Position = position;
+						this.images[i].Position = (position = shake + Vector2.UnitX * (float)i * 10f);
+						light.Position = position;
 					}
-					foreach (Image current in this.gems)
+					foreach (Image gem in this.gems)
 					{
-						current.Position = this.Collider.Center + vector;
+						gem.Position = this.Collider.Center + shake;
 					}
 				}
 				else
 				{
 					for (int j = 0; j < this.images.Count; j++)
 					{
-						Image image2 = this.lights[j];
-						Vector2 position2;
-						this.images[j].Position = (position2 = Vector2.UnitX * (float)j * 10f);
-						image2.Position = position2;
+						Image light = this.lights[j];
+						Vector2 position;
+						this.images[j].Position = (position = Vector2.UnitX * (float)j * 10f);
+						light.Position = position;
 					}
-					foreach (Image current in this.gems)
+					foreach (Image gem in this.gems)
 					{
-						current.Position = this.Collider.Center;
+						gem.Position = this.Collider.Center;
 					}
 				}
 			}
@@ -218,12 +218,12 @@ namespace TowerFall
 		{
 			if (this.canDetectMovement)
 			{
-				foreach (Player current in this.Level.Players)
+				foreach (Player player in this.Level.Players)
 				{
-					if (!current.Flashing && !(current.Speed == Vector2.Zero) && current.CollideCheck(this.detector))
+					if (!player.Flashing && !(player.Speed == Vector2.Zero) && player.CollideCheck(this.detector))
 					{
 						this.coroutine.Replace(this.Sequence());
-						this.SquisherIndex = current.PlayerIndex;
+						this.SquisherIndex = player.PlayerIndex;
 						this.canDetectMovement = false;
 						return;
 					}
@@ -271,13 +271,13 @@ namespace TowerFall
 			Tween tween = Tween.Create(Tween.TweenMode.Oneshot, null, 20, true);
 			tween.OnUpdate = delegate(Tween t)
 			{
-				foreach (Image current in this.gems)
+				foreach (Image gem in this.gems)
 				{
-					current.Color = Color.Lerp(SensorBlock.GemStartColor, targetColor, t.Eased);
+					gem.Color = Color.Lerp(SensorBlock.GemStartColor, targetColor, t.Eased);
 				}
-				foreach (Image current2 in this.lights)
+				foreach (Image light in this.lights)
 				{
-					current2.Color = targetColor * t.Eased * linesAlpha;
+					light.Color = targetColor * t.Eased * linesAlpha;
 				}
 				this.LightColor = Calc.Invert(Color.Lerp(Color.White, targetColor, t.Eased));
 				this.LightAlpha = t.Eased;
@@ -293,10 +293,10 @@ namespace TowerFall
 			base.Add(tween);
 			Sounds.env_crusherSlam.Play(this.X, 1f);
 			yield return 20;
-			foreach (Vector2 current in this.particlePos)
+			foreach (Vector2 point in this.particlePos)
 			{
-				this.Level.ParticlesFG.Emit(Particles.SensorBlockDust, current);
-				this.Level.ParticlesFG.Emit(Particles.SensorBlockDust2, current);
+				this.Level.ParticlesFG.Emit(Particles.SensorBlockDust, point);
+				this.Level.ParticlesFG.Emit(Particles.SensorBlockDust2, point);
 			}
 			this.shakeCounter.Set(10);
 			yield return 20;
@@ -327,13 +327,13 @@ namespace TowerFall
 			tween = Tween.Create(Tween.TweenMode.Oneshot, null, 20, true);
 			tween.OnUpdate = delegate(Tween t)
 			{
-				foreach (Image current in this.gems)
+				foreach (Image gem in this.gems)
 				{
-					current.Color = Color.Lerp(startColor, SensorBlock.GemStartColor, t.Eased);
+					gem.Color = Color.Lerp(startColor, SensorBlock.GemStartColor, t.Eased);
 				}
-				foreach (Image current2 in this.lights)
+				foreach (Image light in this.lights)
 				{
-					current2.Color = startColor * (1f - t.Eased) * linesAlpha;
+					light.Color = startColor * (1f - t.Eased) * linesAlpha;
 				}
 				this.LightColor = Color.Lerp(startLightColor, Color.Black, t.Eased);
 				this.LightAlpha = 1f - t.Eased;
