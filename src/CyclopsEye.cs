@@ -102,33 +102,33 @@ namespace TowerFall
             this.Tag( GameTags.LightSource );
             this.LightRadius = 80f;
             this.LightAlpha = 0.0f;
-            this.Collider = (Monocle.Collider)new Monocle.Hitbox( 32f, 10f, -16f, 0.0f );
-            this.TargetCollider = (Monocle.Collider)new Monocle.Hitbox( 20f, 20f, -10f, -5f );
+            this.Collider = new Monocle.Hitbox( 32f, 10f, -16f, 0.0f );
+            this.TargetCollider = new Monocle.Hitbox( 20f, 20f, -10f, -5f );
             this.LayerIndex = -3;
             this.Depth = 1100;
             this.NaiveMove = true;
             this.eyeSprite = TFGame.BossSpriteData.GetSpriteString( "DarkfangEye" );
             this.eyeSprite.Play( "startClosed", false );
             this.eyeSprite.Visible = false;
-            this.eyeSprite.OnAnimationComplete = ( Action<Sprite<string>> )( ( s =>
+            this.eyeSprite.OnAnimationComplete = s =>
             {
                 if ( s.CurrentAnimID == "open" )
                     s.Play( "idle", false );
-            } ) );
-            this.Add( ( Component )this.eyeSprite );
+            };
+            this.Add( this.eyeSprite );
             this.eyeFlash = new Monocle.Image( TFGame.BossAtlas[ "darkfang/eyeFlash" ] );
             this.eyeFlash.Origin = this.eyeSprite.Origin;
             this.eyeFlash.Visible = false;
-            this.Add( ( Component )this.eyeFlash );
+            this.Add( this.eyeFlash );
             this.headImage = new Monocle.Image( TFGame.BossAtlas[ "darkfang/head" ] );
             this.headImage.Origin = CyclopsEye.HeadOrigin;
             this.headImage.Visible = false;
-            this.Add( ( Component )this.headImage );
+            this.Add( this.headImage );
             this.wavyImage = new Monocle.Image( TFGame.BossAtlas[ "darkfang/headWavy" ] );
             this.wavyImage.Origin = CyclopsEye.HeadOrigin;
             this.wavyImage.Visible = false;
-            this.Add( ( Component )this.wavyImage );
-            this.Add( ( Component )( this.eyeWiggler = Monocle.Wiggler.Create( CyclopsEye.FistTopMinX, 4f, null, ( Action<float> )( v => this.eyeSprite.Scale = Vector2.One * ( 1f + 0.1f * v ) ), false, false ) ) );
+            this.Add( this.wavyImage );
+            this.Add( this.eyeWiggler = Monocle.Wiggler.Create( CyclopsEye.FistTopMinX, 4f, null, v => this.eyeSprite.Scale = Vector2.One * ( 1f + 0.1f * v ), false, false ) );
             this.wavyTexture = TFGame.BossAtlas[ "darkfang/headWavy" ];
             this.Seek = false;
             this.Collidable = false;
@@ -197,8 +197,8 @@ namespace TowerFall
             yield return DarkWorldBoss.DoStandardIntro();
             Sounds.en_rambossAppear.Play( CyclopsEye.LevelCenter.X, 1f );
             Tween t = Tween.Create( Tween.TweenMode.Oneshot, null, 240, true );
-            t.OnUpdate = ( Action<Tween> )( tw => this.wavyAlpha = tw.Eased );
-            this.Add( ( Component )t );
+            t.OnUpdate = tw => this.wavyAlpha = tw.Eased;
+            this.Add( t );
             yield return CyclopsEye.RFistCenterX;
             this.ShakeFists();
             this.LFist.LightUp();
@@ -267,10 +267,10 @@ namespace TowerFall
 
         private int IdleUpdate()
         {
-            if ( (double)this.openTimer > 0.0 )
+            if ( this.openTimer > 0f )
             {
                 this.openTimer -= Engine.TimeMult;
-                if ( (double)this.openTimer <= 0.0 )
+                if ( this.openTimer <= 0f )
                     Open();
             }
             return (double)Health > (double)( MaxHealth * ( 2 - madCounter ) / 3 ) ? 1 : 2;
@@ -297,12 +297,12 @@ namespace TowerFall
             Sounds.en_rambossEyeOpen.Play( X );
             DarkWorldBoss.ShakeLevel( CyclopsEye.FistTopY );
             Tween t = Tween.Create( Tween.TweenMode.Oneshot, null, 30 );
-            t.OnUpdate = ( Action<Tween> )( tw =>
+            t.OnUpdate = tw =>
             {
                 this.wavyOffset = Vector2.UnitY * MathHelper.Lerp( 0.0f, 50f, tw.Eased );
                 this.wavyAlpha = MathHelper.Lerp( 1f, 0.0f, tw.Eased );
-            });
-            this.Add( ( Component )t );
+            };
+            this.Add( t );
             yield return 10;
             this.Level.ScreenShake( CyclopsEye.FistCeilingY );
             this.eyeWiggler.Start();
@@ -313,8 +313,8 @@ namespace TowerFall
             this.Speed = -Vector2.UnitY * 4f;
             Vector2 start = this.eyeSprite.Position = Vector2.Zero;
             Tween tween = Tween.Create( Tween.TweenMode.Oneshot, Ease.CubeOut, 30 );
-            tween.OnUpdate = ( Action<Tween> )( tw => this.eyeSprite.Position = Vector2.Lerp( start, start + -Vector2.UnitY * 30f, tw.Eased ) );
-            this.Add( ( Component )tween );
+            tween.OnUpdate = tw => this.eyeSprite.Position = Vector2.Lerp( start, start + -Vector2.UnitY * 30f, tw.Eased );
+            this.Add( tween );
             yield return null;
             while ( (headImage.Position - Vector2.UnitY * 50f - Vector2.UnitY * Level.CameraY).Y >= -this.Level.CameraY - 20.0f )
             {
@@ -347,7 +347,7 @@ namespace TowerFall
         private IEnumerator ShakeHead( int time )
         {
             float t = (float)time;
-            while ( (double)t > 0.0 )
+            while ( t > 0f )
             {
                 t -= Engine.TimeMult;
                 if (Level.OnInterval(1))
@@ -362,7 +362,7 @@ namespace TowerFall
         private IEnumerator ShakeWavyHead( int time )
         {
             float t = (float)time;
-            while ((double)t > 0.0)
+            while (t > 0f)
             {
                 t -= Engine.TimeMult;
                 if (Level.OnInterval(1))
@@ -414,18 +414,18 @@ namespace TowerFall
             this.wavyTexture = TFGame.BossAtlas[ "darkfang/headC" ];
             this.headImage.Visible = false;
             Tween tween = Tween.Create( Tween.TweenMode.Oneshot, Ease.CubeOut, CyclopsEye.LFistStartX, true );
-            tween.OnUpdate = ( Action<Tween> )( t =>
+            tween.OnUpdate = t =>
             {
                 this.wavyOffset = Vector2.UnitY * MathHelper.Lerp( 0.0f, 50f, t.Eased );
                 this.wavyAlpha = MathHelper.Lerp( 1f, 0.0f, t.Eased );
-            } );
-            this.Add( ( Component )tween );
+            };
+            this.Add( tween );
             this.Level.ScreenShake( 15 );
             this.eyeWiggler.Start();
             Vector2 eyeStart = this.eyeSprite.Position;
             tween = Tween.Create(Tween.TweenMode.Oneshot, Ease.CubeOut, 30, true);
-            tween.OnUpdate = (Action<Tween>)(t => this.eyeSprite.Position = Vector2.Lerp(eyeStart, eyeStart + -Vector2.UnitY * 30f, t.Eased));
-            this.Add((Component)tween);
+            tween.OnUpdate = t => this.eyeSprite.Position = Vector2.Lerp(eyeStart, eyeStart + -Vector2.UnitY * 30f, t.Eased);
+            this.Add(tween);
             yield return 10;
             this.eyeShakeCounter = 30f;
             yield return 30;
@@ -799,7 +799,7 @@ namespace TowerFall
 
         public override void Render()
         {
-            if ( (double)this.wavyAlpha > 0.0 )
+            if ( this.wavyAlpha > 0f )
             {
                 float amplitude = MathHelper.Lerp(6f, 0f, this.wavyAlpha);
                 Draw.SineTextureV( this.wavyTexture, this.Position + this.wavyOffset, CyclopsEye.HeadOrigin, Color.White * this.wavyAlpha, this.wavyCounter, amplitude, 3, 0.3926991f );
@@ -869,14 +869,14 @@ namespace TowerFall
         public override void DrawLight( LightingLayer layer )
         {
             Vector2 position = this.Position;
-            if ( (double)this.eyeLight > 0.0 )
+            if ( this.eyeLight > 0f )
             {
                 this.LightRadius = 80f;
                 this.LightAlpha = this.eyeLight;
                 this.Position = position + this.eyeSprite.Position;
                 base.DrawLight( layer );
             }
-            if ( (double)this.fireLight > 0.0 )
+            if ( this.fireLight > 0f )
             {
                 this.LightRadius = 60f;
                 this.LightAlpha = this.fireLight;
