@@ -209,13 +209,13 @@ namespace TowerFall
             this.eyeSprite.Visible = true;
             this.moveSine.Active = true;
             this.portals = this.Level.Layers[ 0 ].GetList<QuestSpawnPortal>();
-            this.State = 1;
+            this.State = ST_IDLE;
         }
 
         private void IdleEnter()
         {
             BuildFistSequenceList(this.Difficulty + this.madCounter);
-            this.closeEyeCounter = 2;
+            this.closeEyeCounter = HITS_TO_CLOSE;
             Sounds.en_rambossEyeFire.Play( X );
             this.eyeFire = true;
             this.sineMult = 1f;
@@ -273,7 +273,7 @@ namespace TowerFall
                 if ( this.openTimer <= 0f )
                     Open();
             }
-            return (double)Health > (double)( MaxHealth * ( 2 - madCounter ) / 3 ) ? 1 : 2;
+            return (double)Health > (double)( MaxHealth * ( 2 - madCounter ) / 3 ) ? ST_IDLE : ST_MAD;
         }
 
         private void MadEnter()
@@ -341,7 +341,7 @@ namespace TowerFall
             this.Position.Y = (int)(-this.Level.CameraY);
             this.moveOffset = Vector2.Zero;
             yield return 10;
-            this.State = 1;
+            this.State = ST_IDLE;
         }
 
         private IEnumerator ShakeHead( int time )
@@ -850,7 +850,7 @@ namespace TowerFall
             Sounds.en_rambossHurt.Play( X );
             if ( this.State == ST_IDLE && --this.closeEyeCounter <= 0 )
             {
-                this.closeEyeCounter = 2;
+                this.closeEyeCounter = HITS_TO_CLOSE;
                 this.Close( CyclopsEye.FistHomeY + CyclopsEye.FistCeilingY * this.Difficulty );
             }
             this.eyeShakeCounter = 20f;
