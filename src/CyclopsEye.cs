@@ -257,9 +257,9 @@ namespace TowerFall
                 {
                     yield return 25;
                 }
-                Vector2 vector2 = this.shootFrom + Vector2.UnitX * (float)Calc.Range( Calc.Random, -50, 100 );
-                float num2 = Calc.Angle( vector2, new Vector2( 160f, 220f ) ) + ( 0.08726647f + Calc.NextFloat( Calc.Random, 0.69813174f ) ) * (leftRight);
-                this.Level.Add<CyclopsShot>( Cache.Create<CyclopsShot>().Init( vector2, num2 ) );
+                Vector2 shotPosition = this.shootFrom + Vector2.UnitX * (float)Calc.Range( Calc.Random, -50, 100 );
+                float shotAngle = Calc.Angle( shotPosition, new Vector2( 160f, 220f ) ) + ( 0.08726647f + Calc.NextFloat( Calc.Random, 0.69813174f ) ) * (leftRight);
+                this.Level.Add<CyclopsShot>( Cache.Create<CyclopsShot>().Init( shotPosition, shotAngle ) );
                 leftRight *= -1;
                 yield return 45 - 20 * this.Difficulty;
             }
@@ -484,11 +484,11 @@ namespace TowerFall
                 this.fistSequenceList.Remove( this.lastFistSequence );
             }
             Calc.Shuffle<Func<IEnumerator>>( this.fistSequenceList );
-            Func<IEnumerator> func = this.fistSequenceList[ 0 ];
+            Func<IEnumerator> nextSequence = this.fistSequenceList[ 0 ];
             if ( removed )
                 this.fistSequenceList.Add( this.lastFistSequence );
-            this.lastFistSequence = func;
-            return func();
+            this.lastFistSequence = nextSequence;
+            return nextSequence();
         }
 
         private int FR( int mult )
@@ -716,9 +716,9 @@ namespace TowerFall
 
         private void FistMirrorTo( Vector2 to, Ease.Easer ease, int time, CyclopsFist.Impacts impact )
         {
-            Vector2 to1 = new Vector2( 320 - to.X, to.Y);
+            Vector2 mirroredTo = new Vector2( 320 - to.X, to.Y);
             this.LFist.To( to, ease, time, impact );
-            this.RFist.To( to1, ease, time, impact );
+            this.RFist.To( mirroredTo, ease, time, impact );
             if ( impact == CyclopsFist.Impacts.None )
                 return;
             Sounds.en_rambossMove.Play( 160f );
@@ -726,10 +726,10 @@ namespace TowerFall
 
         private void FistMirrorTo( Vector2 to, Vector2 control, Ease.Easer ease, int time, CyclopsFist.Impacts impact )
         {
-            Vector2 to1 = new Vector2(320 - to.X, to.Y);
-            Vector2 control1 = new Vector2(320 - control.X, control.Y);
+            Vector2 mirroredTo = new Vector2(320 - to.X, to.Y);
+            Vector2 mirroredControl = new Vector2(320 - control.X, control.Y);
             this.LFist.To( to, control, ease, time, impact );
-            this.RFist.To( to1, control1, ease, time, impact );
+            this.RFist.To( mirroredTo, mirroredControl, ease, time, impact );
             if ( impact == CyclopsFist.Impacts.None )
                 return;
             Sounds.en_rambossMove.Play( 160f );
