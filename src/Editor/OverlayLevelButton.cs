@@ -92,15 +92,15 @@ namespace TowerFall.Editor
 
 		public override void Render()
 		{
-			Vector2 temp = Vector2.Zero,
-				temp2 = Vector2.Zero;
+			Vector2 imageScale = Vector2.Zero,
+				levelImageScale = Vector2.Zero;
 			if (Selected)
 			{
-				temp = image.Scale;
+				imageScale = image.Scale;
 				image.Scale *= 1.5F;
 				if (levelImage != null)
 				{
-					temp2 = levelImage.Scale;
+					levelImageScale = levelImage.Scale;
 					levelImage.Scale *= 1.5F;
 				}
 			}
@@ -118,9 +118,9 @@ namespace TowerFall.Editor
 			}
 			if (Selected)
 			{
-				image.Scale = temp;
+				image.Scale = imageScale;
 				if (levelImage != null)
-					levelImage.Scale = temp2;
+					levelImage.Scale = levelImageScale;
 			}
 		}
 
