@@ -128,7 +128,7 @@ namespace TowerFall
             this.wavyImage.Origin = CyclopsEye.HeadOrigin;
             this.wavyImage.Visible = false;
             this.Add( this.wavyImage );
-            this.Add( this.eyeWiggler = Monocle.Wiggler.Create( CyclopsEye.FistTopMinX, 4f, null, v => this.eyeSprite.Scale = Vector2.One * ( 1f + 0.1f * v ), false, false ) );
+            this.Add( this.eyeWiggler = Monocle.Wiggler.Create( 40, 4f, null, v => this.eyeSprite.Scale = Vector2.One * ( 1f + 0.1f * v ), false, false ) );
             this.wavyTexture = TFGame.BossAtlas[ "darkfang/headWavy" ];
             this.Seek = false;
             this.Collidable = false;
@@ -199,11 +199,11 @@ namespace TowerFall
             Tween t = Tween.Create( Tween.TweenMode.Oneshot, null, 240, true );
             t.OnUpdate = tw => this.wavyAlpha = tw.Eased;
             this.Add( t );
-            yield return CyclopsEye.RFistCenterX;
+            yield return 180;
             this.ShakeFists();
             this.LFist.LightUp();
             this.RFist.LightUp();
-            yield return CyclopsEye.FistCeilingY;
+            yield return 60;
             this.wavyAlpha = 0.0f;
             this.headImage.Visible = true;
             this.eyeSprite.Visible = true;
@@ -235,7 +235,7 @@ namespace TowerFall
         {
             while ( true )
             {
-                yield return CyclopsEye.FistCeilingY - 10 * this.Difficulty;
+                yield return 60 - 10 * this.Difficulty;
                 this.fistSeq.Replace( this.GetFistSequence() );
                 while ( !this.fistSeq.Finished )
                 {
@@ -295,7 +295,7 @@ namespace TowerFall
         private IEnumerator MadCoroutine()
         {
             Sounds.en_rambossEyeOpen.Play( X );
-            DarkWorldBoss.ShakeLevel( CyclopsEye.FistTopY );
+            DarkWorldBoss.ShakeLevel( 150 );
             Tween t = Tween.Create( Tween.TweenMode.Oneshot, null, 30 );
             t.OnUpdate = tw =>
             {
@@ -304,7 +304,7 @@ namespace TowerFall
             };
             this.Add( t );
             yield return 10;
-            this.Level.ScreenShake( CyclopsEye.FistCeilingY );
+            this.Level.ScreenShake( 60 );
             this.eyeWiggler.Start();
             this.eyeSprite.Play( "open", false );
             this.eyeSprite.Rate = 3f;
@@ -391,16 +391,16 @@ namespace TowerFall
             this.RFist.Stop();
             this.ShakeFists();
             yield return 30;
-            this.FistMirrorTo( this.LFistHome, Ease.CubeInOut, CyclopsEye.FistCeilingY, CyclopsFist.Impacts.None );
-            yield return CyclopsEye.FistCeilingY;
+            this.FistMirrorTo( this.LFistHome, Ease.CubeInOut, 60, CyclopsFist.Impacts.None );
+            yield return 60;
             this.LFist.Shatter();
             this.RFist.Shatter();
             yield return 30;
             this.eyeFire = false;
             this.moveOffset = -Vector2.UnitY * 20f;
             this.sineMult = 0.0f;
-            yield return CyclopsEye.FistTopMinX;
-            DarkWorldBoss.ShakeLevel( CyclopsEye.FistCeilingY );
+            yield return 40;
+            DarkWorldBoss.ShakeLevel( 60 );
             this.eyeShakeCounter = 300f;
             yield return this.ShakeHead( 200 );
             this.eyeSprite.Play( "open", false );
@@ -413,7 +413,7 @@ namespace TowerFall
             this.Speed = Vector2.UnitY * 1f;
             this.wavyTexture = TFGame.BossAtlas[ "darkfang/headC" ];
             this.headImage.Visible = false;
-            Tween tween = Tween.Create( Tween.TweenMode.Oneshot, Ease.CubeOut, CyclopsEye.LFistStartX, true );
+            Tween tween = Tween.Create( Tween.TweenMode.Oneshot, Ease.CubeOut, 90, true );
             tween.OnUpdate = t =>
             {
                 this.wavyOffset = Vector2.UnitY * MathHelper.Lerp( 0.0f, 50f, t.Eased );
@@ -432,8 +432,8 @@ namespace TowerFall
             Explosion.Spawn( this.Level, this.Position + this.eyeSprite.Position, -1, false, false, false);
             this.eyeSprite.Visible = false;
             this.open = false;
-            this.Level.ScreenShake( CyclopsEye.FistCeilingY );
-            yield return CyclopsEye.RFistCenterX;
+            this.Level.ScreenShake( 60 );
+            yield return 180;
             ( this.Level.Session.RoundLogic as DarkWorldRoundLogic ).BossFinished = true;
             this.Untag( GameTags.DarkWorldBoss );
         }
@@ -851,7 +851,7 @@ namespace TowerFall
             if ( this.State == ST_IDLE && --this.closeEyeCounter <= 0 )
             {
                 this.closeEyeCounter = HITS_TO_CLOSE;
-                this.Close( CyclopsEye.FistHomeY + CyclopsEye.FistCeilingY * this.Difficulty );
+                this.Close( 120 + 60 * this.Difficulty );
             }
             this.eyeShakeCounter = 20f;
             this.eyeWiggler.Start();
