@@ -71,11 +71,11 @@ namespace TowerFall
 			this.icons = variants.GetIcons(false);
 			Vector2 from = new Vector2(reverse ? -160f : 480f, 110f);
 			Tween tween = Tween.Create(Tween.TweenMode.Oneshot, Ease.CubeOut, 10, true);
-			tween.OnUpdate = (Action<Tween>)(t => this.Position = Vector2.Lerp(from, new Vector2(160f, 110f), t.Eased));
+			tween.OnUpdate = t => this.Position = Vector2.Lerp(from, new Vector2(160f, 110f), t.Eased);
 			tween.OnComplete = new Action<Tween>(this.OnTweenInComplete);
-			this.Add((Component)tween);
+			this.Add(tween);
 			this.selectionWiggler = Wiggler.Create(20, 4f);
-			this.Add((Component)this.selectionWiggler);
+			this.Add(this.selectionWiggler);
 		}
 
 		public override void Update()
@@ -218,14 +218,14 @@ namespace TowerFall
 			Vector2 at = this.Position;
 			Vector2 to = new Vector2(reverse ? 480f : -160f, 110f);
 			Tween tween = Tween.Create(Tween.TweenMode.Oneshot, Ease.CubeIn, 10, true);
-			tween.OnUpdate = (Action<Tween>)(t => this.Position = Vector2.Lerp(at, to, t.Eased));
-			tween.OnComplete = (Action<Tween>)(t =>
+			tween.OnUpdate = t => this.Position = Vector2.Lerp(at, to, t.Eased);
+			tween.OnComplete = t =>
 			{
 				if (onComplete != null)
 					onComplete();
 				this.RemoveSelf();
-			});
-			this.Add((Component)tween);
+			};
+			this.Add(tween);
 		}
 
 		private void OnTweenInComplete(Tween t)
@@ -241,8 +241,8 @@ namespace TowerFall
 			Vector2 vector2_1 = new Vector2(160f, 280f);
 			Vector2 vector2_2 = new Vector2(160f, 200f);
 			Tween tween = Tween.Create(Tween.TweenMode.Oneshot, Ease.CubeOut, 15, true);
-			tween.OnUpdate = (Action<Tween>)(t => this.Position = Vector2.Lerp(vector2_1, vector2_2, t.Eased));
-			this.Add((Component)tween);
+			tween.OnUpdate = t => this.Position = Vector2.Lerp(vector2_1, vector2_2, t.Eased);
+			this.Add(tween);
 		}
 
 		public override void Render()
@@ -257,7 +257,7 @@ namespace TowerFall
 			position += new Vector2(0.0f, 26f);
 			float x = TFGame.Font.MeasureString("BACK").X;
 			float num = back.Width + 6f + x;
-			Draw.TextureCentered(back, position + new Vector2((float)(-(double)num / 2.0) + (float)((int)back.Width / 2), 0.0f), Color.White);
+			Draw.TextureCentered(back, position + new Vector2((float)(-(double)num / 2.0) + (float)(back.Width / 2), 0.0f), Color.White);
 			Draw.OutlineTextCentered(TFGame.Font, "BACK", position + new Vector2((float)((double)num / 2.0 - (double)x / 2.0), 0.0f));
 		}
 
@@ -266,9 +266,9 @@ namespace TowerFall
 			Vector2 from = this.Position;
 			Vector2 to = new Vector2(160f, 280f);
 			Tween tween = Tween.Create(Tween.TweenMode.Oneshot, Ease.CubeIn, 15, true);
-			tween.OnUpdate = (Action<Tween>)(t => this.Position = Vector2.Lerp(from, to, t.Eased));
-			tween.OnComplete = (Action<Tween>)(t => this.RemoveSelf());
-			this.Add((Component)tween);
+			tween.OnUpdate = t => this.Position = Vector2.Lerp(from, to, t.Eased);
+			tween.OnComplete = t => this.RemoveSelf();
+			this.Add(tween);
 		}
 	}
 
@@ -289,8 +289,8 @@ namespace TowerFall
 			this.Depth = -500;
 			this.sprite = TFGame.MenuSpriteData.GetSpriteString("customPortal");
 			this.sprite.Play("idle");
-			this.Add((Component)this.sprite);
-			this.sprite.OnAnimationComplete = (Action<Sprite<string>>)(s =>
+			this.Add(this.sprite);
+			this.sprite.OnAnimationComplete = s =>
 		   {
 			   if (s.CurrentAnimID == "up")
 			   {
@@ -300,7 +300,7 @@ namespace TowerFall
 			   else if (!(s.CurrentAnimID == "down"))
 				   return;
 			   this.RemoveSelf();
-		   });
+		   };
 		}
 
 		public override void Removed()
@@ -321,14 +321,14 @@ namespace TowerFall
 		public override void Update()
 		{
 			base.Update();
-			if (this.button == null || (MapButton)((MapScene)this.Scene).Selection == this.button)
+			if (this.button == null || ((MapScene)this.Scene).Selection == this.button)
 				return;
 			this.Close();
 		}
 
 		public void Close()
 		{
-			this.button = (MapButton)null;
+			this.button = null;
 			this.sprite.Play("down", true);
 			Sounds.sfx_mapWarpClose.Play();
 		}
