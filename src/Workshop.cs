@@ -107,15 +107,15 @@ namespace TowerFall
 		public override void Render()
 		{
 			base.Render();
-			int num1 = (int)Math.Ceiling((double)((float)this.icons.Length / 11f));
-			int num2 = Math.Min(this.icons.Length, 11);
-			int val1 = num1 * 20 + 70;
+			int iconRows = (int)Math.Ceiling((double)((float)this.icons.Length / 11f));
+			int iconColumns = Math.Min(this.icons.Length, 11);
+			int panelHeight = iconRows * 20 + 70;
 			if (this.Button.Data.RecommendedMode != TowerMapData.RecommendedModes.Any)
-				val1 += 20;
-			MenuPanel.DrawPanel(this.X - 120f, (float)((double)this.Y - (double)val1 / 2.0), 240f, (float)val1);
+				panelHeight += 20;
+			MenuPanel.DrawPanel(this.X - 120f, (float)((double)this.Y - (double)panelHeight / 2.0), 240f, (float)panelHeight);
 			if (this.Button.Data.RecommendedMode != TowerMapData.RecommendedModes.Any)
 			{
-				Vector2 position = this.Position + new Vector2(0.0f, (float)(-(double)val1 / 2.0 + 38.0));
+				Vector2 position = this.Position + new Vector2(0.0f, (float)(-(double)panelHeight / 2.0 + 38.0));
 				string text;
 				Color color;
 				switch (this.Button.Data.RecommendedMode)
@@ -137,37 +137,37 @@ namespace TowerFall
 				Draw.TextCentered(TFGame.Font, text, position, c);
 				Draw.Line(position + new Vector2(-80f, 6f), position + new Vector2(80f, 6f), c);
 			}
-			int num3 = 0;
+			int modeOffset = 0;
 			if (this.Button.Data.RecommendedMode != TowerMapData.RecommendedModes.Any)
-				num3 = 10;
-			Color color1 = Color.White * (this.result ? 1f : 0.5f);
-			Vector2 vector2 = this.Position + new Vector2((float)((num2 - 1) * 18) * -0.5f, (float)((num1 - 1) * 18) * -0.5f - 4f + (float)num3);
+				modeOffset = 10;
+			Color iconColor = Color.White * (this.result ? 1f : 0.5f);
+			Vector2 iconPosition = this.Position + new Vector2((float)((iconColumns - 1) * 18) * -0.5f, (float)((iconRows - 1) * 18) * -0.5f - 4f + (float)modeOffset);
 			for (int index = 0; index < this.icons.Length; ++index)
 			{
 				if (index >= 11 && index % 11 == 0 && this.icons.Length - index < 11)
-					vector2.X = this.X + (float)((this.icons.Length - index - 1) * 18) * -0.5f;
-				Draw.TextureCentered(this.icons[index], vector2 + new Vector2((float)(18 * (index % 11)), (float)(18 * (index / 11))), color1);
+					iconPosition.X = this.X + (float)((this.icons.Length - index - 1) * 18) * -0.5f;
+				Draw.TextureCentered(this.icons[index], iconPosition + new Vector2((float)(18 * (index % 11)), (float)(18 * (index / 11))), iconColor);
 			}
-			Vector2 position1 = this.Position + new Vector2(0.0f, (float)(-(double)val1 / 2.0 + 20.0));
-			Draw.TextCentered(TFGame.Font, "USE THIS TOWER'S GAME MODE?", position1, Color.White);
-			Vector2 vector2_1 = this.Position + new Vector2(0.0f, (float)((double)val1 / 2.0 - 28.0));
-			Vector2 vector2_2 = vector2_1 + new Vector2(0.0f, 10f);
-			Color color2;
-			Color color3;
+			Vector2 questionPosition = this.Position + new Vector2(0.0f, (float)(-(double)panelHeight / 2.0 + 20.0));
+			Draw.TextCentered(TFGame.Font, "USE THIS TOWER'S GAME MODE?", questionPosition, Color.White);
+			Vector2 applyPosition = this.Position + new Vector2(0.0f, (float)((double)panelHeight / 2.0 - 28.0));
+			Vector2 dontPosition = applyPosition + new Vector2(0.0f, 10f);
+			Color applyColor;
+			Color dontColor;
 			if (this.result)
 			{
-				vector2_1.X += this.selectionWiggler.Value * 3f;
-				color2 = this.selectionFlash ? WorkshopModeOverlay.SelectionA : WorkshopModeOverlay.SelectionB;
-				color3 = WorkshopModeOverlay.NotSelection;
+				applyPosition.X += this.selectionWiggler.Value * 3f;
+				applyColor = this.selectionFlash ? WorkshopModeOverlay.SelectionA : WorkshopModeOverlay.SelectionB;
+				dontColor = WorkshopModeOverlay.NotSelection;
 			}
 			else
 			{
-				vector2_2.X += this.selectionWiggler.Value * 3f;
-				color2 = WorkshopModeOverlay.NotSelection;
-				color3 = this.selectionFlash ? WorkshopModeOverlay.SelectionA : WorkshopModeOverlay.SelectionB;
+				dontPosition.X += this.selectionWiggler.Value * 3f;
+				applyColor = WorkshopModeOverlay.NotSelection;
+				dontColor = this.selectionFlash ? WorkshopModeOverlay.SelectionA : WorkshopModeOverlay.SelectionB;
 			}
-			Draw.TextCentered(TFGame.Font, this.result ? "> APPLY" : "APPLY", vector2_1, color2);
-			Draw.TextCentered(TFGame.Font, !this.result ? "> DON'T" : "DON'T", vector2_2, color3);
+			Draw.TextCentered(TFGame.Font, this.result ? "> APPLY" : "APPLY", applyPosition, applyColor);
+			Draw.TextCentered(TFGame.Font, !this.result ? "> DON'T" : "DON'T", dontPosition, dontColor);
 		}
 
 		public void Confirm()
@@ -238,10 +238,10 @@ namespace TowerFall
 	{
 		public WorkshopNoLevels() : base(0)
 		{
-			Vector2 vector2_1 = new Vector2(160f, 280f);
-			Vector2 vector2_2 = new Vector2(160f, 200f);
+			Vector2 from = new Vector2(160f, 280f);
+			Vector2 to = new Vector2(160f, 200f);
 			Tween tween = Tween.Create(Tween.TweenMode.Oneshot, Ease.CubeOut, 15, true);
-			tween.OnUpdate = t => this.Position = Vector2.Lerp(vector2_1, vector2_2, t.Eased);
+			tween.OnUpdate = t => this.Position = Vector2.Lerp(from, to, t.Eased);
 			this.Add(tween);
 		}
 
@@ -256,9 +256,9 @@ namespace TowerFall
 				return;
 			position += new Vector2(0.0f, 26f);
 			float x = TFGame.Font.MeasureString("BACK").X;
-			float num = back.Width + 6f + x;
-			Draw.TextureCentered(back, position + new Vector2((float)(-(double)num / 2.0) + (float)(back.Width / 2), 0.0f), Color.White);
-			Draw.OutlineTextCentered(TFGame.Font, "BACK", position + new Vector2((float)((double)num / 2.0 - (double)x / 2.0), 0.0f));
+			float totalWidth = back.Width + 6f + x;
+			Draw.TextureCentered(back, position + new Vector2((float)(-(double)totalWidth / 2.0) + (float)(back.Width / 2), 0.0f), Color.White);
+			Draw.OutlineTextCentered(TFGame.Font, "BACK", position + new Vector2((float)((double)totalWidth / 2.0 - (double)x / 2.0), 0.0f));
 		}
 
 		public void TweenOut()
