@@ -63,15 +63,15 @@ namespace TowerFall
 		public WorkshopModeOverlay(CustomMapButton button, bool reverse) : base(0)
 		{
 			this.result = true;
-			this.Position = new Vector2(480f, 110f);
+			this.Position = new Vector2(480f, AT_Y);
 			this.Depth = -1000;
 			this.Button = button;
 			MatchVariants variants = new MatchVariants(true);
 			variants.ApplyPreset(this.Button.Data.Variants);
 			this.icons = variants.GetIcons(false);
-			Vector2 from = new Vector2(reverse ? -160f : 480f, 110f);
+			Vector2 from = new Vector2(reverse ? -160f : 480f, AT_Y);
 			Tween tween = Tween.Create(Tween.TweenMode.Oneshot, Ease.CubeOut, 10, true);
-			tween.OnUpdate = t => this.Position = Vector2.Lerp(from, new Vector2(160f, 110f), t.Eased);
+			tween.OnUpdate = t => this.Position = Vector2.Lerp(from, new Vector2(160f, AT_Y), t.Eased);
 			tween.OnComplete = new Action<Tween>(this.OnTweenInComplete);
 			this.Add(tween);
 			this.selectionWiggler = Wiggler.Create(20, 4f);
@@ -216,7 +216,7 @@ namespace TowerFall
 		private void TweenOut(Action onComplete, bool reverse)
 		{
 			Vector2 at = this.Position;
-			Vector2 to = new Vector2(reverse ? 480f : -160f, 110f);
+			Vector2 to = new Vector2(reverse ? 480f : -160f, AT_Y);
 			Tween tween = Tween.Create(Tween.TweenMode.Oneshot, Ease.CubeIn, 10, true);
 			tween.OnUpdate = t => this.Position = Vector2.Lerp(at, to, t.Eased);
 			tween.OnComplete = t =>
