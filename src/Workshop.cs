@@ -276,8 +276,7 @@ namespace TowerFall
 	{
 		public static void Open(MapScene scene, MapButton button, Vector2 position)
 		{
-			WorkshopPortal portal = Cache.Create<WorkshopPortal>().Init(button, position);
-			scene.Add<WorkshopPortal>(portal);
+			scene.Add<WorkshopPortal>(Cache.Create<WorkshopPortal>().Init(button, position));
 		}
 
 		private Sprite<string> sprite;
