@@ -51,7 +51,7 @@ namespace TowerFall
                     break;
             }
             this.sprite.Play("idle");
-            this.Add((Component)this.sprite);
+            this.Add(this.sprite);
             this.BouncesOnPlayer = false;
             this.canShootCounter = new Counter(30);
             this.LaserBounceStart = 7;
@@ -137,12 +137,12 @@ namespace TowerFall
                         }
                     }
                     num = this.nextNode;
-                    yield return (object)10;
+                    yield return 10;
                 }
                 ++this.nextNode;
                 this.nextNode %= this.nodes.Length;
                 if (this.nextNode == num)
-                    yield return (object)null;
+                    yield return null;
             }
         }
 
@@ -162,26 +162,26 @@ namespace TowerFall
             this.sprite.Play("shoot", true);
             int dir = Calc.Choose<int>(Calc.Random, 1, -1);
             Tween tween = Tween.Create(Tween.TweenMode.Oneshot, Ease.CubeInOut, 30, true);
-            tween.OnUpdate = (System.Action<Tween>)(t => this.sprite.Rotation = 6.2831855f * t.Eased * (float)dir);
-            this.Add((Component)tween);
+            tween.OnUpdate = t => this.sprite.Rotation = 6.2831855f * t.Eased * (float)dir;
+            this.Add(tween);
             if (this.crystalColor == EvilCrystal.CrystalColors.Pink)
                 Sounds.en_diamondCrystalCharge.Play(this.X);
             else if (this.crystalColor >= EvilCrystal.CrystalColors.Green)
                 Sounds.en_greenCrystalCharge.Play(this.X);
             else
                 Sounds.en_crystalCharge.Play(this.X);
-            yield return (object)30;
+            yield return 30;
             this.Shoot(this.target, false);
             if (this.crystalColor == EvilCrystal.CrystalColors.Blue && this.CanSeePlayer(this.target))
             {
-                yield return (object)2;
+                yield return 2;
                 this.sprite.Scale = Vector2.One * 1.5f;
                 this.sprite.Play("shoot", true);
-                yield return (object)Calc.Choose<int>(Calc.Random, 5, 5, 10);
+                yield return Calc.Choose<int>(Calc.Random, 5, 5, 10);
                 this.Shoot(this.target, true);
             }
             this.targetScale = Vector2.One;
-            yield return (object)30;
+            yield return 30;
             this.State = 0;
         }
 
@@ -234,8 +234,8 @@ namespace TowerFall
             this.killAngle = Calc.Angle(-this.Speed);
             this.Collider.Width = this.Collider.Height = 10f;
             this.Collider.Position = Vector2.One * -5f;
-            Wiggler component = Wiggler.Create(40, 4f, null, (System.Action<float>)(v => this.sprite.Rotation = 0.87266463f * v), true, true);
-            this.Add((Component)component);
+            Wiggler component = Wiggler.Create(40, 4f, null, v => this.sprite.Rotation = 0.87266463f * v, true, true);
+            this.Add(component);
             if (this.crystalColor == EvilCrystal.CrystalColors.Pink)
                 Sounds.en_diamondCrystalDeath.Play(this.X);
             else if (this.crystalColor == EvilCrystal.CrystalColors.Green)
@@ -257,7 +257,7 @@ namespace TowerFall
             {
                 case EvilCrystal.CrystalColors.Red:
                 case EvilCrystal.CrystalColors.Blue:
-                    yield return (object)20;
+                    yield return 20;
                     int num = 0;
                     while (num < 4)
                     {
@@ -268,13 +268,13 @@ namespace TowerFall
                             Arrow create = Arrow.Create(ArrowTypes.Laser, this, this.Position, angle, new int?(-1), new int?(this.KillerIndex));
                             this.Level.Add<Arrow>(create);
                         }
-                        yield return (object)3;
+                        yield return 3;
                         ++num;
                     }
-                    yield return (object)20;
+                    yield return 20;
                     break;
                 case EvilCrystal.CrystalColors.Green:
-                    yield return (object)10;
+                    yield return 10;
                     for (int index = 0; index < 2; ++index)
                     {
                         float angle = this.killAngle + 3.1415927f * (float)index;
@@ -286,10 +286,10 @@ namespace TowerFall
                             break;
                         }
                     }
-                    yield return (object)30;
+                    yield return 30;
                     break;
                 case EvilCrystal.CrystalColors.Pink:
-                    yield return (object)10;
+                    yield return 10;
                     int num1 = Calc.Choose<int>(Calc.Random, 1, -1);
                     int num2 = -1;
                     while (num2 <= 1)
@@ -301,10 +301,10 @@ namespace TowerFall
                             Arrow create = Arrow.Create(ArrowTypes.Prism, this, this.Position, angle, new int?(-1), new int?(this.KillerIndex));
                             this.Level.Add<Arrow>(create);
                         }
-                        yield return (object)2;
+                        yield return 2;
                         ++num2;
                     }
-                    yield return (object)30;
+                    yield return 30;
                     break;
             }
             this.CreatePhysicsObject();
