@@ -119,7 +119,7 @@ namespace TowerFall
 
         private IEnumerator IdleCoroutine()
         {
-            int num = this.nextNode;
+            int lastNode = this.nextNode;
             while (true)
             {
                 while (Vector2.DistanceSquared(this.Position, this.nodes[this.nextNode]) >= 100f)
@@ -136,12 +136,12 @@ namespace TowerFall
                             yield break;
                         }
                     }
-                    num = this.nextNode;
+                    lastNode = this.nextNode;
                     yield return 10;
                 }
                 ++this.nextNode;
                 this.nextNode %= this.nodes.Length;
-                if (this.nextNode == num)
+                if (this.nextNode == lastNode)
                     yield return null;
             }
         }
@@ -258,10 +258,10 @@ namespace TowerFall
                 case EvilCrystal.CrystalColors.Red:
                 case EvilCrystal.CrystalColors.Blue:
                     yield return 20;
-                    int num = 0;
-                    while (num < 4)
+                    int shotIndex = 0;
+                    while (shotIndex < 4)
                     {
-                        float angle = -0.7853982f + -1.5707964f * (float)num;
+                        float angle = -0.7853982f + -1.5707964f * (float)shotIndex;
                         if (!this.CollideCheck(GameTags.Solid, this.Position + Calc.AngleToVector(angle, 10f)))
                         {
                             Sounds.en_crystalFire.Play(this.X);
@@ -269,7 +269,7 @@ namespace TowerFall
                             this.Level.Add<Arrow>(create);
                         }
                         yield return 3;
-                        ++num;
+                        ++shotIndex;
                     }
                     yield return 20;
                     break;
@@ -290,11 +290,11 @@ namespace TowerFall
                     break;
                 case EvilCrystal.CrystalColors.Pink:
                     yield return 10;
-                    int num1 = Calc.Choose<int>(Calc.Random, 1, -1);
-                    int num2 = -1;
-                    while (num2 <= 1)
+                    int sweepDirection = Calc.Choose<int>(Calc.Random, 1, -1);
+                    int spreadIndex = -1;
+                    while (spreadIndex <= 1)
                     {
-                        float angle = this.killAngle + 0.20943952f * (float)num1 * (float)num2;
+                        float angle = this.killAngle + 0.20943952f * (float)sweepDirection * (float)spreadIndex;
                         if (!this.CollideCheck(GameTags.Solid, this.Position + Calc.AngleToVector(angle, 10f)))
                         {
                             Sounds.en_diamondCrystalFire.Play(this.X);
@@ -302,7 +302,7 @@ namespace TowerFall
                             this.Level.Add<Arrow>(create);
                         }
                         yield return 2;
-                        ++num2;
+                        ++spreadIndex;
                     }
                     yield return 30;
                     break;
