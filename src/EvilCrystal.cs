@@ -187,7 +187,6 @@ namespace TowerFall
 
         private void Shoot(Player target, bool second)
         {
-            float num;
             if (WrapMath.ShortestOpen(this.Level, this.Position, target.Position, out this.Speed))
                 this.spottedAt = target.Position;
             else
@@ -207,16 +206,8 @@ namespace TowerFall
                         this.Level.Add<Arrow>(Arrow.Create(ArrowTypes.Laser, this, this.Position, angle, new int?(), new int?()));
                         break;
                     }
-                    Level level1 = this.Level;
-                    Vector2 position1 = this.Position;
-                    num = angle + 0.17453294f;
-                    Arrow create1 = Arrow.Create(ArrowTypes.Laser, this, position1, num, new int?(), new int?());
-                    level1.Add<Arrow>(create1);
-                    Level level2 = this.Level;
-                    Vector2 position2 = this.Position;
-                    num = angle - 0.17453294f;
-                    Arrow create2 = Arrow.Create(ArrowTypes.Laser, this, position2, num, new int?(), new int?());
-                    level2.Add<Arrow>(create2);
+                    this.Level.Add<Arrow>(Arrow.Create(ArrowTypes.Laser, this, this.Position, angle + 0.17453294f, new int?(), new int?()));
+                    this.Level.Add<Arrow>(Arrow.Create(ArrowTypes.Laser, this, this.Position, angle - 0.17453294f, new int?(), new int?()));
                     break;
                 case EvilCrystal.CrystalColors.Green:
                     Sounds.en_greenCrystalFire.Play(this.X, 1f);
@@ -234,8 +225,7 @@ namespace TowerFall
             this.killAngle = Calc.Angle(-this.Speed);
             this.Collider.Width = this.Collider.Height = 10f;
             this.Collider.Position = Vector2.One * -5f;
-            Wiggler component = Wiggler.Create(40, 4f, null, v => this.sprite.Rotation = 0.87266463f * v, true, true);
-            this.Add(component);
+            this.Add(Wiggler.Create(40, 4f, null, v => this.sprite.Rotation = 0.87266463f * v, true, true));
             if (this.crystalColor == EvilCrystal.CrystalColors.Pink)
                 Sounds.en_diamondCrystalDeath.Play(this.X);
             else if (this.crystalColor == EvilCrystal.CrystalColors.Green)
@@ -265,8 +255,7 @@ namespace TowerFall
                         if (!this.CollideCheck(GameTags.Solid, this.Position + Calc.AngleToVector(angle, 10f)))
                         {
                             Sounds.en_crystalFire.Play(this.X);
-                            Arrow create = Arrow.Create(ArrowTypes.Laser, this, this.Position, angle, new int?(-1), new int?(this.KillerIndex));
-                            this.Level.Add<Arrow>(create);
+                            this.Level.Add<Arrow>(Arrow.Create(ArrowTypes.Laser, this, this.Position, angle, new int?(-1), new int?(this.KillerIndex)));
                         }
                         yield return 3;
                         ++shotIndex;
@@ -281,8 +270,7 @@ namespace TowerFall
                         if (!this.CollideCheck(GameTags.Solid, this.Position + Calc.AngleToVector(angle, 10f)))
                         {
                             Sounds.en_greenCrystalFire.Play(this.X);
-                            Arrow create = Arrow.Create(ArrowTypes.Bolt, this, this.Position, angle, new int?(-1), new int?(this.KillerIndex));
-                            this.Level.Add<Arrow>(create);
+                            this.Level.Add<Arrow>(Arrow.Create(ArrowTypes.Bolt, this, this.Position, angle, new int?(-1), new int?(this.KillerIndex)));
                             break;
                         }
                     }
@@ -298,8 +286,7 @@ namespace TowerFall
                         if (!this.CollideCheck(GameTags.Solid, this.Position + Calc.AngleToVector(angle, 10f)))
                         {
                             Sounds.en_diamondCrystalFire.Play(this.X);
-                            Arrow create = Arrow.Create(ArrowTypes.Prism, this, this.Position, angle, new int?(-1), new int?(this.KillerIndex));
-                            this.Level.Add<Arrow>(create);
+                            this.Level.Add<Arrow>(Arrow.Create(ArrowTypes.Prism, this, this.Position, angle, new int?(-1), new int?(this.KillerIndex)));
                         }
                         yield return 2;
                         ++spreadIndex;
