@@ -56,9 +56,9 @@ namespace TowerFall
             this.canShootCounter = new Counter(30);
             this.LaserBounceStart = 7;
             this.targetScale = Vector2.One;
-            this.DefineState(0, "Idle");
-            this.DefineState(1, "Shoot");
-            this.DefineState(2, "Dead");
+            this.DefineState(ST_IDLE, "Idle");
+            this.DefineState(ST_SHOOT, "Shoot");
+            this.DefineState(ST_DEAD, "Dead");
         }
 
         private static int GetBounty(EvilCrystal.CrystalColors color)
@@ -91,7 +91,7 @@ namespace TowerFall
         {
             base.Die(killerIndex, arrow, explosion, shock);
             this.UntagAll();
-            this.State = 2;
+            this.State = ST_DEAD;
         }
 
         public override void Update()
@@ -114,7 +114,7 @@ namespace TowerFall
             this.Speed = Calc.Approach(this.Speed, this.targetSpeed, 0.04f * Engine.TimeMult);
             if ((bool)this.canShootCounter)
                 this.canShootCounter.Update();
-            return 0;
+            return ST_IDLE;
         }
 
         private IEnumerator IdleCoroutine()
@@ -132,7 +132,7 @@ namespace TowerFall
                         if (this.target != null)
                         {
                             this.spottedAt = this.target.Position;
-                            this.State = 1;
+                            this.State = ST_SHOOT;
                             yield break;
                         }
                     }
@@ -153,7 +153,7 @@ namespace TowerFall
         private int ShootUpdate()
         {
             this.Speed = Calc.Approach(this.Speed, Vector2.Zero, 0.05f * Engine.TimeMult);
-            return 1;
+            return ST_SHOOT;
         }
 
         private IEnumerator ShootCoroutine()
@@ -182,7 +182,7 @@ namespace TowerFall
             }
             this.targetScale = Vector2.One;
             yield return 30;
-            this.State = 0;
+            this.State = ST_IDLE;
         }
 
         private void Shoot(Player target, bool second)
@@ -237,7 +237,7 @@ namespace TowerFall
         private int DeadUpdate()
         {
             this.Speed = Calc.Approach(this.Speed, Vector2.Zero, 0.2f * Engine.TimeMult);
-            return 2;
+            return ST_DEAD;
         }
 
         private IEnumerator DeadCoroutine()
