@@ -162,7 +162,7 @@ namespace TowerFall
             this.sprite.Play("shoot", true);
             int dir = Calc.Choose<int>(Calc.Random, 1, -1);
             Tween tween = Tween.Create(Tween.TweenMode.Oneshot, Ease.CubeInOut, 30, true);
-            tween.OnUpdate = t => this.sprite.Rotation = 6.2831855f * t.Eased * (float)dir;
+            tween.OnUpdate = t => this.sprite.Rotation = MathHelper.TwoPi * t.Eased * (float)dir;
             this.Add(tween);
             if (this.crystalColor == EvilCrystal.CrystalColors.Pink)
                 Sounds.en_diamondCrystalCharge.Play(this.X);
@@ -251,7 +251,7 @@ namespace TowerFall
                     int shotIndex = 0;
                     while (shotIndex < 4)
                     {
-                        float angle = -0.7853982f + -1.5707964f * (float)shotIndex;
+                        float angle = -MathHelper.PiOver4 + -MathHelper.PiOver2 * (float)shotIndex;
                         if (!this.CollideCheck(GameTags.Solid, this.Position + Calc.AngleToVector(angle, 10f)))
                         {
                             Sounds.en_crystalFire.Play(this.X);
@@ -266,7 +266,7 @@ namespace TowerFall
                     yield return 10;
                     for (int index = 0; index < 2; ++index)
                     {
-                        float angle = this.killAngle + 3.1415927f * (float)index;
+                        float angle = this.killAngle + MathHelper.Pi * (float)index;
                         if (!this.CollideCheck(GameTags.Solid, this.Position + Calc.AngleToVector(angle, 10f)))
                         {
                             Sounds.en_greenCrystalFire.Play(this.X);
