@@ -115,8 +115,8 @@ namespace TowerFall
 		private void Title(ref float y, string name, string titleA, string titleB = null, string titleC = null, string titleD = null)
 		{
 			float at = Y + y;
-			bool flag = at >= -50f && at <= 250f;
-			if (flag)
+			bool onScreen = at >= -50f && at <= 250f;
+			if (onScreen)
 			{
 				Draw.OutlineTextJustify(TFGame.Font, name, Position + new Vector2(-4f, y), Color.White * alpha, Color.Black * outlineAlpha, new Vector2(1f, 0.5f));
 				Draw.OutlineTextJustify(TFGame.Font, titleA, Position + new Vector2(4f, y), TitleColor * alpha, Color.Black * outlineAlpha, new Vector2(0f, 0.5f));
@@ -124,19 +124,19 @@ namespace TowerFall
 			y += 10f;
 			if (!string.IsNullOrEmpty(titleB))
 			{
-				if (flag)
+				if (onScreen)
 					Draw.OutlineTextJustify(TFGame.Font, titleB, Position + new Vector2(4f, y), TitleColor * alpha, Color.Black * outlineAlpha, new Vector2(0f, 0.5f));
 				y += 10f;
 			}
 			if (!string.IsNullOrEmpty(titleC))
 			{
-				if (flag)
+				if (onScreen)
 					Draw.OutlineTextJustify(TFGame.Font, titleC, Position + new Vector2(4f, y), TitleColor * alpha, Color.Black * outlineAlpha, new Vector2(0f, 0.5f));
 				y += 10f;
 			}
 			if (!string.IsNullOrEmpty(titleD))
 			{
-				if (flag)
+				if (onScreen)
 					Draw.OutlineTextJustify(TFGame.Font, titleD, Position + new Vector2(4f, y), TitleColor * alpha, Color.Black * outlineAlpha, new Vector2(0f, 0.5f));
 				y += 10f;
 			}
@@ -145,8 +145,8 @@ namespace TowerFall
 		private void TitleNames(ref float y, string nameA, string nameB, string nameC, string titleA, string titleB = null, string titleC = null)
 		{
 			float at = Y + y;
-			bool flag = at >= -40f && at <= 250f;
-			if (flag)
+			bool onScreen = at >= -40f && at <= 250f;
+			if (onScreen)
 			{
 				Draw.OutlineTextJustify(TFGame.Font, nameA, Position + new Vector2(-4f, y), Color.White * alpha, Color.Black * outlineAlpha, new Vector2(1f, 0.5f));
 				Draw.OutlineTextJustify(TFGame.Font, titleA, Position + new Vector2(4f, y), TitleColor * alpha, Color.Black * outlineAlpha, new Vector2(0f, 0.5f));
@@ -154,7 +154,7 @@ namespace TowerFall
 			y += 10f;
 			if (!string.IsNullOrEmpty(titleB) || !string.IsNullOrEmpty(nameB))
 			{
-				if (flag)
+				if (onScreen)
 				{
 					if (!string.IsNullOrEmpty(nameB))
 						Draw.OutlineTextJustify(TFGame.Font, nameB, Position + new Vector2(-4f, y), Color.White * alpha, Color.Black * outlineAlpha, new Vector2(1f, 0.5f));
@@ -165,7 +165,7 @@ namespace TowerFall
 			}
 			if (!string.IsNullOrEmpty(titleC) || !string.IsNullOrEmpty(nameC))
 			{
-				if (flag)
+				if (onScreen)
 				{
 					if (!string.IsNullOrEmpty(nameC))
 						Draw.OutlineTextJustify(TFGame.Font, nameC, Position + new Vector2(-4f, y), Color.White * alpha, Color.Black * outlineAlpha, new Vector2(1f, 0.5f));
@@ -179,8 +179,8 @@ namespace TowerFall
 		private void TitleName(ref float y, string name)
 		{
 			float at = Y + y;
-			bool flag = at >= -10f && at <= 250f;
-			if (flag)
+			bool onScreen = at >= -10f && at <= 250f;
+			if (onScreen)
 				Draw.OutlineTextJustify(TFGame.Font, name, Position + new Vector2(-4f, y), Color.White * alpha, Color.Black * outlineAlpha, new Vector2(1f, 0.5f));
 			y += 10f;
 		}
@@ -188,8 +188,8 @@ namespace TowerFall
 		private void TitleNameRight(ref float y, string name)
 		{
 			float at = Y + y;
-			bool flag = at >= -10f && at <= 250f;
-			if (flag)
+			bool onScreen = at >= -10f && at <= 250f;
+			if (onScreen)
 				Draw.OutlineTextJustify(TFGame.Font, name, Position + new Vector2(4f, y), Color.White * alpha, Color.Black * outlineAlpha, new Vector2(0f, 0.5f));
 			y += 10f;
 		}
@@ -197,8 +197,8 @@ namespace TowerFall
 		private void Text(ref float y, string text)
 		{
 			float at = Y + y;
-			bool flag = at >= -10f && at <= 250f;
-			if (flag)
+			bool onScreen = at >= -10f && at <= 250f;
+			if (onScreen)
 				Draw.OutlineTextCentered(TFGame.Font, text, Position + new Vector2(0f, y), Color.White * alpha, Color.Black * Ease.ExpoIn(alpha));
 			y += 10f;
 		}
@@ -206,8 +206,8 @@ namespace TowerFall
 		private void Text(ref float y, string text, Color color)
 		{
 			float at = Y + y;
-			bool flag = at >= -10f && at <= 250f;
-			if (flag)
+			bool onScreen = at >= -10f && at <= 250f;
+			if (onScreen)
 				Draw.OutlineTextCentered(TFGame.Font, text, Position + new Vector2(0f, y), color * alpha, Color.Black * Ease.ExpoIn(alpha));
 			y += 10f;
 		}
