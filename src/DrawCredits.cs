@@ -48,7 +48,7 @@ namespace TowerFall
 			if (MenuInput.UpCheck)
 			{
 				moveCounter = 30f;
-				Y = Calc.Approach(Y, 120f, 1.2f * Engine.TimeMult);
+				Y = Calc.Approach(Y, AT_Y, 1.2f * Engine.TimeMult);
 				return;
 			}
 			if (moveCounter > 0f)
