@@ -15,58 +15,58 @@ namespace TowerFall
             : base(3)
         {
             this.Depth = -10000;
-            this.Add((Component) new Monocle.Coroutine(this.Sequence()));
+            this.Add(new Monocle.Coroutine(this.Sequence()));
         }
 
         private IEnumerator Sequence()
         {
             Level level = this.Scene as Level;
             Music.Stop();
-            yield return (object) 120;
-            Monocle.Tween t = Monocle.Tween.Create(Tween.TweenMode.Oneshot, (Ease.Easer) null, 20, true);
-            t.OnUpdate = (Action<Tween>) (tween => this.fadeAlpha = tween.Eased);
-            this.Add((Component) t);
-            yield return (object) 20;
+            yield return 120;
+            Monocle.Tween t = Monocle.Tween.Create(Tween.TweenMode.Oneshot, null, 20, true);
+            t.OnUpdate = tween => this.fadeAlpha = tween.Eased;
+            this.Add(t);
+            yield return 20;
             level.Frozen = true;
             MapRenderer map = new MapRenderer(false);
             map.Offset = new Vector2(160f, 120f);
             map.Origin = MapScene.ClampCamera(GameData.VersusTowers[7].Theme.MapPosition);
-            this.Add((Component) map);
+            this.Add(map);
             Sounds.sfx_unlockTowerForge.Play(160f, 1f);
-            t = Monocle.Tween.Create(Tween.TweenMode.Oneshot, (Ease.Easer) null, 20, true);
-            t.OnUpdate = (Action<Tween>) (tween => this.fadeAlpha = 1f - tween.Eased);
-            this.Add((Component) t);
-            yield return (object) 20;
+            t = Monocle.Tween.Create(Tween.TweenMode.Oneshot, null, 20, true);
+            t.OnUpdate = tween => this.fadeAlpha = 1f - tween.Eased;
+            this.Add(t);
+            yield return 20;
             t = Monocle.Tween.Create(Tween.TweenMode.Oneshot, Ease.SineInOut, 120, true);
-            t.OnUpdate = (Action<Tween>) (tween => map.Origin = Vector2.Lerp(MapScene.ClampCamera(GameData.VersusTowers[7].Theme.MapPosition), MapScene.ClampCamera(GameData.VersusTowers[10].Theme.MapPosition), tween.Eased));
-            this.Add((Component) t);
-            yield return (object) 180;
+            t.OnUpdate = tween => map.Origin = Vector2.Lerp(MapScene.ClampCamera(GameData.VersusTowers[7].Theme.MapPosition), MapScene.ClampCamera(GameData.VersusTowers[10].Theme.MapPosition), tween.Eased);
+            this.Add(t);
+            yield return 180;
             map.Shake(60);
             MenuInput.RumbleAll(0.5f, 60);
-            yield return (object) 120;
+            yield return 120;
             map.Shake(20);
             MenuInput.RumbleAll(1f, 20);
             map.RevealTowerForge();
-            yield return (object) 100;
+            yield return 100;
             map.Shake(60);
             MenuInput.RumbleAll(1f, 60);
-            yield return (object) 110;
+            yield return 110;
             UnlockTowerIcon tower = new UnlockTowerIcon(10, map, 3);
             tower.Position = new Vector2(160f, 100f);
             this.Scene.Add<UnlockTowerIcon>(tower);
             while (!tower.Finished)
-                yield return (object) 0;
-            yield return (object) 180;
-            t = Monocle.Tween.Create(Tween.TweenMode.Oneshot, (Ease.Easer) null, 20, true);
-            t.OnUpdate = (Action<Tween>) (tween => this.fadeAlpha = tween.Eased);
-            this.Add((Component) t);
-            yield return (object) 20;
+                yield return 0;
+            yield return 180;
+            t = Monocle.Tween.Create(Tween.TweenMode.Oneshot, null, 20, true);
+            t.OnUpdate = tween => this.fadeAlpha = tween.Eased;
+            this.Add(t);
+            yield return 20;
             level.Frozen = false;
-            this.Remove((Component) map);
-            t = Monocle.Tween.Create(Tween.TweenMode.Oneshot, (Ease.Easer) null, 20, true);
-            t.OnUpdate = (Action<Tween>) (tween => this.fadeAlpha = 1f - tween.Eased);
-            this.Add((Component) t);
-            yield return (object) 30;
+            this.Remove(map);
+            t = Monocle.Tween.Create(Tween.TweenMode.Oneshot, null, 20, true);
+            t.OnUpdate = tween => this.fadeAlpha = 1f - tween.Eased;
+            this.Add(t);
+            yield return 30;
             this.Finished = true;
             this.RemoveSelf();
         }
@@ -74,7 +74,7 @@ namespace TowerFall
         public override void Render()
         {
             base.Render();
-            if ((double) this.fadeAlpha <= 0.0)
+            if (this.fadeAlpha <= 0f)
                 return;
             Draw.Rect(0.0f, 0.0f, 320f, 240f, Color.Black * this.fadeAlpha);
         }
