@@ -109,13 +109,13 @@ namespace TowerFall
 
 		public SFXVaried LoadVaried(string name)
 		{
-			int num = 0;
+			int variantCount = 0;
 			// Counts consecutive numbered files starting at _01. If X_01 and X_02 exist but X_03
-			// does not, num ends at 2. A missing _01 gives null even when later numbers exist.
-			while (Exists(name + VariedSuffix(num)))
-				num++;
-			if (num > 0)
-				return new SFXVaried(Prefix + name, num, true);
+			// does not, variantCount ends at 2. A missing _01 gives null even when later numbers exist.
+			while (Exists(name + VariedSuffix(variantCount)))
+				variantCount++;
+			if (variantCount > 0)
+				return new SFXVaried(Prefix + name, variantCount, true);
 			return null;
 		}
 
@@ -131,13 +131,13 @@ namespace TowerFall
 			return File.Exists(Audio.LOAD_PREFIX + Prefix + name + ".wav");
 		}
 
-		private string VariedSuffix(int num)
+		private string VariedSuffix(int index)
 		{
 			// The suffix is one-based and padded to two digits: 0 gives "_01" and 9 gives "_10".
-			num++;
-			if (num < 10)
-				return "_0" + num;
-			return "_" + num;
+			index++;
+			if (index < 10)
+				return "_0" + index;
+			return "_" + index;
 		}
 	}
 }
