@@ -22,25 +22,25 @@ namespace TowerFall
         public YellowArcherReveal(Vector2 position)
             : base(position)
         {
-            this.Collider = (Collider) new Hitbox(8f, 8f, -4f, 0.0f);
+            this.Collider = new Hitbox(8f, 8f, -4f, 0.0f);
             this.archerData = ArcherData.Get(5, ArcherData.ArcherTypes.Normal);
             this.bodySprite = TFGame.SpriteData.GetSpriteString("PlayerBody5");
             this.bodySprite.Play("dodge", false);
             this.bodySprite.Rate = 0.3f;
             this.bodySprite.Scale.Y = 1.4f;
             this.bodySprite.Scale.X = -1f;
-            this.Add((Component) this.bodySprite);
+            this.Add(this.bodySprite);
             this.headYOrigins = Calc.ReadCSVInt(TFGame.SpriteData.GetXML("PlayerBody5")["HeadYOrigins"].InnerText);
             this.headSprite = TFGame.SpriteData.GetSpriteString("PlayerHeadNormal5");
             this.headSprite.Play("idle", 0, false);
             this.headSprite.Scale.X = -1f;
-            this.Add((Component) this.headSprite);
+            this.Add(this.headSprite);
             this.bowSprite = TFGame.SpriteData.GetSpriteString("PlayerBow5");
             this.SetBowRotation(3.14159274f);
             this.bowY = (int) this.bowSprite.Y;
-            this.Add((Component) this.bowSprite);
+            this.Add(this.bowSprite);
             this.onCollideV = new Action<Platform>(this.OnCollideV);
-            this.Add((Component) new Monocle.Coroutine(this.Sequence()));
+            this.Add(new Monocle.Coroutine(this.Sequence()));
         }
 
         public override void Update()
@@ -49,7 +49,7 @@ namespace TowerFall
             this.MoveV(this.vSpeed * Engine.TimeMult, this.onCollideV);
             if (this.state == YellowArcherReveal.States.Jump)
                 this.Level.ParticlesBG.Emit(Particles.Dash[5], 2, this.Position, Vector2.One * 4f);
-            if ((int) this.headSprite.CurrentFrame == 6 && this.Scene.OnInterval(60))
+            if (this.headSprite.CurrentFrame == 6 && this.Scene.OnInterval(60))
             {
                 if (this.snoreIndex == 0)
                     this.archerData.SFX.Sleep.Play(this.X, 1f);
@@ -92,7 +92,7 @@ namespace TowerFall
 
         private void OnCollideV(Platform platform)
         {
-            if ((double) this.vSpeed > 0.0)
+            if (this.vSpeed > 0f)
             {
                 this.state = YellowArcherReveal.States.Stand;
                 this.archerData.SFX.Land.Play(this.X, 1f);
@@ -120,22 +120,22 @@ namespace TowerFall
             do
             {
                 this.vSpeed = Calc.Approach(this.vSpeed, 0.0f, 0.1f * Engine.TimeMult);
-                yield return (object) 0;
+                yield return 0;
             }
-            while ((double) this.vSpeed != 0.0);
-            yield return (object) 60;
+            while (this.vSpeed != 0f);
+            yield return 60;
             do
             {
                 this.vSpeed = Calc.Approach(this.vSpeed, 0.5f, 0.05f * Engine.TimeMult);
-                yield return (object) 0;
+                yield return 0;
             }
-            while ((double) this.vSpeed != 0.5);
+            while (this.vSpeed != 0.5f);
             do
             {
-                yield return (object) 0;
+                yield return 0;
             }
             while (this.state == YellowArcherReveal.States.Jump);
-            yield return (object) 90;
+            yield return 90;
             this.state = YellowArcherReveal.States.Duck;
             this.headSprite.Rate = 2f;
             this.archerData.SFX.Duck.Play(this.X, 1f);
