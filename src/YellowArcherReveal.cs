@@ -23,7 +23,7 @@ namespace TowerFall
             : base(position)
         {
             this.Collider = new Hitbox(8f, 8f, -4f, 0.0f);
-            this.archerData = ArcherData.Get(5, ArcherData.ArcherTypes.Normal);
+            this.archerData = ArcherData.Get(CHAR_INDEX, ArcherData.ArcherTypes.Normal);
             this.bodySprite = TFGame.SpriteData.GetSpriteString("PlayerBody5");
             this.bodySprite.Play("dodge", false);
             this.bodySprite.Rate = 0.3f;
@@ -48,7 +48,7 @@ namespace TowerFall
             base.Update();
             this.MoveV(this.vSpeed * Engine.TimeMult, this.onCollideV);
             if (this.state == YellowArcherReveal.States.Jump)
-                this.Level.ParticlesBG.Emit(Particles.Dash[5], 2, this.Position, Vector2.One * 4f);
+                this.Level.ParticlesBG.Emit(Particles.Dash[CHAR_INDEX], 2, this.Position, Vector2.One * 4f);
             if (this.headSprite.CurrentFrame == 6 && this.Scene.OnInterval(60))
             {
                 if (this.snoreIndex == 0)
