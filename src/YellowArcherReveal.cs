@@ -36,7 +36,7 @@ namespace TowerFall
             this.headSprite.Scale.X = -1f;
             this.Add(this.headSprite);
             this.bowSprite = TFGame.SpriteData.GetSpriteString("PlayerBow5");
-            this.SetBowRotation(3.14159274f);
+            this.SetBowRotation(MathHelper.Pi);
             this.bowY = (int) this.bowSprite.Y;
             this.Add(this.bowSprite);
             this.onCollideV = new Action<Platform>(this.OnCollideV);
@@ -105,7 +105,7 @@ namespace TowerFall
             if ((double) aimDirection >= 1.57079637050629 || (double) aimDirection < -1.57079637050629)
             {
                 this.bowSprite.Scale.X = -1f;
-                this.bowSprite.Rotation = aimDirection + 3.14159274f;
+                this.bowSprite.Rotation = aimDirection + MathHelper.Pi;
             }
             else
             {
