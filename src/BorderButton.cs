@@ -51,18 +51,18 @@ namespace TowerFall
 			base.Render();
 			if (this.Selected)
 			{
-				float num = (float)this.width * this.scale;
-				float num2 = (float)this.height * this.scale;
-				Draw.TextureCentered(TFGame.MenuAtlas["bowSelection"], this.Position + new Vector2(-num / 2f + 8f, 0f), Color.White);
-				Draw.TextureCentered(TFGame.MenuAtlas["bowSelection"], this.Position + new Vector2(num / 2f - 8f, 0f), Color.White, new Vector2(-1f, 1f), 0f);
-				float num3 = (float)this.width * 1.05f;
+				float scaledWidth = (float)this.width * this.scale;
+				float scaledHeight = (float)this.height * this.scale;
+				Draw.TextureCentered(TFGame.MenuAtlas["bowSelection"], this.Position + new Vector2(-scaledWidth / 2f + 8f, 0f), Color.White);
+				Draw.TextureCentered(TFGame.MenuAtlas["bowSelection"], this.Position + new Vector2(scaledWidth / 2f - 8f, 0f), Color.White, new Vector2(-1f, 1f), 0f);
+				float arrowSpan = (float)this.width * 1.05f;
 				if (this.DrawRight)
 				{
-					Draw.TextureCentered(TFGame.MenuAtlas["bowSelectionArrow"], this.Position + Vector2.UnitX * (num3 / 2f + 11f + this.sine.TwoValue * 2f), Color.White, new Vector2(-1f, 1f), 0f);
+					Draw.TextureCentered(TFGame.MenuAtlas["bowSelectionArrow"], this.Position + Vector2.UnitX * (arrowSpan / 2f + 11f + this.sine.TwoValue * 2f), Color.White, new Vector2(-1f, 1f), 0f);
 				}
 				if (this.DrawLeft)
 				{
-					Draw.TextureCentered(TFGame.MenuAtlas["bowSelectionArrow"], this.Position - Vector2.UnitX * (num3 / 2f + 11f + this.sine.TwoValue * 2f), Color.White);
+					Draw.TextureCentered(TFGame.MenuAtlas["bowSelectionArrow"], this.Position - Vector2.UnitX * (arrowSpan / 2f + 11f + this.sine.TwoValue * 2f), Color.White);
 				}
 			}
 		}
