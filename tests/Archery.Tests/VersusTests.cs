@@ -183,9 +183,11 @@ namespace Archery.Tests
 				Player player = session.CurrentLevel.GetPlayer(1);
 				Lava lava = null;
 				Until(() => (lava = session.CurrentLevel.Layers.Values.Select(l => l.GetFirst<Lava>()).FirstOrDefault(e => e != null)) != null && lava.Collidable, false);
+				// The archer is held at the point of the lava nearest the middle of the screen, whichever side it rises on.
 				for (int i = 0; i < 600 && !player.Dead; i++)
 				{
-					player.Position = lava.Position + new Microsoft.Xna.Framework.Vector2(160, 4);
+					Microsoft.Xna.Framework.Vector2 inLava = lava.Position + lava.Collider.Center;
+					player.Position = new Microsoft.Xna.Framework.Vector2(Math.Clamp(inLava.X, 4f, 316f), Math.Clamp(inLava.Y, 4f, 236f));
 					fixture.Frames(1);
 				}
 				Assert.True(player.Dead);
