@@ -92,8 +92,9 @@ namespace TowerFall
 			LayingOnGround,
 			Buried,
 
-			// Order marks for range checks: every state from Stuck on is out of flight.
-			OnGround = Stuck,
+			// Order marks for range checks: every state from Falling on is out of flight (a falling arrow was
+			// dropped or knocked loose), and every state from Stuck on has come to rest.
+			OnGround = Falling,
 			Gone = Stuck
 		}
 

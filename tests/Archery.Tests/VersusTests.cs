@@ -113,6 +113,14 @@ namespace Archery.Tests
 			{
 				Assert.Equal(2, session.MatchSettings.GoalScore);
 				Assert.Equal(new[] { 3, 6, 3 }, Enumerable.Range(0, 3).Select(i => session.CurrentLevel.GetPlayer(i).Arrows.Count));
+				// A drill arrow that an archer drops lands on the floor to be picked up, and does not drill through it.
+				Player archer = session.CurrentLevel.GetPlayer(0);
+				Arrow dropped = Arrow.Create(ArrowTypes.Drill, archer, archer.Position, -Microsoft.Xna.Framework.MathHelper.PiOver2);
+				dropped.Drop(1);
+				session.CurrentLevel.Add(dropped);
+				Until(() => dropped.State == Arrow.ArrowStates.LayingOnGround || dropped.State == Arrow.ArrowStates.Drilling, false);
+				Assert.Equal(Arrow.ArrowStates.LayingOnGround, dropped.State);
+
 
 				Kill(session, 1, 0);
 				fixture.Frames(120);
