@@ -86,6 +86,7 @@ namespace TowerFall
 
 		public override void OnExplodePush(Explosion explosion, Vector2 normal)
 		{
+			shakeAlarm.Stop();
 			FinishShaking();
 		}
 

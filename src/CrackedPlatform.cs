@@ -121,6 +121,7 @@ namespace TowerFall
 		public override void OnExplodePush(Explosion explosion, Vector2 normal)
 		{
 			// Skips any remaining sinking or shaking and breaks at once.
+			shakeAlarm.Stop();
 			FinishShaking();
 		}
 		

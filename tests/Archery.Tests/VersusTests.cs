@@ -121,6 +121,15 @@ namespace Archery.Tests
 				Until(() => dropped.State == Arrow.ArrowStates.LayingOnGround || dropped.State == Arrow.ArrowStates.Drilling, false);
 				Assert.Equal(Arrow.ArrowStates.LayingOnGround, dropped.State);
 
+				// A cracked platform that an explosion breaks while it shakes comes back after its dead time.
+				CrackedPlatform platform = new CrackedPlatform(new Microsoft.Xna.Framework.Vector2(140f, -40f), 40);
+				session.CurrentLevel.Add(platform);
+				platform.Shift();
+				fixture.Frames(20);
+				platform.OnExplodePush(null, Microsoft.Xna.Framework.Vector2.Zero);
+				fixture.Frames(125);
+				Assert.True(platform.Collidable);
+
 
 				Kill(session, 1, 0);
 				fixture.Frames(120);
