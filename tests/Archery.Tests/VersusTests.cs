@@ -130,7 +130,6 @@ namespace Archery.Tests
 				fixture.Frames(125);
 				Assert.True(platform.Collidable);
 
-
 				Kill(session, 1, 0);
 				fixture.Frames(120);
 				Assert.Null(Hud<VersusRoundResults>(session));
