@@ -385,8 +385,8 @@ namespace TowerFall
 		{
 			get
 			{
-				int blue = Calc.Count<Allegiance>(Allegiance.Blue, player1Team, player2Team, player3Team, player4Team);
-				int red = Calc.Count<Allegiance>(Allegiance.Red, player1Team, player2Team, player3Team, player4Team);
+				int blue = GetAmountOfPlayersOfAllegiance(Allegiance.Blue);
+				int red = GetAmountOfPlayersOfAllegiance(Allegiance.Red);
 				return blue == red;
 			}
 		}

@@ -180,8 +180,11 @@ namespace Archery.Tests
 				settings.Teams[0] = Allegiance.Red;
 				settings.Teams[1] = Allegiance.Blue;
 				settings.Teams[2] = Allegiance.Red;
+				// The slot of an archer who played the last match and has left.
+				settings.Teams[3] = Allegiance.Blue;
 			}, session =>
 			{
+				Assert.False(session.MatchSettings.Teams.HasEvenTeams);
 				Kill(session, 0, 1);
 				fixture.Frames(120);
 				Assert.Null(Hud<VersusRoundResults>(session));
