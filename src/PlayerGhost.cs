@@ -124,7 +124,7 @@ namespace TowerFall
 			{
 				foreach (LevelEntity entity in Level[GameTags.PlayerGhostCollider])
 				{
-					if (CollideCheck(entity))
+					if (entity != this && CollideCheck(entity))
 					{
 						entity.OnPlayerGhostCollide(this);
 						if (!Collidable)

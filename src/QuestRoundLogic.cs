@@ -197,10 +197,15 @@ namespace TowerFall
 				if (autoReviveCounters[i] > 0f)
 				{
 					// The player's own life was already taken at death, so the revive draws on
-					// slot i itself.
+					// slot i itself; an archer whose body is gone (burnt in lava) respawns at the
+					// spawn instead, flashing, and the life flies there.
 					autoReviveCounters[i] -= Engine.TimeMult;
-					if (autoReviveCounters[i] <= 0f)
-						DoAutoRevive(i, i);
+					if (autoReviveCounters[i] <= 0f && !DoAutoRevive(i, i) && !Session.CurrentLevel.Ending)
+					{
+						Player player = SpawnPlayer(i, true);
+						player.Flash(120, null);
+						PlayerHUDs[i].TweenNextGemTo(player.Position, true);
+					}
 				}
 
 				// Handle stealing lives

@@ -154,13 +154,18 @@ namespace Archery.Tests
 				int lives = quest.ExtraLives[0];
 				Assert.Equal(QuestRoundLogic.SOLO_LIVES, lives);
 				// Killed whenever alive (enemies may do it too): each death spends a life and the
-				// revive brings the archer back, until a death with none left ends the game.
+				// revive brings the archer back, until a death with none left ends the game. The
+				// first death burns the body in lava, so the archer respawns instead.
 				fixture.StepUntil(() => Level.Ending, () =>
 				{
 					Assert.Equal(lives - quest.Deaths[0], quest.ExtraLives[0]);
 					Player player = Level.GetPlayer(0);
 					if (player != null && !player.Dead)
-						player.Die(DeathCause.Arrow, -1);
+					{
+						PlayerCorpse corpse = player.Die(DeathCause.Arrow, -1);
+						if (quest.Deaths[0] == 1)
+							corpse.LavaCollide(false);
+					}
 				}, 3000);
 				int wave = quest.CurrentWave;
 				Assert.Equal(lives + 1, quest.Deaths[0]);

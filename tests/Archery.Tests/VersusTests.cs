@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using Microsoft.Xna.Framework;
 using Monocle;
 using TowerFall;
 using Xunit;
@@ -228,6 +229,10 @@ namespace Archery.Tests
 				Until(() => (ghost = session.CurrentLevel.Layers.Values.Select(l => l.GetFirst<PlayerGhost>()).FirstOrDefault(e => e != null)) != null, false);
 				fixture.Frames(60);
 				Assert.NotNull(ghost.Scene);
+				// Once spawned, the ghost does not bump into itself and lose its speed.
+				ghost.Speed = Vector2.UnitX * 2f;
+				fixture.Frames(1);
+				Assert.NotEqual(Vector2.Zero, ghost.Speed);
 			});
 		}
 
