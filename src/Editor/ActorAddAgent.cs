@@ -1,6 +1,7 @@
 /*
  * Undoable step that places one actor of a given type at a given position in the level's actor
- * layer. Do builds the actor and Undo removes it again.
+ * layer. The actor is built once, so a redo adds back the same one that later steps hold, and
+ * Undo removes it again.
  */
 using System.Collections.Generic;
 using Microsoft.Xna.Framework;
@@ -18,13 +19,11 @@ namespace TowerFall.Editor
         {
             this.position = position;
             this.type = type;
+            this.actor = new Actor(Level, this.type, this.position);
         }
 
         public override void Do()
         {
-            // A new Actor is built on every Do, so a redo adds a fresh instance, and Undo removes
-            // whichever instance was added last.
-            this.actor = new Actor(Level, this.type, this.position);
             Level.ActorsLayer.Actors.Add(this.actor);
             Level.ActorsLayer.TotalWeight += this.actor.Data.Weight;
             Editor.AddActorParticles(this.actor);

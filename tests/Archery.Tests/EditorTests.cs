@@ -94,7 +94,7 @@ namespace Archery.Tests
 				stroke.AddChange(new Point(5, 5));
 				stack.Do(new ActorAddAgent(new Vector2(40, 30), ActorData.Data["PlayerSpawn"]));
 				Assert.True(level.SolidsLayer[4, 5] && level.SolidsLayer[5, 5]);
-				Assert.Single(level.ActorsLayer.Actors);
+				EditorActor spawn = Assert.Single(level.ActorsLayer.Actors);
 				Assert.True(tower.IsDirty);
 
 				stack.Undo();
@@ -109,7 +109,8 @@ namespace Archery.Tests
 				Assert.True(level.SolidsLayer[4, 5] && level.SolidsLayer[5, 5]);
 				Assert.Empty(level.ActorsLayer.Actors);
 				stack.Redo();
-				Assert.Equal("PlayerSpawn", Assert.Single(level.ActorsLayer.Actors).Data.Name);
+				// A redo brings back the same actor, which later steps such as a move still hold.
+				Assert.Same(spawn, Assert.Single(level.ActorsLayer.Actors));
 				Assert.False(stack.CanRedo);
 
 				// A new step after an undo drops what could have been redone.
