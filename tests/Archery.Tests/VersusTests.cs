@@ -116,18 +116,18 @@ namespace Archery.Tests
 				Assert.Equal(new[] { 3, 6, 3 }, Enumerable.Range(0, 3).Select(i => session.CurrentLevel.GetPlayer(i).Arrows.Count));
 				// A drill arrow that an archer drops lands on the floor to be picked up, and does not drill through it.
 				Player archer = session.CurrentLevel.GetPlayer(0);
-				Arrow dropped = Arrow.Create(ArrowTypes.Drill, archer, archer.Position, -Microsoft.Xna.Framework.MathHelper.PiOver2);
+				Arrow dropped = Arrow.Create(ArrowTypes.Drill, archer, archer.Position, -MathHelper.PiOver2);
 				dropped.Drop(1);
 				session.CurrentLevel.Add(dropped);
 				Until(() => dropped.State == Arrow.ArrowStates.LayingOnGround || dropped.State == Arrow.ArrowStates.Drilling, false);
 				Assert.Equal(Arrow.ArrowStates.LayingOnGround, dropped.State);
 
 				// A cracked platform that an explosion breaks while it shakes comes back after its dead time.
-				CrackedPlatform platform = new CrackedPlatform(new Microsoft.Xna.Framework.Vector2(140f, -40f), 40);
+				CrackedPlatform platform = new CrackedPlatform(new Vector2(140f, -40f), 40);
 				session.CurrentLevel.Add(platform);
 				platform.Shift();
 				fixture.Frames(20);
-				platform.OnExplodePush(null, Microsoft.Xna.Framework.Vector2.Zero);
+				platform.OnExplodePush(null, Vector2.Zero);
 				fixture.Frames(125);
 				Assert.True(platform.Collidable);
 
@@ -206,8 +206,8 @@ namespace Archery.Tests
 				// The archer is held at the point of the lava nearest the middle of the screen, whichever side it rises on.
 				for (int i = 0; i < 600 && !player.Dead; i++)
 				{
-					Microsoft.Xna.Framework.Vector2 inLava = lava.Position + lava.Collider.Center;
-					player.Position = new Microsoft.Xna.Framework.Vector2(Math.Clamp(inLava.X, 4f, 316f), Math.Clamp(inLava.Y, 4f, 236f));
+					Vector2 inLava = lava.Position + lava.Collider.Center;
+					player.Position = new Vector2(Math.Clamp(inLava.X, 4f, 316f), Math.Clamp(inLava.Y, 4f, 236f));
 					fixture.Frames(1);
 				}
 				Assert.True(player.Dead);
